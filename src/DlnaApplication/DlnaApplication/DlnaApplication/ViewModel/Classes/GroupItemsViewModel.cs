@@ -1,0 +1,11 @@
+using DlnaApplication.Model;
+
+namespace DlnaApplication.ViewModel.Classes
+{
+    public class GroupItemsViewModel
+    {
+        public GroupItemsViewModel()
+        {
+        }       
+    }
+}

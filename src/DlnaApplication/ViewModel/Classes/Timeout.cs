@@ -1,0 +1,10 @@
+namespace DlnaApplication.ViewModel.Classes
+{
+    public class Timeout
+    {
+        public string Name
+        {
+            get; set;
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Windows.Data;
+using L10N = DlnaApplication.L10n.AppResources;
+
+namespace DlnaApplication.Utils
+{
+    public class ServerConnectionConverter : IValueConverter
+    {
+        string allowedstr = L10N.ZenraviaDLNAAdvancedScreenAllowedListItem2Text;
+        string disallowedstr = L10N.ZenraviaDLNAAdvancedScreenDisallowedListItem2Text;
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            bool recognizeXbox = (bool)value;
+
+            if (recognizeXbox)
+            {
+                return allowedstr;
+            }
+            else
+            {
+                return disallowedstr;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            bool recognizeXbox = (bool)value;
+
+            if (recognizeXbox)
+            {
+                return allowedstr;
+            }
+            else
+            {
+                return disallowedstr;
+            }
+        }
+    }
+}

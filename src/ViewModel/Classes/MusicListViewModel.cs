@@ -1,0 +1,113 @@
+using System;
+using System.Windows.Controls;
+using DlnaApplication.Utils;
+using DlnaApplication.Model;
+
+namespace DlnaApplication.ViewModel.Classes
+{
+    public abstract class MusicListViewModel : MediaListViewModel
+    {
+        public MusicListViewModel(Page parent) : base(parent)
+        {
+        }
+
+        protected static bool NotExistYet(MediaLibraryBase.LibType key, XnaMusicItem song, XnaMusicLibrary songs)
+        {
+            var alreadyExists = true;
+            var count = songs.IndexOf(song);
+            switch (key)
+            {
+                case MediaLibraryBase.LibType.ArtistMusic:
+                    if (count == 0)
+                    {
+                        alreadyExists = song.music.Album.Artist != null && song.music.Album.Artist.Name.Length > 0;
+                    }
+
+                    // Artist list should not have duplicates
+                    while (count > 0 && alreadyExists)
+                    {
+                        alreadyExists = song.music.Album.Artist.Name != ((XnaMusicItem)songs[--count]).music.Album.Artist.Name;
+                    }
+                    break;
+                case MediaLibraryBase.LibType.AlbumMusic:
+                    if (count == 0)
+                    {
+                        alreadyExists = song.Album != null && song.Album.Length > 0;
+                    }
+
+                    // AlbumMusic list should not have duplicates
+                    while (count > 0 && alreadyExists)
+                    {
+                        alreadyExists = song.Album != ((XnaMusicItem)songs[--count]).Album;
+                    }
+                    break;
+                case MediaLibraryBase.LibType.GenreMusic:
+                    if (count == 0)
+                    {
+                        alreadyExists = song.Genre != null && song.Genre.Length > 0;
+                    }
+
+                    // Genre list should not have duplicates
+                    while (count > 0 && alreadyExists)
+                    {
+                        alreadyExists = song.Genre != ((XnaMusicItem)songs[--count]).Genre;
+                    }
+                    break;
+                case MediaLibraryBase.LibType.MusicPlaylists:
+                    if (count == 0)
+                    {
+                        alreadyExists = song.Playlist != null && song.Playlist.Length > 0;
+                    }
+
+                    // Playlist list should not have duplicates
+                    while (count > 0 && alreadyExists)
+                    {
+                        alreadyExists = song.Playlist != ((XnaMusicItem)songs[--count]).Playlist;
+                    }
+                    break;
+                case MediaLibraryBase.LibType.ArtistAlbumMusic:
+                    break;
+            }
+
+            return alreadyExists;
+        }
+
+        protected static void SortSongsAlbumly(XnaMusicLibrary songs)
+        {
+            if (songs.Count > 1)
+            {
+                var album = ((XnaMusicItem)songs[0]).music.Album;
+
+                for (var i = 0; i < album.Songs.Count; i++)
+                {
+                    var exist = false;
+                    var j = 0;
+                    foreach (XnaMusicItem it in songs)
+                    {
+                        if (it.Title == album.Songs[i].Name)
+                        {
+                            exist = true;
+                            break;
+                        }
+                        j++;
+                    }
+
+                    if (exist && i != j)
+                    {
+                        try
+                        {
+                            var song = songs[j];
+                            songs.RemoveAt(j);
+                            songs.Insert(i, song);
+                        }
+                        catch (ArgumentOutOfRangeException ex)
+                        {
+                            DebugUtils.printExceptionToTrace("MusicAlbumViewModel::SortSongsAlbumly", ex);
+                            break;
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
