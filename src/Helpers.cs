@@ -6,7 +6,6 @@ using Microsoft.Phone.Info;
 using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using System.Security.Cryptography;
-using DlnaApplication.View.Images;
 using MediaSharing;
 using Microsoft.Xna.Framework.Media;
 

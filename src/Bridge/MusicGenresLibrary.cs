@@ -4,6 +4,7 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using DlnaApplication.Utils;
 using System.Runtime.InteropServices;
+using MediaSharing;
 
 namespace DlnaApplication.Model
 {

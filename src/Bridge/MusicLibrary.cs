@@ -81,7 +81,7 @@ namespace DlnaApplication.Model
                 uint songId = MediaIds[i];
                 MusicItem music = new MusicItem(songId);
                 AddMetaData(music, index);
-                if (Schema.metaDataLoading == MetaDataLoading.synchronouslyByMetaIndex)
+                if (Schema.metaDataLoading == MetaDataLoading.upFront)
                 {
                     Add(music);
                 }

@@ -15,7 +15,6 @@ namespace DlnaApplication
     using System.Windows.Navigation;
     using Microsoft.Phone.Controls;
     using DlnaApplication.Utils;
-    using DlnaApplication.Utils.Logging;
     using System.Windows.Threading;
     using System.Windows.Resources;
     using System.IO.IsolatedStorage;

@@ -1,5 +1,4 @@
 using DlnaApplication.Utils;
-using DlnaApplication.Viewmodels;
 using System.Threading;
 using System.Windows;
 using System;
@@ -108,7 +107,7 @@ namespace DlnaApplication.Model
             }
 
             virtualMediaLoader = new VirtualMediaLoader(this, schema);
-            if (schema.metaDataLoading == MetaDataLoading.synchronously)
+            if (schema.metaDataLoading == MetaDataLoading.upFront)
             {
                 LoadMediaMetaInformation(albumMediaId);
             }

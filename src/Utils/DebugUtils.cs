@@ -48,5 +48,15 @@ namespace DlnaApplication.Utils
         public static void DebugMessageBox(String str)
         {
         }
+
+        public static void printTrace(String str)
+        {
+            System.Diagnostics.Debug.WriteLine(debugPrefix + str);
+        }
+
+        public static void printConsole(String str)
+        {
+            System.Diagnostics.Debug.WriteLine(debugPrefix + str);
+        }
     }
 }

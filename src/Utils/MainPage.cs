@@ -12,12 +12,9 @@ using DlnaApplication.Utils;
 using DlnaApplication.L10n;
 using DlnaApplication.Model;
 using System.Linq;
-using DlnaApplication.Model.DlnaMediaTypes;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using MediaSharing;
-using DlnaApplication.Adapter;
-using MediaSharing.MediaServer;
 
 namespace DlnaApplication
 {
@@ -606,7 +603,7 @@ namespace DlnaApplication
             {
                 // Add all the pictures to this slideshow, types are ignored because this could potentially fail (assert check ssd.AddMediaToSlideShow)
                 // If this isn't media?
-                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaTypes.Picture, order++);
+                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaClass.Picture, order++);
             }
 
             ss = ssd.CreateSlideShow("video only", SlideShowDatabase.Timeout.Manual);
@@ -619,7 +616,7 @@ namespace DlnaApplication
             order = 0;
             foreach (uint id in videoIDs)
             {
-                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaTypes.Video, order++);
+                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaClass.Video, order++);
             }
 
             // Create a slideshow that has both
@@ -629,12 +626,12 @@ namespace DlnaApplication
             order = 0;
             foreach (uint id in photoIDs)
             {
-                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaTypes.Picture, order++);
+                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaClass.Picture, order++);
             }
 
             foreach (uint id in videoIDs)
             {
-                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaTypes.Video, order++);
+                ssd.AddMediatoSlideShow(ss.SlideShowId, id, (uint)MediaClass.Video, order++);
             }
 
             // Now play around with the correct functions 

@@ -37,6 +37,13 @@ namespace DlnaApplication.Model
             }
         }
 
+        /// <summary>
+        /// Refresh the album library.
+        /// </summary>
+        public override void RefreshLibraryCollection()
+        {
+        }
+
         public void LoadVisibleAlbumPictures(int topIndex)
         {
             if (topIndex >= 0)

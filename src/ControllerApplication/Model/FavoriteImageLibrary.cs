@@ -15,7 +15,7 @@ namespace DlnaApplication.Model
             try
             {
                 MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotoFavoriteIds(out this.mediaIdString);
-                this.mediaIds = Utils.MediaComConverters.StringToArrayUInt32(this.mediaIdString);
+                this.MediaIds = Utils.MediaComConverters.StringToArrayUInt32(this.mediaIdString);
             }
             catch (COMException e)
             {

@@ -38,12 +38,12 @@ namespace DlnaApplication.Model
             {
                 if (Schema.getMediaIdsFromSubalbumsRecursively)
                 {
-                    this.mediaIds = AlbumImageLibrary.GetAllMediaIdsFromAlbum(this.albumMediaId);
+                    this.MediaIds = AlbumImageLibrary.GetAllMediaIdsFromAlbum(this.albumMediaId);
                 }
                 else
                 {
                     MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotoIds(this.albumMediaId, out this.mediaIdString);
-                    this.mediaIds = Utils.MediaComConverters.StringToArrayUInt32(this.mediaIdString);
+                    this.MediaIds = Utils.MediaComConverters.StringToArrayUInt32(this.mediaIdString);
                 }
             }
             catch (COMException e)
@@ -59,9 +59,9 @@ namespace DlnaApplication.Model
                 throw new InvalidOperationException("CreateAllThumbnails not valid for this schema");
             }
 
-            if (mediaIds != null)
+            if (MediaIds != null)
             {
-                for (int i = 0; i < mediaIds.Length; i++)
+                for (int i = 0; i < MediaIds.Length; i++)
                 {
                     if (Schema.metaDataLoading == MetaDataLoading.inBackground)
                     {
@@ -87,7 +87,7 @@ namespace DlnaApplication.Model
             string dateString = null;
             try
             {
-                MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotos(mediaIdString, mediaIds.Length, out titleString, out dateString);
+                MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotos(mediaIdString, MediaIds.Length, out titleString, out dateString);
             }
             catch (COMException e)
             {
@@ -109,7 +109,7 @@ namespace DlnaApplication.Model
                 {
                     size = MediaSharing.ArtSize.Normal;
                 }
-                item = new ImageItem(mediaIds[index], size, Schema.asynchronousLoading);
+                item = new ImageItem(MediaIds[index], size, Schema.asynchronousLoading);
                 if (titleList != null)
                 {
                     item.Name = titleList[index];
@@ -136,18 +136,18 @@ namespace DlnaApplication.Model
             this.albumMediaId = albumId;
             this.schema = new SynchronousLoadMediaSchema();
             this.virtualMediaLoader = new VirtualMediaLoader(this, this.schema);
-            this.mediaIds = AlbumImageLibrary.GetAllMediaIdsFromAlbum(albumMediaId);
-            this.mediaIdString = Utils.MediaComConverters.UInt32ArrayToString(this.mediaIds);
+            this.MediaIds = AlbumImageLibrary.GetAllMediaIdsFromAlbum(albumMediaId);
+            this.mediaIdString = Utils.MediaComConverters.UInt32ArrayToString(this.MediaIds);
 
             string titleString = null;
             string dateString = null;
-            MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotos(mediaIdString, mediaIds.Length, out titleString, out dateString);
+            MediaSharing.MediaComBridge.mediaShareInterface.GetZPhotos(mediaIdString, MediaIds.Length, out titleString, out dateString);
 
             titleList = Utils.MediaComConverters.CleanNames(titleString);
             publishDates = Utils.MediaComConverters.StringToArrayLong(dateString);
 
             GenerateMediaItems();
-            CurrentMedia = mediaIds[0];
+            CurrentMedia = MediaIds[0];
 
             SlideShow = true;
         }

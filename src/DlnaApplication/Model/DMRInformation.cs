@@ -11,13 +11,13 @@ namespace DlnaApplication.Model
         public SolidColorBrush connectedColor = (SolidColorBrush)Application.Current.Resources["PhoneAccentBrush"];
         public SolidColorBrush tapColor = new SolidColorBrush(Color.FromArgb(255, 170, 170, 193));
 
-        public string connectedString = AppResources.ZenraviaDLNADeviceSelectionScreenConnectedListItem2Text;
-        public string connectingString = AppResources.ZenraviaDLNADeviceSelectionScreenConnectingListItem2Text;
-        public string disconnectingString = AppResources.ZenraviaDLNADeviceSelectionScreenDisconnectedListItemText;
-        public string disconnectedString = AppResources.ZenraviaDLNADeviceSelectionScreenDisconnectedListItemText;
-        public string tapString = AppResources.ZenraviaDLNADeviceSelectionScreenTapToConnectListItem2Text;
-        public string stillConnectingString = AppResources.ZenraviaDLNADeviceSelectionScreenStillConnectingListItem2Text;
-        public string problemConnectingString = AppResources.ZenraviaDLNADeviceSelectionScreenTryAgainListItem2Text;
+        public string connectedString = AppResources.NwwpDLNADeviceSelectionScreenConnectedListItem2Text;
+        public string connectingString = AppResources.NwwpDLNADeviceSelectionScreenConnectingListItem2Text;
+        public string disconnectingString = AppResources.NwwpDLNADeviceSelectionScreenDisconnectedListItemText;
+        public string disconnectedString = AppResources.NwwpDLNADeviceSelectionScreenDisconnectedListItemText;
+        public string tapString = AppResources.NwwpDLNADeviceSelectionScreenTapToConnectListItem2Text;
+        public string stillConnectingString = AppResources.NwwpDLNADeviceSelectionScreenStillConnectingListItem2Text;
+        public string problemConnectingString = AppResources.NwwpDLNADeviceSelectionScreenTryAgainListItem2Text;
 
         /// <summary>
         /// Require this class to implement {@link INotifyPropertyChanged}

@@ -342,9 +342,9 @@ namespace DlnaApplication.Model
                 video.Title = this.names[index];
                 video.VideoType = (MediaSharing.VideoType)videoTypes[index];
                 video.PublishDate = publishDates[index];
-                video.Length = lengths[index];
-                video.Artist = artists[index];
-                video.Series = series[index];
+                video.Length = this.lengths[index];
+                video.Artist = this.artists[index];
+                video.Series = this.series[index];
             }
       
         }

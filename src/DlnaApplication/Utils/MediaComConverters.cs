@@ -9,6 +9,7 @@ using DlnaApplication.L10n;
 using System.Threading;
 using System.Windows;
 using System.Globalization;
+using DlnaApplication.Toolkit.Util;
 
 namespace DlnaApplication.Utils
 {
@@ -152,19 +153,19 @@ namespace DlnaApplication.Utils
                 {
                     if (albumArray[i].Trim().Equals("{9ae241c6-e6cc-4080-a2ba-245e0f7c47c5}"))
                     {
-                        albumArray[i] = AppResources.ZenraviaDLNAPicturesAlbumNameTextBlockText;
+                        albumArray[i] = AppResources.NwwpDLNAPicturesAlbumNameTextBlockText;
                     }
                     else if (albumArray[i].Trim().Equals("{1e544589-04c4-492f-87ca-294a52149279}"))
                     {
-                        albumArray[i] = AppResources.ZenraviaDLNAPicturesSavedPicturesAlbumNameTextBlockText;
+                        albumArray[i] = AppResources.NwwpDLNAPicturesSavedPicturesAlbumNameTextBlockText;
                     }
                     else if (albumArray[i].Trim().Equals("{4915925E-FB2A-11DE-AE1C-DD6355D89593}"))
                     {
-                        albumArray[i] = AppResources.ZenraviaDLNAPictures7AlbumNameTextBlockText;
+                        albumArray[i] = AppResources.NwwpDLNAPictures7AlbumNameTextBlockText;
                     }
                     else if (albumArray[i].Trim().Equals("{09316835-3188-481c-a359-0f8d2a937ac8}"))
                     {
-                        albumArray[i] = AppResources.ZenraviaDLNAMediaInformationUnknownText;
+                        albumArray[i] = AppResources.NwwpDLNAMediaInformationUnknownText;
                     }
                     else if (albumArray[i].Length > 0 && albumArray[i].Trim().Length > 0 && albumArray[i].Trim().IndexOf("\x00", 0, albumArray[i].Trim().Length - 1) > 0)
                     {
@@ -186,7 +187,7 @@ namespace DlnaApplication.Utils
 
         public static string GetStringKey(string music)
         {
-            string lettersAsString = AppResources.ZenraviaDLNAalphabetText;
+            string lettersAsString = AppResources.NwwpDLNAalphabetText;
             string exceptions = "#,)-!@$%^&*+={}[]:;\"'<>./?\\";
             string iniChar = null;
             char ch = lettersAsString.ToLower()[lettersAsString.Length - 2];

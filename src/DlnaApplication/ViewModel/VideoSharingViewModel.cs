@@ -3,7 +3,6 @@ namespace DlnaApplication.ViewModel
     using DlnaApplication.L10n;
     using DlnaApplication.Model;
     using DlnaApplication.Utils;
-    using DlnaApplication.Utils.Logging;
     using DlnaApplication.View.Controls;
     using DlnaApplication.ViewModel.Classes;
     using System;
@@ -93,7 +92,7 @@ namespace DlnaApplication.ViewModel
             AppUtils.SetOpenNowPlaying(false);
             this.view = (VideoSharingScreen)page;
 
-            this.emptyVideo = new VideoItem(new ImageItem(0xffffffff, MediaSharing.ArtSize.Thumbnail, false, 0, 0, null));
+            this.emptyVideo = new VideoItem(new ImageItem(0xffffffff, MediaSharing.ArtSize.Thumbnail, false, 0, 0, (byte[])null));
             this.vidNowplaying = this.emptyVideo;
 
             this.seekPoller = new DispatcherTimer();
@@ -730,7 +729,7 @@ namespace DlnaApplication.ViewModel
                 {
                     DMRConnection connection = (DMRConnection)dmrEvent.Data;
 
-                    if (connection.State == DMRConnectionData.ConnectionState.NotConnected)
+                    if (connection.State == DMRConnection.StateType.disconnected)
                     {
                         if (this.InForeground)
                         {

@@ -156,7 +156,7 @@ namespace DlnaApplication.ViewModel.Classes{
 		{
 			RunWorkerCompletedEventArgs ee = e as RunWorkerCompletedEventArgs;
 			XnaBwWorkArg wArg = ee.Result as XnaBwWorkArg;
-			if (wArg.type == XnaBackgroundWorker.XnaBwWorkType.loadAlbums || wArg.type == XnaBackgroundWorker.XnaBwWorkType.none)
+			if (wArg.type == XnaBackgroundWorker.XnaBwWorkType.loadAlbums || wArg.type == XnaBackgroundWorker.XnaBwWorkType.loadPictures)
 			{
 				if (!doAppendPicturesNext || albumPageLibrary == null)
 				{

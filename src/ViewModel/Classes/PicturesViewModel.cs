@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using MediaSharing;
 using System.Linq;
 using System.Windows.Threading;
-using DlnaApplication.Event;
-using DlnaApplication.Resources.Strings;
 
 namespace DlnaApplication.ViewModel.Classes
 {

@@ -324,7 +324,7 @@ namespace DlnaApplication.ViewModel.Classes
         {
             try
             {
-                DMR.PollState st = DMR.State;
+                uint st = DMR.State;
 
                 if (mydmr.ConnectionState != DMRConnection.StateType.connected)
                 {

@@ -103,6 +103,33 @@ namespace DlnaApplication.Model
         }
 
         /// <summary>
+        /// This method adds the album image item of the given index, as GenerateMediaItems() does.
+        /// </summary>
+        /// <param name="index">Index of the album in the media ids</param>
+        /// <param name="load">Should the thumbnail be loaded in this method</param>
+        /// <returns>Created AlbumImageItem</returns>
+        public override MediaShareMediaItem AddItemWithThumbnailFromMediaId(int index, bool load = false)
+        {
+            AlbumImageItem albumImageItem = null;
+            lock (virtualMediaLoader.SynchronizationObject)
+            {
+                String name = null;
+                if (albumNames != null && index < albumNames.Length) {
+                    name = albumNames[index];
+                }
+                albumImageItem = new AlbumImageItem(bi[index], name, Schema.asynchronousLoading);
+                albumImageItem.CreateEmptyImage();
+                Add(albumImageItem);
+
+                if (load)
+                {
+                    albumImageItem.LoadThumbnail();
+                }
+            }
+            return albumImageItem;
+        }
+
+        /// <summary>
         /// For a given album, traverse all embedded subalbums and return an array containing all images
         /// embedded in all subalbums
         /// </summary>

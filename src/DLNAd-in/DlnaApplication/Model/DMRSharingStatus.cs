@@ -292,7 +292,7 @@ namespace DlnaApplication.Model
 
                         foreach (ImageItem item in value)
                         {
-                            ImageItem imItem = new ImageItem(item.MediaId, ArtSize.Thumbnail, true, 0, 0.0, null);
+                            ImageItem imItem = new ImageItem(item.MediaId, ArtSize.Thumbnail, true, 0, 0.0, (byte[])null);
                             lastNowPlayingLibrary.Add(imItem);
                         }
                     }
@@ -648,7 +648,7 @@ namespace DlnaApplication.Model
                         case MediaType.Video:
                             break;
                         case MediaType.Photo:
-                            ImageItem ImItem = new ImageItem(playlist[i].MediaId, ArtSize.Thumbnail, false, 0, 0.0, null);
+                            ImageItem ImItem = new ImageItem(playlist[i].MediaId, ArtSize.Thumbnail, false, 0, 0.0, (byte[])null);
                             lastNowPlayingLibrary.Add(ImItem);
                             break;
                         case MediaType.Music:

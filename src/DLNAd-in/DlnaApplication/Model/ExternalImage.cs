@@ -173,12 +173,19 @@ namespace DlnaApplication.Model
         }
 
         /// <summary>
+        /// The thumbnail is the whole image, made with the item: nothing to load.
+        /// </summary>
+        public override void LoadThumbnail()
+        {
+        }
+
+        /// <summary>
         /// Creates the image which is displayed in the UI
         /// </summary>
         /// <returns></returns>
         private ImageItem CreateImageItem()
         {
-            imageItem = new ImageItem(UInt32.MaxValue, MediaSharing.ArtSize.Thumbnail, false, 0, 0.0, null);
+            imageItem = new ImageItem(UInt32.MaxValue, MediaSharing.ArtSize.Thumbnail, false, 0, 0.0, (byte[])null);
             imageItem.Image.Source = Bitmap;
             imageItem.Width = Bitmap.PixelWidth;
             imageItem.Height = Bitmap.PixelHeight;

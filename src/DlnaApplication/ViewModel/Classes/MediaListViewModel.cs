@@ -163,11 +163,11 @@ namespace DlnaApplication.ViewModel.Classes
 
                     uint stateEnum = (uint)dmrEvent.Data;
 
-                    if (stateEnum == (uint)MediaPlayerState.Buffering) // Buffering
+                    if (stateEnum == (uint)RenderState.TRANSITIONING) // Buffering
                     {
                         DeHighlightCurrentSharedItem();
                     }
-                    else if (stateEnum == (uint)MediaPlayerState.AutoAdvance) // Auto advance
+                    else if (stateEnum == (uint)RenderState.NEXT_TRACK) // Auto advance
                     {
 
                         MediaItemBase lastVideoPlayed = this.GetLastSharedItem(mydmr.SharingStatus.LastRequestedItem);
@@ -181,7 +181,7 @@ namespace DlnaApplication.ViewModel.Classes
                             mydmr.SharingStatus.State = DMRSharingStatus.ShareState.NotSharing;
                         }
                     }
-                    else if (stateEnum == (uint)MediaPlayerState.MediaEnded)
+                    else if (stateEnum == (uint)RenderState.STOPPED)
                     {
                         DeHighlightCurrentSharedItem();
                     }
@@ -202,7 +202,7 @@ namespace DlnaApplication.ViewModel.Classes
                             DMR.Instance().CheckConnectionState() == false)
                         {
                             
-                            this.MainPage.Show(AppResources.NwwpDLNAConnectionFailedText,
+                            MainPage.Show(AppResources.NwwpDLNAConnectionFailedText,
                                 AppResources.NwwpDLNAConnectToAnotherDeviceText,
                                 AppResources.NwwpDLNAOkButtonText,
                                 AppResources.NwwpDLNASetupButtonText,

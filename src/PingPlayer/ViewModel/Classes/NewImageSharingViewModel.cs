@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 using System.Windows.Resources;
 using DlnaApplication.L10n;
 using DlnaApplication.Model;
-using DlnaApplication.MVVM;
 using DlnaApplication.Utils;
 using System.Threading;
 using System.ComponentModel;
@@ -259,7 +258,7 @@ namespace DlnaApplication.ViewModel.Classes
                 }
                 loaded = true;
             }
-            else if((int) mydmr.SharingStatus.State == (int) SharedContent.SharedState.idle 
+            else if((int) mydmr.SharingStatus.State == (int) DMRSharingStatus.ShareState.NotSharing 
                     && (mydmr.ConnectionState == DMRConnection.StateType.connected)
                     && allowSharing)
                 {

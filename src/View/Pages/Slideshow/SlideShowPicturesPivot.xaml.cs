@@ -14,7 +14,7 @@ using DlnaApplication.ViewModel.Classes;
 
 using DlnaApplication.L10n;
 
-using DlnaApplication.ViewModel.Classes.PicturesViewModel;
+using Category = DlnaApplication.ViewModel.Classes.PicturesViewModel.Category;
 using DlnaApplication.ViewModel.Classes.Slideshow;
 using System.Collections.Generic;
 using DlnaApplication.View.Controls;

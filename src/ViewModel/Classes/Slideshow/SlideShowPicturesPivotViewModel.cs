@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using DlnaApplication.Model;
-using DlnaApplication.Resources.Strings;
 using DlnaApplication.Utils;
 using DlnaApplication.View.Pages;
 using DlnaApplication.View.Pages.SlideShow;

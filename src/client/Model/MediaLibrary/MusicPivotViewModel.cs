@@ -431,7 +431,7 @@ namespace DlnaApplication.ViewModel.Classes
             xnaMusicLib.SelectedItem = music;
             DMR.Instance().SharingStatus.LastOpenedMediaFolder = new MediaFolder(music, MediaLibraryBase.LibType.MusicPlaylists);
             MediaLibrary(MediaLibraryBase.LibType.MusicPlaylists);
-            ((Page)MusicPage).NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Playlist" + "&mediaID=0" + "&Title=" + music.Playlist, UriKind.Relative));
+            ((Page)MusicPage).NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Playlist" + "&mediaID=0" + "&Title=" + music.Playlist + "&Index=" + music.PlaylistIndex, UriKind.Relative));
         }
 
         #endregion

@@ -13,7 +13,6 @@ using DlnaApplication.View.Pages;
 using DlnaApplication.Utils;
 using System.Collections;
 using Microsoft.Phone.Tasks;
-using DlnaApplication.MIMapp;
 
 namespace DlnaApplication.ViewModel.Classes
 {

@@ -165,6 +165,13 @@ namespace DlnaApplication.Model
             }
         }
 
+        // Renderer states as the playback callback reports them (the values of MediaSharing.RenderState)
+        public const uint STATE_IDLE = 1;
+        public const uint STATE_PLAYING = 2;
+        public const uint STATE_STOPPED = 3;
+        public const uint STATE_PAUSED = 4;
+        public const uint STATE_TRACK_END = (uint)RenderState.NEXT_TRACK;
+
         public static uint State
         {
             get
@@ -280,6 +287,7 @@ namespace DlnaApplication.Model
             {
                 RegisterForDeviceUpdateCallback();
             }
+            autostartWorker.RunWorkerAsync();
 
             this.EventHandler += new DMREventHandler(this.DMREventHandler);
         }
@@ -543,7 +551,7 @@ namespace DlnaApplication.Model
                     MediaComBridge.mediaShareInterface.LocalServerGetAllowedNetworkList(out numberList, out listOfAllowedWifiProfiles);
                     DebugUtils.printConsole("AutoStart: Number: " + numberList + ", listOfProfiles: " + listOfAllowedWifiProfiles);
 
-                    List<NetworkNames> tempNames = MediaComConverters.CleanNames(listOfAllowedWifiProfiles, false);
+                    string[] tempNames = MediaComConverters.CleanNames(listOfAllowedWifiProfiles, false);
                     // Delete all current network names
                     for (int i = 0; i < numberList; i++)
                     {
@@ -860,7 +868,7 @@ namespace DlnaApplication.Model
                 // Handles stop events that are actually from track to track transitions
                 if (rendererState == (uint)MediaSharing.RenderState.STOPPED &&
                     this.dmrPlaylist.AutoAdvancing &&
-                        this.dmrPlaylist.CurrentMediaType == MediaItemBase.MediaExtendedType.Audio &&
+                        this.dmrPlaylist.CurrentMediaType == MediaType.Music &&
                             !this.dmrPlaylist.IgnoreStopEvent &&
                                 AppUtils.GetAllowSharing() &&
                                     this.sharingStatus.Sharing)

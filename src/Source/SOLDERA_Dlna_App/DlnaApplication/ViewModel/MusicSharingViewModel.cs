@@ -311,7 +311,7 @@ namespace DlnaApplication.ViewModel
 				{
 					if (openNowPlaying)
 					{
-						if (mydmr.SharingStatus.LastSuccessfullyShared.MediaType == (uint)MediaSharing.MediaType.Music && mydmr.SharingStatus.LastNowPlayingLibrary != null)
+						if (mydmr.SharingStatus.LastSuccessfullyShared.MediaType == MediaItemBase.MediaExtendedType.Music && mydmr.SharingStatus.LastNowPlayingLibrary != null)
 						{
 							idNowPlaying = mydmr.SharingStatus.LastSuccessfullyShared.MediaId;
 							ElapsedTime = 0;
@@ -481,7 +481,7 @@ namespace DlnaApplication.ViewModel
 				WaitForDMRWorker();
 				if (!dmrWorker.IsBusy)
 				{
-					if ((PlayState)DMR.State == PlayState.Stopped)
+					if ((RendererState)DMR.State == RendererState.Stopped)
 					{
 						if (newSongPlayingIndex >= 0)
 						{
@@ -533,7 +533,7 @@ namespace DlnaApplication.ViewModel
 				seekSongChanged = false;
                 newSongPlayingIndex = -1;
                 mydmr.Playlist.ToggleAutoAdvance(false);
-			    if ((PlayState) DMR.State != PlayState.Stopped)
+			    if ((RendererState) DMR.State != RendererState.Stopped)
 				{
 					PauseContent();
 					isResumePlaying = true;
@@ -551,7 +551,7 @@ namespace DlnaApplication.ViewModel
 			seekSongChanged = false;
             newSongPlayingIndex = -1;
             mydmr.Playlist.ToggleAutoAdvance(false);
-			if ((PlayState)DMR.State != PlayState.Stopped)
+			if ((RendererState)DMR.State != RendererState.Stopped)
 			{
 				PauseContent();
 				isResumePlaying = true;
@@ -579,7 +579,7 @@ namespace DlnaApplication.ViewModel
 				{
 					if (seekSongChanged)
 					{
-						if ((PlayState)DMR.State != PlayState.Stopped)
+						if ((RendererState)DMR.State != RendererState.Stopped)
 						{
                             SongLength = (int)NowPlaying.Length;
                             mydmr.Playlist.SetPlayListIndex((uint)songNowPlayingIndex);
@@ -784,7 +784,7 @@ namespace DlnaApplication.ViewModel
 		{
 		try
 		{
-			if ((PlayState)DMR.State == PlayState.Stopped)
+			if ((RendererState)DMR.State == RendererState.Stopped)
 			{
 				if (newSongPlayingIndex >= 0)
 				{
@@ -805,7 +805,7 @@ namespace DlnaApplication.ViewModel
 			}
 			else
 			{
-				if ((PlayState)DMR.State == PlayState.Playing)
+				if ((RendererState)DMR.State == RendererState.Playing)
 				{
 					mydmr.Playlist.SetPlayListIndex((uint)songNowPlayingIndex);
 					newSongPlayingIndex = -1;
@@ -906,7 +906,7 @@ namespace DlnaApplication.ViewModel
                 if (view.isSeeking == false)
                 {
                     SongLength = (int)NowPlaying.Length;
-                    if ((PlayState)DMR.State == PlayState.Stopped)
+                    if ((RendererState)DMR.State == RendererState.Stopped)
                     {
                         newSongPlayingIndex = songNowPlayingIndex;
                     }
@@ -964,7 +964,7 @@ namespace DlnaApplication.ViewModel
 				{
 					ElapsedTime = 0;
 					SongLength = (int)NowPlaying.Length;
-					if ((PlayState)DMR.State == PlayState.Stopped)
+					if ((RendererState)DMR.State == RendererState.Stopped)
 					{
 						newSongPlayingIndex = songNowPlayingIndex;
 					}
@@ -1082,7 +1082,7 @@ namespace DlnaApplication.ViewModel
 				{
 					// DMR Connection Status Changed (Invalid IP, Connect, Disconnect)
 					DMRConnection dmrConnection = (DMRConnection)dmrEvent.Data;
-				    if (dmrConnection.State == DMRConnection.ConnectionState.Error && this.InForeground)
+				    if (dmrConnection.Error != DMRConnection.ErrorType.none && this.InForeground)
 				    {
 				        MainPage.Show(
 				            AppResources.NwwpDLNAConnectionFailedText,
@@ -1194,7 +1194,7 @@ namespace DlnaApplication.ViewModel
 			{
 				case DMROperations.Play:
 					{
-						if (mydmr.SharingStatus.State != SharingStatus.ShareState.Idle)
+						if (mydmr.SharingStatus.State != DMRSharingStatus.ShareState.NotSharing)
 						{
 							SetPlayState(RendererState.Playing);
 						}

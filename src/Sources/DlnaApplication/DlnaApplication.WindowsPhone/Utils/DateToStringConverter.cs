@@ -10,7 +10,7 @@ namespace DlnaApplication.Utils
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string dateString = (string)value;
-            string result = AppResources.ZenraviaDLNAMediaInformationUnknownText;
+            string result = AppResources.NwwpDLNAMediaInformationUnknownText;
             try
             {
                 string monthString = dateString.Substring(5, 2);

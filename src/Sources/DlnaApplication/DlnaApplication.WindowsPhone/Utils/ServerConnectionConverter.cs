@@ -6,8 +6,8 @@ namespace DlnaApplication.Utils
 {
     public class ServerConnectionConverter : IValueConverter
     {
-        string allowedstr = L10N.ZenraviaDLNAAdvancedScreenAllowedListItem2Text;
-        string disallowedstr = L10N.ZenraviaDLNAAdvancedScreenDisallowedListItem2Text;
+        string allowedstr = L10N.NwwpDLNAAdvancedScreenAllowedListItem2Text;
+        string disallowedstr = L10N.NwwpDLNAAdvancedScreenDisallowedListItem2Text;
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

@@ -106,7 +106,7 @@ namespace DlnaApplication.ViewModel.Classes
 
                     DMR.instance.DontShareLogo = true;
 
-                    if (DMR.instance.Playlist.CurrentMediaType == MediaItemBase.MediaExtendedType.Music && DMR.instance.SharingStatus.State != DMRSharingStatus.ShareState.NotSharing)
+                    if (DMR.instance.Playlist.CurrentMediaType == MediaSharing.MediaType.Music && DMR.instance.SharingStatus.State != DMRSharingStatus.ShareState.NotSharing)
                     {
                         DMR.instance.Playlist.IgnoreStopEvent = true;
                     }

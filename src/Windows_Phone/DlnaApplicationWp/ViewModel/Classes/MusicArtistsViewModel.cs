@@ -1,15 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using DlnaApplication.Factories;
 using DlnaApplication.Model;
 using System.Windows.Controls;
 using DlnaApplication.Utils;
 using System.Windows;
 using System.Windows.Threading;
-using DlnaApplication.Helpers;
 using DlnaApplication.ViewModel.Interfaces;
-using DlnaApplication.DataBase.SQLite.SongFileMapping;
 
 namespace DlnaApplication.ViewModel.Classes
 {

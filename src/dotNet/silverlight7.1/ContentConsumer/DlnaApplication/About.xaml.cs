@@ -4,7 +4,6 @@ using System.Windows.Navigation;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using DlnaApplication.Resources;
 using DlnaApplication.L10n;
 using System.Windows.Resources;
 using DlnaApplication.ViewModel.Classes;

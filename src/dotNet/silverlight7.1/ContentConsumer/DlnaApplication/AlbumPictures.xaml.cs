@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Controls;
 using DlnaApplication.Model;
 using DlnaApplication.ViewModel.Classes;
-using DlnaApplication.Model.Observable;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Navigation;

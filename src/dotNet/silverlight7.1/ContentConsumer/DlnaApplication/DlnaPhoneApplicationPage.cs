@@ -102,7 +102,7 @@ namespace DlnaApplication
                 if (String.Compare(NavigationService.CurrentSource.ToString(), "/Device_list.xaml") != 0 &&
                 String.Compare(NavigationService.CurrentSource.ToString(), "/Settings.xaml") != 0 && 
                 String.Compare(NavigationService.CurrentSource.ToString(), "/Zune.xaml") != 0 &&
-                String.Compare(NavigationService.CurrentSource.ToString(), "/Sharepicture.xaml") != 0 &&
+                String.Compare(NavigationService.CurrentSource.ToString(), "/SharePicture.xaml") != 0 &&
                 String.Compare(NavigationService.CurrentSource.ToString(), "/VideoSharingScreen.xaml") != 0 && 
                 String.Compare(NavigationService.CurrentSource.ToString(), "/MusicSharingScreen.xaml") != 0)
                 {
@@ -173,7 +173,7 @@ namespace DlnaApplication
         
         private void DMREventHandler(DMREvent dmrEvent, System.ComponentModel.PropertyChangedEventArgs args)
         {
-            DMREvent.EventInfo info = dmrEvent.Info;
+            DMRInformation info = dmrEvent.Info;
             if (args.PropertyName == "DMRMediaError")
             {
                 if (IsolatedStorageSettings.ApplicationSettings.Contains("showpopup"))

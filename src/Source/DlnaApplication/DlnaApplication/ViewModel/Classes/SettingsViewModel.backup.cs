@@ -851,7 +851,7 @@ namespace DlnaApplication.ViewModel.Classes
         {
             if (!(HandleZuneConnect(dmrEvent, args)))
             {
-                string info = dmrEvent.Info;
+                DMRInformation info = dmrEvent.Info;
 
                 if (args.PropertyName == "DMRConnection")
                 {

@@ -1,0 +1,52 @@
+// Stand-in for Microsoft.Phone.Controls' Pivot, PivotItem, Panorama and PanoramaItem: item controls that hold their items and selection.
+// As on the phone, the first item is selected once there are items; setting SelectedIndex/SelectedItem raises SelectionChanged.
+using System;
+using System.Collections.Specialized;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
+
+namespace Microsoft.Phone.Controls
+{
+    [ContentProperty("Items")]
+    public class Pivot : Selector
+    {
+        public object Title { get; set; }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            if (SelectedIndex == -1 && Items.Count > 0)
+            {
+                SelectedIndex = 0;
+            }
+        }
+    }
+
+    public class PivotItem : ContentControl
+    {
+        public object Header { get; set; }
+    }
+
+    [ContentProperty("Items")]
+    public class Panorama : Selector
+    {
+        public object Title { get; set; }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            if (SelectedIndex == -1 && Items.Count > 0)
+            {
+                SelectedIndex = 0;
+            }
+        }
+    }
+
+    public class PanoramaItem : ContentControl
+    {
+        public object Header { get; set; }
+
+        public Orientation Orientation { get; set; }
+    }
+}

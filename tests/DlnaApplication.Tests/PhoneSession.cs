@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using System.Threading;
+using System.Windows;
+using Xunit;
+
+namespace DlnaApplication.Tests
+{
+    /// <summary>
+    /// One start of the phone's process: the app and its stand-ins are loaded afresh (their statics too),
+    /// so that a test can start, close and start the app again on the same phone folder.
+    /// </summary>
+    public class PhoneSession : AssemblyLoadContext
+    {
+        private static readonly string[] Fresh = { "DlnaApplication", "Silverlight", "PhoneControls", "PhoneLibraries",
+            "MediaShare", "PhoneFolder", "Phone", "DlnaApplication.Tests" };
+
+        private PhoneSession() : base("phone session " + Guid.NewGuid())
+        {
+        }
+
+        protected override Assembly Load(AssemblyName name)
+        {
+            if (Array.IndexOf(Fresh, name.Name) < 0)
+            {
+                return null;
+            }
+            return LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll"));
+        }
+
+        /// <summary>Runs the static method `scenario` of `type` in a new process start on the phone folder `phoneDir`.</summary>
+        public static void Run(string phoneDir, Type type, string scenario)
+        {
+            Environment.SetEnvironmentVariable("PHONE_DIR", phoneDir);
+            PhoneSession session = new PhoneSession();
+            Type fresh = session.LoadFromAssemblyPath(type.Assembly.Location).GetType(type.FullName);
+            try
+            {
+                fresh.GetMethod(scenario).Invoke(null, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+        }
+
+        /// <summary>Runs f on the UI thread and returns its value.</summary>
+        public static T Ui<T>(Func<T> f)
+        {
+            return Deployment.Current.Dispatcher.Invoke(f);
+        }
+
+        public static void Ui(Action a)
+        {
+            Deployment.Current.Dispatcher.Invoke(a);
+        }
+
+        /// <summary>The element named in the page's XAML.</summary>
+        public static T Named<T>(FrameworkElement page, string name) where T : class
+        {
+            return Ui(() => page.FindName(name) as T);
+        }
+
+        /// <summary>Waits until the condition, checked on the UI thread, holds; fails after the timeout.</summary>
+        public static void Until(Func<bool> condition, string what, int seconds = 10)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!Ui(condition))
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    Assert.Fail("timed out waiting for: " + what);
+                }
+                Thread.Sleep(50);
+            }
+        }
+    }
+}
