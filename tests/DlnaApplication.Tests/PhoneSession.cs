@@ -5,6 +5,7 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
 using System.Threading;
 using System.Windows;
+using System.Windows.Controls;
 using Xunit;
 
 namespace DlnaApplication.Tests
@@ -62,6 +63,25 @@ namespace DlnaApplication.Tests
         public static T Named<T>(FrameworkElement page, string name) where T : class
         {
             return Ui(() => page.FindName(name) as T);
+        }
+
+        /// <summary>Waits for the frame to show a page of type T and returns it.</summary>
+        public static T Shown<T>(PhoneHost.Phone phone) where T : class
+        {
+            Until(() => phone.App.RootFrame.Content is T, "the page " + typeof(T).Name);
+            return Ui(() => phone.App.RootFrame.Content as T);
+        }
+
+        /// <summary>Taps the element named in the page's XAML.</summary>
+        public static void Tap(FrameworkElement page, string name)
+        {
+            Ui(() => ((UIElement)page.FindName(name)).RaiseTap());
+        }
+
+        /// <summary>Taps the item template of the list's item at index, as a finger on that row.</summary>
+        public static void TapItem(ItemsControl list, int index)
+        {
+            Ui(() => ((UIElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content).RaiseTap());
         }
 
         /// <summary>Waits until the condition, checked on the UI thread, holds; fails after the timeout.</summary>

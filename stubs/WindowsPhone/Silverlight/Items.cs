@@ -144,6 +144,11 @@ namespace System.Windows.Controls
             return GetEnumerator();
         }
 
+        internal IEnumerable Source
+        {
+            get { return source; }
+        }
+
         internal void SetSource(IEnumerable newSource)
         {
             INotifyCollectionChanged old = source as INotifyCollectionChanged;
@@ -375,7 +380,16 @@ namespace System.Windows.Controls
 
         public ItemCollection Items
         {
-            get { return items; }
+            get
+            {
+                // A bound ItemsSource is evaluated when the items are read
+                IEnumerable current = ItemsSource;
+                if (current != null && !ReferenceEquals(current, items.Source))
+                {
+                    items.SetSource(current);
+                }
+                return items;
+            }
         }
 
         public IEnumerable ItemsSource

@@ -1,0 +1,50 @@
+using System.Linq;
+using System.Windows.Controls;
+using DlnaApplication.Model;
+using MediaSharing;
+using PhoneHost;
+using PhoneStandIn;
+using Xunit;
+using static DlnaApplication.Tests.PhoneSession;
+
+namespace DlnaApplication.Tests
+{
+    public class ConnectTests
+    {
+        [Fact]
+        public void TapOnRendererConnectsAndItsLeavingDropsTheConnection()
+        {
+            string dir = PhoneMaker.Make((phone, folder) =>
+            {
+                phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-1", Name = "Kitchen TV" });
+                phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-2", Name = "Hall TV" });
+            });
+            Run(dir, typeof(ConnectTests), "ConnectThenLoseRenderer");
+        }
+
+        public static void ConnectThenLoseRenderer()
+        {
+            Phone phone = Phone.Launch(null);
+            MainPage main = Shown<MainPage>(phone);
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            Tap(main, "ConnectionTextBlock");
+            Settings settings = Shown<Settings>(phone);
+            Tap(settings, "ShareContent");
+            Device_list list = Shown<Device_list>(phone);
+            ListBox devices = Named<ListBox>(list, "DeviceListBox");
+            Until(() => devices.Items.Count == 2, "both renderers in the device list");
+
+            int hall = Ui(() => devices.Items.Cast<DMRInformation>().ToList().FindIndex(d => d.Name == "Hall TV"));
+            TapItem(devices, hall);
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
+            Assert.Equal("uuid:tv-2", Renderers.SelectedUdn);
+
+            PhoneFolder folder = PhoneFolder.Load();
+            folder.Renderers.RemoveAll(r => r.Udn == "uuid:tv-2");
+            folder.Save();
+            Until(() => DMR.Instance().ConnectionState != DMRConnection.StateType.connected, "the connection to drop");
+            Assert.Null(Renderers.SelectedUdn);
+            phone.Close();
+        }
+    }
+}
