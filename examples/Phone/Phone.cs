@@ -43,7 +43,7 @@ namespace PhoneHost
             return phone;
         }
 
-        /// <summary>Closes the app as the phone does when the user leaves it with the back key.</summary>
+        /// <summary>Closes the app as the phone does when the user leaves it with the back key, and ends it.</summary>
         public void Close()
         {
             Deployment.Current.Dispatcher.Invoke(delegate
@@ -51,6 +51,7 @@ namespace PhoneHost
                 PhoneApplicationService.Current.RaiseClosing();
                 IsolatedStorageSettings.ApplicationSettings.Save();
             });
+            Deployment.Current.Dispatcher.Shutdown();
         }
 
         public static void Main(string[] args)

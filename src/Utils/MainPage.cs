@@ -506,7 +506,7 @@ namespace DlnaApplication
 
         private void MediaItem_DoubleTap(object sender, GestureEventArgs e)
         {
-
+            doubletap = true;
         }
 
         private void MenuItemAboutPage_Click(object sender, EventArgs e)

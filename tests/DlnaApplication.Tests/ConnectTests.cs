@@ -12,17 +12,18 @@ namespace DlnaApplication.Tests
     public class ConnectTests
     {
         [Fact]
-        public void TapOnRendererConnectsAndItsLeavingDropsTheConnection()
+        public void TapOnRendererConnectsIsRememberedAndItsLeavingDropsTheConnection()
         {
             string dir = PhoneMaker.Make((phone, folder) =>
             {
                 phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-1", Name = "Kitchen TV" });
                 phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-2", Name = "Hall TV" });
             });
-            Run(dir, typeof(ConnectTests), "ConnectThenLoseRenderer");
+            Run(dir, typeof(ConnectTests), "Connect");
+            Run(dir, typeof(ConnectTests), "ReconnectThenLoseRenderer");
         }
 
-        public static void ConnectThenLoseRenderer()
+        public static void Connect()
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
@@ -37,6 +38,17 @@ namespace DlnaApplication.Tests
             int hall = Ui(() => devices.Items.Cast<DMRInformation>().ToList().FindIndex(d => d.Name == "Hall TV"));
             TapItem(devices, hall);
             Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
+            Assert.Equal("uuid:tv-2", Renderers.SelectedUdn);
+            Until(() => Renderers.ItemType == MediaType.IntegratedPhoto && Renderers.ExternalJpeg != null, "the splash logo on the renderer");
+
+            phone.Close();
+            Assert.Equal((uint)RenderState.STOPPED, Renderers.State);
+        }
+
+        public static void ReconnectThenLoseRenderer()
+        {
+            Phone phone = Phone.Launch(null);
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the app to reconnect by itself");
             Assert.Equal("uuid:tv-2", Renderers.SelectedUdn);
 
             PhoneFolder folder = PhoneFolder.Load();

@@ -8,6 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using Xunit;
 
+// One phone at a time: PHONE_DIR is the process's.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace DlnaApplication.Tests
 {
     /// <summary>

@@ -19,6 +19,7 @@ namespace System.Windows.Threading
 
         private readonly Queue<Action> queue = new Queue<Action>();
         private readonly Thread thread;
+        private bool ended;
 
         private Dispatcher()
         {
@@ -99,6 +100,10 @@ namespace System.Windows.Threading
             {
                 return f();
             }
+            if (ended)
+            {
+                throw new InvalidOperationException("The app has ended.");
+            }
             T result = default(T);
             ExceptionDispatchInfo error = null;
             using (ManualResetEvent done = new ManualResetEvent(false))
@@ -139,10 +144,24 @@ namespace System.Windows.Threading
             }
         }
 
+        /// <summary>For the host: the phone ends the app's process after Closing; queued and later work is dropped.</summary>
+        public void Shutdown()
+        {
+            lock (queue)
+            {
+                ended = true;
+                queue.Clear();
+            }
+        }
+
         private void Enqueue(Action work)
         {
             lock (queue)
             {
+                if (ended)
+                {
+                    return;
+                }
                 queue.Enqueue(work);
                 Monitor.Pulse(queue);
             }
@@ -150,6 +169,8 @@ namespace System.Windows.Threading
 
         private void Run()
         {
+            // Work that a BackgroundWorker or an await started on this thread comes back to it, as on the phone
+            SynchronizationContext.SetSynchronizationContext(new UiContext(this));
             while (true)
             {
                 Action work;
@@ -187,6 +208,31 @@ namespace System.Windows.Threading
                     Console.Error.WriteLine("UI thread: exception in UnhandledException handler: " + inner);
                 }
             }
+        }
+    }
+
+    internal sealed class UiContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public UiContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            dispatcher.BeginInvoke(delegate { d(state); });
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            dispatcher.Invoke(delegate { d(state); });
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 

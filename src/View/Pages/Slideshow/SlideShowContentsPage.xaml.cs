@@ -38,7 +38,7 @@ namespace DlnaApplication.View.Pages.Slideshow
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            if (e.IsNavigationInitiator)
+            if (e.NavigationMode == NavigationMode.New)
             {
                 _vm.ViewOnNavigatedTo(NavigationContext.QueryString, e);
             }

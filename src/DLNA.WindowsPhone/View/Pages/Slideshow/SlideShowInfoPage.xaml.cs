@@ -66,7 +66,7 @@ namespace DlnaApplication.View.Pages.Slideshow
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            if (e.IsNavigationInitiator)
+            if (e.NavigationMode == NavigationMode.New)
             {
                 // Initial opening
                 vm.ViewOnNavigatedTo(this.NavigationContext.QueryString, e);

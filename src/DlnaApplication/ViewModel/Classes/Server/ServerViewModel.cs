@@ -120,7 +120,7 @@ namespace DlnaApplication.ViewModel.Classes.Server
         {
             ViewOnNavigatedFrom(e);
             ObservableCollection<ServerItem> servers = (ObservableCollection<ServerItem>)mydmr.GetServerList();
-            for (int i = 0; i < servers.Count; i++)
+            for (int i = 0; servers != null && i < servers.Count; i++)
             {
                 if (!servers[i].Allowed)
                 {

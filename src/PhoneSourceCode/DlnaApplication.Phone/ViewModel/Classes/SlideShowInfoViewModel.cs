@@ -183,6 +183,7 @@ namespace DlnaApplication.ViewModel.Classes
                 {
                     SlideShows ss = ssdb.CreateSlideShow(title, timeout);
                     _id = ss.SlideShowId;
+                    mainPage.contents.SlideShowId = _id;
                     mainPage.slideshowInfoTitle.Text = AppResources.NwwpDLNAEditSlideshowPageTitleText;
                     _creating = false;
                 }

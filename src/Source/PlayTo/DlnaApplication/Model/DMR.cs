@@ -352,7 +352,8 @@ namespace DlnaApplication.Model
 
         public bool CheckConnectionState()
         {
-            bool result = dmrConnection.CheckConnectionState();
+            // Not connected while the engine is not up yet (a start from the Pictures hub asks before it is)
+            bool result = dmrConnection != null && dmrConnection.CheckConnectionState();
 
             return result;
         }

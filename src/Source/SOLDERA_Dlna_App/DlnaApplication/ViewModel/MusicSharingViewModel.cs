@@ -784,7 +784,7 @@ namespace DlnaApplication.ViewModel
 		{
 		try
 		{
-			if ((RendererState)DMR.State == RendererState.Stopped)
+			if ((RendererState)DMR.State == RendererState.Paused)
 			{
 				if (newSongPlayingIndex >= 0)
 				{
@@ -805,7 +805,7 @@ namespace DlnaApplication.ViewModel
 			}
 			else
 			{
-				if ((RendererState)DMR.State == RendererState.Playing)
+				if ((RendererState)DMR.State == RendererState.Stopped)
 				{
 					mydmr.Playlist.SetPlayListIndex((uint)songNowPlayingIndex);
 					newSongPlayingIndex = -1;

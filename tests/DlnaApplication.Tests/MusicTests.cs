@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using DlnaApplication.Model;
+using DlnaApplication.ViewModel;
+using MediaSharing;
+using Microsoft.Phone.Controls;
+using PhoneHost;
+using PhoneStandIn;
+using Xunit;
+using static DlnaApplication.Tests.PhoneSession;
+
+namespace DlnaApplication.Tests
+{
+    public class MusicTests
+    {
+        [Fact]
+        public void AlbumPlaysOnTheRendererNextAndAutoAdvanceThenPlaylistOpens()
+        {
+            string dir = PhoneMaker.Make((phone, folder) =>
+            {
+                phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-1", Name = "Kitchen TV" });
+                phone.Songs.Add(new SongInfo { Title = "One", Artist = "The Band", Album = "Trio", Genre = "Rock", Seconds = 30, Track = 1 });
+                phone.Songs.Add(new SongInfo { Title = "Two", Artist = "The Band", Album = "Trio", Genre = "Rock", Seconds = 2, Track = 2 });
+                phone.Songs.Add(new SongInfo { Title = "Three", Artist = "The Band", Album = "Trio", Genre = "Rock", Seconds = 2, Track = 3 });
+                phone.AlbumArt["Trio"] = PhoneMaker.Picture(folder, "trio.jpg", 12, 12, 90, new DateTime(2012, 1, 2)).File;
+                phone.Playlists.Add(new PlaylistInfo { Name = "Evening", Songs = { "Three", "One" } });
+            });
+            Run(dir, typeof(MusicTests), "PlayAlbumThenOpenPlaylist");
+        }
+
+        public static void PlayAlbumThenOpenPlaylist()
+        {
+            Phone phone = Phone.Launch(null);
+            MainPage main = Shown<MainPage>(phone);
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            Tap(main, "ConnectionTextBlock");
+            Tap(Shown<Settings>(phone), "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            main = Shown<MainPage>(phone);
+
+            Tap(main, "musicTextBlock");
+            MusicPivotPage pivot = Shown<MusicPivotPage>(phone);
+            LongListSelector albums = Named<LongListSelector>(pivot, "AlbumsListBox");
+            Until(() => Items(albums).Length == 1, "the album listed");
+            XnaMusicItem album = Ui(() => Items(albums)[0]);
+            Assert.Equal("Trio", Ui(() => album.Album));
+
+            // The album's art: a tap plays the album from its first song
+            Ui(() => ((Panel)Row(albums, album)).Children[0].RaiseTap());
+            MusicSharingScreen screen = Shown<MusicSharingScreen>(phone);
+            uint one = PhoneFolder.SongBase, two = PhoneFolder.SongBase + 1, three = PhoneFolder.SongBase + 2;
+            Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing");
+            Assert.Equal(MediaType.Music, Renderers.ItemType);
+            Until(() => Text(screen, "SongTitle") == "One", "the first song's title");
+            Assert.Equal("Trio", Text(screen, "SongAlbum"));
+            Assert.Equal("The Band", Text(screen, "SongArtist"));
+            MusicSharingViewModel vm = Ui(() => (MusicSharingViewModel)screen.DataContext);
+            Assert.Equal(12, Ui(() => ((BitmapSource)vm.NowPlayingImage.Source).PixelWidth));
+
+            Ui(() => Named<Button>(screen, "btnPlay").RaiseClick());
+            Until(() => Renderers.State == (uint)RenderState.PAUSED, "the first song paused");
+            Ui(() => Named<Button>(screen, "btnPlay").RaiseClick());
+            Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing again");
+
+            Ui(() => Named<Button>(screen, "btnFForward").RaiseClick());
+            Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == two, "the second song playing");
+            Until(() => Text(screen, "SongTitle") == "Two", "the second song's title");
+
+            // Two seconds later the second song has run out and the app starts the third by itself
+            Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == three, "the third song playing", 6);
+            Until(() => Text(screen, "SongTitle") == "Three", "the third song's title");
+
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            pivot = Shown<MusicPivotPage>(phone);
+            ListBox playlists = Named<ListBox>(pivot, "PlaylistListBox");
+            Until(() => playlists.Items.Count == 1, "the playlist listed");
+            // A finger on the row selects it, then its text opens the playlist
+            Ui(() => playlists.SelectedIndex = 0);
+            Ui(() => ((Panel)((ContentControl)playlists.ItemContainerGenerator.ContainerFromIndex(0)).Content).Children[1].RaiseTap());
+            MusicAlbumPage page = Shown<MusicAlbumPage>(phone);
+            Assert.Equal("Evening", Text(page, "PageTitle"));
+            Assert.Equal(Visibility.Visible, Ui(() => Named<Grid>(page, "Lists").Visibility));
+            ListBox songs = Named<ListBox>(page, "ListListBox");
+            Assert.Equal(new[] { "One", "Three" }, Ui(() => songs.Items.Cast<XnaMusicItem>().Select(s => s.Title).ToArray()));
+            phone.Close();
+        }
+
+        /// <summary>The items of a long list's groups, in order.</summary>
+        private static XnaMusicItem[] Items(LongListSelector list)
+        {
+            return list.ItemsSource == null ? new XnaMusicItem[0] : list.ItemsSource.Cast<IEnumerable>().SelectMany(g => g.Cast<XnaMusicItem>()).ToArray();
+        }
+
+        /// <summary>The long list's item template built for the item, as the row a finger taps.</summary>
+        private static FrameworkElement Row(LongListSelector list, object item)
+        {
+            FrameworkElement row = (FrameworkElement)list.ItemTemplate.LoadContent();
+            row.DataContext = item;
+            return row;
+        }
+
+        private static string Text(FrameworkElement page, string name)
+        {
+            return Ui(() => Named<TextBlock>(page, name).Text);
+        }
+    }
+}

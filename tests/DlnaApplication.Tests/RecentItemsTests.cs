@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using DlnaApplication.Model;
+using MediaSharing;
+using PhoneHost;
+using PhoneStandIn;
+using SkiaSharp;
+using Xunit;
+using static DlnaApplication.Tests.PhoneSession;
+
+namespace DlnaApplication.Tests
+{
+    public class RecentItemsTests
+    {
+        [Fact]
+        public void SharedItemsShowNewestFirstAfterRestartAndDoubleTapSharesAgain()
+        {
+            string dir = PhoneMaker.Make((phone, folder) =>
+            {
+                phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-1", Name = "Kitchen TV" });
+                phone.PictureAlbums.Add(new AlbumInfo { Name = "Camera Roll" });
+                phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "a.jpg", 8, 8, 200, new DateTime(2012, 1, 2)));
+                phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "b.jpg", 8, 8, 100, new DateTime(2012, 1, 3)));
+            });
+            Run(dir, typeof(RecentItemsTests), "ShareTwoPictures");
+            Run(dir, typeof(RecentItemsTests), "DoubleTapOlderShare");
+        }
+
+        [Fact]
+        public void PicturesHubTokenGoesToSettingsFirstThenSharesThatPicture()
+        {
+            string dir = PhoneMaker.Make((phone, folder) =>
+            {
+                phone.Renderers.Add(new RendererInfo { Udn = "uuid:tv-1", Name = "Kitchen TV" });
+                phone.PictureAlbums.Add(new AlbumInfo { Name = "Camera Roll" });
+                phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "a.jpg", 8, 8, 200, new DateTime(2012, 1, 2)));
+                phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "b.jpg", 24, 16, 30, new DateTime(2012, 1, 3)));
+            });
+            Run(dir, typeof(RecentItemsTests), "StartFromPicturesHub");
+        }
+
+        public static void ShareTwoPictures()
+        {
+            Phone phone = Phone.Launch(null);
+            MainPage main = Shown<MainPage>(phone);
+            Connect(phone, main);
+            SharePicture(phone, main, 1);
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            main = Shown<MainPage>(phone);
+            SharePicture(phone, main, 0);
+            phone.Close();
+        }
+
+        public static void DoubleTapOlderShare()
+        {
+            Phone phone = Phone.Launch(null);
+            MainPage main = Shown<MainPage>(phone);
+            Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "two recent items on the main page");
+            Assert.Equal(PhoneFolder.PictureBase, Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, "Image0").DataContext).MediaId));
+            Assert.Equal(PhoneFolder.PictureBase + 1, Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, "Image1").DataContext).MediaId));
+
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the remembered renderer");
+            Ui(() =>
+            {
+                UIElement older = Named<UIElement>(main, "Image1");
+                older.RaiseTap();
+                older.RaiseDoubleTap();
+            });
+            Until(() => Renderers.ItemId == PhoneFolder.PictureBase + 1 && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show the older picture again");
+            Assert.Equal(MediaType.Photo, Renderers.ItemType);
+            Assert.IsType<MainPage>(Ui(() => phone.App.RootFrame.Content));
+            phone.Close();
+        }
+
+        public static void StartFromPicturesHub()
+        {
+            PictureInfo picture = PhoneFolder.Load().PictureAlbums[0].Pictures[1];
+            Phone phone = Phone.Launch("/MainPage.xaml?token=" + picture.Token);
+            Settings settings = Shown<Settings>(phone);
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            Tap(settings, "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+
+            Shown<SharePicture>(phone);
+            Until(() => Renderers.ItemType == MediaType.IntegratedPhoto && Renderers.State == (uint)RenderState.PLAYING
+                && Size(Renderers.ExternalJpeg) == "24x16", "the renderer to show the 24x16 picture from the hub");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(PhoneFolder.Path, picture.File)), Renderers.ExternalJpeg);
+            phone.Close();
+        }
+
+        private static void Connect(Phone phone, MainPage main)
+        {
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            Tap(main, "ConnectionTextBlock");
+            Tap(Shown<Settings>(phone), "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Shown<Settings>(phone);
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Shown<MainPage>(phone);
+        }
+
+        /// <summary>Shares the picture at index of the Camera Roll: Pictures, the album, a tap on the picture.</summary>
+        private static void SharePicture(Phone phone, MainPage main, int index)
+        {
+            Tap(main, "PicturesTextBlock");
+            Pictures pictures = Shown<Pictures>(phone);
+            ListBox albums = Named<ListBox>(pictures, "AlbumImageListBox");
+            Until(() => albums.Items.Count == 1, "the album");
+            Ui(() => RowElement(albums, 0, "0.album").RaiseTap());
+            AlbumPictures album = Shown<AlbumPictures>(phone);
+            ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems.Count >= 2, "the album's pictures");
+            Ui(() => RowElement(rows, 0, index.ToString()).RaiseTap());
+            Shown<SharePicture>(phone);
+            uint id = PhoneFolder.PictureBase + (uint)index;
+            Until(() => Renderers.ItemId == id && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show picture " + id);
+        }
+
+        /// <summary>The size of the JPEG as "WxH", or null.</summary>
+        private static string Size(byte[] jpeg)
+        {
+            if (jpeg == null)
+            {
+                return null;
+            }
+            using (SKBitmap bitmap = SKBitmap.Decode(jpeg))
+            {
+                return bitmap == null ? null : bitmap.Width + "x" + bitmap.Height;
+            }
+        }
+
+        private static UIElement RowElement(ListBox list, int index, string name)
+        {
+            FrameworkElement row = (FrameworkElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content;
+            return (UIElement)row.FindName(name);
+        }
+    }
+}
