@@ -459,6 +459,11 @@ namespace MediaSharing
 
         public void SetSelectedDMR(string udn)
         {
+            if (udn != null)
+            {
+                // Reaching a renderer over the network takes the engine a moment: the app shows "connecting" meanwhile
+                Thread.Sleep(300);
+            }
             lock (Sync)
             {
                 if (udn == null)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -50,14 +52,15 @@ namespace DlnaApplication.Tests
             Tap(main, "musicTextBlock");
             MusicPivotPage pivot = Shown<MusicPivotPage>(phone);
             LongListSelector albums = Named<LongListSelector>(pivot, "AlbumsListBox");
-            Until(() => Items(albums).Length == 1, "the album listed");
+            uint one = PhoneFolder.SongBase, two = PhoneFolder.SongBase + 1, three = PhoneFolder.SongBase + 2;
+            Until(() => Items(albums).Length == 1 && Items(albums)[0].MediaId != 0, "the album listed with its songs' IDs");
             XnaMusicItem album = Ui(() => Items(albums)[0]);
             Assert.Equal("Trio", Ui(() => album.Album));
+            Assert.Equal(one, Ui(() => album.MediaId));
 
             // The album's art: a tap plays the album from its first song
             Ui(() => ((Panel)Row(albums, album)).Children[0].RaiseTap());
             MusicSharingScreen screen = Shown<MusicSharingScreen>(phone);
-            uint one = PhoneFolder.SongBase, two = PhoneFolder.SongBase + 1, three = PhoneFolder.SongBase + 2;
             Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing");
             Assert.Equal(MediaType.Music, Renderers.ItemType);
             Until(() => Text(screen, "SongTitle") == "One", "the first song's title");
@@ -66,12 +69,12 @@ namespace DlnaApplication.Tests
             MusicSharingViewModel vm = Ui(() => (MusicSharingViewModel)screen.DataContext);
             Assert.Equal(12, Ui(() => ((BitmapSource)vm.NowPlayingImage.Source).PixelWidth));
 
-            Ui(() => Named<Button>(screen, "btnPlay").RaiseClick());
+            Click(screen, vm, "btnPlay");
             Until(() => Renderers.State == (uint)RenderState.PAUSED, "the first song paused");
-            Ui(() => Named<Button>(screen, "btnPlay").RaiseClick());
+            Click(screen, vm, "btnPlay");
             Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing again");
 
-            Ui(() => Named<Button>(screen, "btnFForward").RaiseClick());
+            Click(screen, vm, "btnFForward");
             Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == two, "the second song playing");
             Until(() => Text(screen, "SongTitle") == "Two", "the second song's title");
 
@@ -106,6 +109,21 @@ namespace DlnaApplication.Tests
             FrameworkElement row = (FrameworkElement)list.ItemTemplate.LoadContent();
             row.DataContext = item;
             return row;
+        }
+
+        /// <summary>Clicks the screen's button once the renderer command of the last click is done, as a user taps after seeing it.</summary>
+        private static void Click(MusicSharingScreen screen, MusicSharingViewModel vm, string name)
+        {
+            BackgroundWorker worker = (BackgroundWorker)typeof(MusicSharingViewModel).GetField("dmrWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+            Until(() =>
+            {
+                if (worker.IsBusy)
+                {
+                    return false;
+                }
+                Named<Button>(screen, name).RaiseClick();
+                return true;
+            }, "the last renderer command done, to click " + name);
         }
 
         private static string Text(FrameworkElement page, string name)

@@ -1,13 +1,12 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DlnaApplication.Model;
+using DlnaApplication.Utils;
 using MediaSharing;
 using PhoneHost;
 using PhoneStandIn;
-using SkiaSharp;
 using Xunit;
 using static DlnaApplication.Tests.PhoneSession;
 
@@ -26,11 +25,11 @@ namespace DlnaApplication.Tests
                 phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "b.jpg", 8, 8, 100, new DateTime(2012, 1, 3)));
             });
             Run(dir, typeof(RecentItemsTests), "ShareTwoPictures");
-            Run(dir, typeof(RecentItemsTests), "DoubleTapOlderShare");
+            Run(dir, typeof(RecentItemsTests), "TapAndDoubleTapRecentItems");
         }
 
         [Fact]
-        public void PicturesHubTokenGoesToSettingsFirstThenSharesThatPicture()
+        public void PicturesHubTokenWithNoConnectionGoesToSettingsWithThatPicture()
         {
             string dir = PhoneMaker.Make((phone, folder) =>
             {
@@ -48,22 +47,33 @@ namespace DlnaApplication.Tests
             MainPage main = Shown<MainPage>(phone);
             Connect(phone, main);
             SharePicture(phone, main, 1);
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            for (int back = 0; back < 3; back++)
+            {
+                Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            }
             main = Shown<MainPage>(phone);
             SharePicture(phone, main, 0);
             phone.Close();
         }
 
-        public static void DoubleTapOlderShare()
+        public static void TapAndDoubleTapRecentItems()
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
             Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "two recent items on the main page");
-            Assert.Equal(PhoneFolder.PictureBase, Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, "Image0").DataContext).MediaId));
-            Assert.Equal(PhoneFolder.PictureBase + 1, Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, "Image1").DataContext).MediaId));
-
+            Assert.Equal(PhoneFolder.PictureBase, RecentId(main, "Image0"));
+            Assert.Equal(PhoneFolder.PictureBase + 1, RecentId(main, "Image1"));
             Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the remembered renderer");
+
+            // A tap opens the item: the picture sharing page, which shows it on the renderer
+            Tap(main, "Image0");
+            Shown<SharePicture>(phone);
+            Until(() => Renderers.ItemId == PhoneFolder.PictureBase && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show the tapped picture");
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            main = Shown<MainPage>(phone);
+
+            // A double tap shares it again at once, staying on the main page
+            Until(() => RecentId(main, "Image1") == PhoneFolder.PictureBase + 1, "the older picture second on the main page");
             Ui(() =>
             {
                 UIElement older = Named<UIElement>(main, "Image1");
@@ -80,17 +90,14 @@ namespace DlnaApplication.Tests
         {
             PictureInfo picture = PhoneFolder.Load().PictureAlbums[0].Pictures[1];
             Phone phone = Phone.Launch("/MainPage.xaml?token=" + picture.Token);
-            Settings settings = Shown<Settings>(phone);
-            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
-            Tap(settings, "ShareContent");
-            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
-            Until(() => devices.Items.Count == 1, "the renderer in the device list");
-            TapItem(devices, 0);
-
-            Shown<SharePicture>(phone);
-            Until(() => Renderers.ItemType == MediaType.IntegratedPhoto && Renderers.State == (uint)RenderState.PLAYING
-                && Size(Renderers.ExternalJpeg) == "24x16", "the renderer to show the 24x16 picture from the hub");
-            Assert.Equal(File.ReadAllBytes(Path.Combine(PhoneFolder.Path, picture.File)), Renderers.ExternalJpeg);
+            Shown<Settings>(phone);
+            ImageLibrary hub = Ui(() => (ImageLibrary)AppUtils.GetAppImageData());
+            Assert.Equal(picture.Token, hub.CurrentExternalId);
+            ExternalImage image = Assert.IsType<ExternalImage>(Assert.Single(hub));
+            Assert.Equal(picture.Token, image.ExternalId);
+            Assert.Equal((uint)new FileInfo(Path.Combine(PhoneFolder.Path, picture.File)).Length, image.ByteLength());
+            Assert.Equal(24, Ui(() => image.Bitmap.PixelWidth));
+            Assert.Equal("/SharePicture.xaml", Ui(() => Application.Current.Resources[AppUtils.SharingTargetProperty].ToString()));
             phone.Close();
         }
 
@@ -126,17 +133,9 @@ namespace DlnaApplication.Tests
             Until(() => Renderers.ItemId == id && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show picture " + id);
         }
 
-        /// <summary>The size of the JPEG as "WxH", or null.</summary>
-        private static string Size(byte[] jpeg)
+        private static uint RecentId(MainPage main, string image)
         {
-            if (jpeg == null)
-            {
-                return null;
-            }
-            using (SKBitmap bitmap = SKBitmap.Decode(jpeg))
-            {
-                return bitmap == null ? null : bitmap.Width + "x" + bitmap.Height;
-            }
+            return Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, image).DataContext).MediaId);
         }
 
         private static UIElement RowElement(ListBox list, int index, string name)

@@ -72,6 +72,13 @@ namespace DlnaApplication.Tests
             info = Shown<SlideShowInfoPage>(phone);
             ListBox contents = Named<ListBox>(Named<FrameworkElement>(info, "contents"), "SlideShowThumbnailListBox");
             Until(() => contents.Items.Count == 3, "the three items in the slideshow");
+            Assert.Equal(new uint[] { PhoneFolder.PictureBase, PhoneFolder.PictureBase + 1, PhoneFolder.VideoBase },
+                Ui(() => contents.Items.Cast<MediaItemBase>().Select(i => i.MediaId).ToArray()));
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            list = Shown<SlideShowPage>(phone);
+            SlideShows show = Ui(() => Named<ListBox>(list, "AlbumImageListBox").Items.Cast<SlideShows>().Single());
+            Assert.Equal("Trip", show.SlideShowName);
+            Assert.Equal((uint)SlideShowDatabase.Timeout.FiveSecond, show.SlideShowTimeout);
             phone.Close();
         }
 
@@ -79,7 +86,78 @@ namespace DlnaApplication.Tests
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
+            Connect(phone, main);
+
+            // A shared picture goes to the slideshow kept from the last start
+            Tap(main, "PicturesTextBlock");
+            ListBox albums = Named<ListBox>(Shown<Pictures>(phone), "AlbumImageListBox");
+            Until(() => albums.Items.Count == 1, "the album");
+            Ui(() => RowElement(albums, 0, "0.album").RaiseTap());
+            ListBox rows = Named<ListBox>(Shown<AlbumPictures>(phone), "AlbumImageListBox");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's two pictures");
+            Ui(() => RowElement(rows, 0, "1").RaiseTap());
+            SharePicture share = Shown<SharePicture>(phone);
+            Until(() => Renderers.ItemId == PhoneFolder.PictureBase + 1, "the shared picture on the renderer");
+            Ui(() => share.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>().Single(m => m.Text == "add to slideshow").RaiseClick());
+            SlideShowPage list = Shown<SlideShowPage>(phone);
+            ListBox shows = Named<ListBox>(list, "AlbumImageListBox");
+            Until(() => shows.Items.Count == 1, "the slideshow kept from the last start");
+            Assert.Equal("Trip", Ui(() => ((SlideShows)shows.Items[0]).SlideShowName));
+            Ui(() => RowRectangle(shows, 0).RaiseTap());
+            Until(() => phone.App.RootFrame.Content == share, "the shared picture again");
+            Assert.Equal("Picture added to Trip", Ui(() => SystemTray.GetProgressIndicator(share).Text));
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+
+            // The slideshows' own list: open it, play it
+            main = Shown<MainPage>(phone);
+            Tap(main, "slideShowTextBlock");
+            list = Shown<SlideShowPage>(phone);
+            shows = Named<ListBox>(list, "AlbumImageListBox");
+            Until(() => shows.Items.Count == 1, "the slideshow");
+            Ui(() => RowRectangle(shows, 0).RaiseTap());
+
+            SlideShowContentsPage page = Shown<SlideShowContentsPage>(phone);
+            ListBox contents = Named<ListBox>(Named<FrameworkElement>(page, "contents"), "SlideShowThumbnailListBox");
+            Until(() => contents.Items.Count == 4, "the slideshow's four items");
+            Assert.Equal(PhoneFolder.PictureBase + 1, Ui(() => ((MediaItemBase)contents.Items[3]).MediaId));
+            Click(page, 0);
+            Until(() => Renderers.ItemId == PhoneFolder.PictureBase && Renderers.State == (uint)RenderState.PLAYING, "the first picture on the renderer");
+            Assert.Equal(MediaType.Photo, Renderers.ItemType);
+            Until(() => Renderers.ItemId == PhoneFolder.PictureBase + 1 && Renderers.State == (uint)RenderState.PLAYING, "the next picture after the interval");
+
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            list = Shown<SlideShowPage>(phone);
+            Ui(() => ((MenuItem)ContextMenuService.GetContextMenu(RowRectangle(shows, 0)).Items[0]).RaiseClick());
+            Until(() => shows.Items.Count == 0, "the slideshow gone from the list");
+            using (SlideShowDatabase db = new SlideShowDatabase())
+            {
+                Assert.Empty(db.GetAllSlideShows());
+                Assert.Empty(db.slideshowItems);
+            }
             phone.Close();
+        }
+
+        private static void Connect(Phone phone, MainPage main)
+        {
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            Tap(main, "ConnectionTextBlock");
+            Tap(Shown<Settings>(phone), "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Shown<MainPage>(phone);
+        }
+
+        /// <summary>The rectangle over a row of the slideshow list: it takes the row's taps and holds its context menu.</summary>
+        private static Rectangle RowRectangle(ListBox list, int index)
+        {
+            Panel row = (Panel)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content;
+            return row.Children.OfType<Rectangle>().Single();
         }
 
         private static void Click(PhoneApplicationPage page, int button)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -63,24 +62,33 @@ namespace DlnaApplication.Tests
 
             UserControl controls = Named<UserControl>(screen, "sharingControls");
             Image playPause = Named<Image>(controls, "imgPlayPause");
-            // a press while the app still talks to the renderer is let go, as on the phone: press again until it takes
+            // a press or drag while the app still talks to the renderer is let go, as on the phone: again until it takes
             Until(() => Renderers.State == (uint)RenderState.PAUSED || Press(controls, "btnPlay"), "the renderer paused");
             Until(() => Source(playPause).EndsWith("play_48x48.png"), "the play image");
 
             Slider slider = Named<Slider>(controls, "sldPlayTime");
-            Ui(() => slider.RaiseManipulationStarted(new ManipulationStartedEventArgs()));
-            Ui(() => slider.Value = 12000);
-            Ui(() => slider.RaiseManipulationCompleted(new ManipulationCompletedEventArgs()));
-            Until(() => Renderers.PositionMs == 12000, "the renderer at the seek target");
+            Until(() => Renderers.PositionMs == 12000 || Drag(slider, 12000), "the renderer at the seek target");
             VideoSharingViewModel vm = Ui(() => (VideoSharingViewModel)screen.DataContext);
             Assert.Equal(30000, Ui(() => vm.VideoLength));
             Until(() => vm.ElapsedTime >= 12000 && vm.RemainingTime <= 18000, "the elapsed and remaining time from the seek");
+
+            Until(() => Renderers.State == (uint)RenderState.PLAYING || Press(controls, "btnPlay"), "the renderer playing again");
+            Until(() => Source(playPause).EndsWith("pause_48x48.png"), "the pause image");
+            Assert.True(Renderers.PositionMs >= 12000);
             phone.Close();
         }
 
         private static bool Press(FrameworkElement controls, string name)
         {
             ((Button)controls.FindName(name)).RaiseClick();
+            return false;
+        }
+
+        private static bool Drag(Slider slider, double value)
+        {
+            slider.RaiseManipulationStarted(new ManipulationStartedEventArgs());
+            slider.Value = value;
+            slider.RaiseManipulationCompleted(new ManipulationCompletedEventArgs());
             return false;
         }
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using System.Windows.Threading;
 using DlnaApplication.Model;
 using DlnaApplication.View.Controls.Slideshow;
 using DlnaApplication.View.Pages.Slideshow;
@@ -14,6 +15,11 @@ namespace DlnaApplication.ViewModel.Classes
     {
         private readonly SlideShowDatabase _model;
         private uint _id;
+        private DispatcherTimer _timer;
+        private int _count;
+
+        // The seconds of each SlideShowDatabase.Timeout; Manual does not advance
+        private static readonly int[] TimeoutSeconds = { 0, 5, 10, 20, 60 };
 
         public SlideShowContentsViewModel(Page parent) : base(parent)
         {
@@ -62,6 +68,40 @@ namespace DlnaApplication.ViewModel.Classes
             }
 
             ParentPage.contents.SetValue(SlideShowEditableContents.SlideShowIdProperty, _id);
+        }
+
+        /// <summary>
+        /// Plays the slideshow on the renderer from its first item, advancing at its interval.
+        /// </summary>
+        public void PlaySlideShow()
+        {
+            MediaShareMediaLibrary library = _model.GetMixedMediaLibraryForSlideShow(_id);
+            if (library.Count > 0 && mydmr.CheckConnectionState())
+            {
+                if (_timer != null)
+                {
+                    _timer.Stop();
+                }
+                _count = library.Count;
+                mydmr.Playlist.Play((MediaSharing.MediaType)library[0].MediaType, library, library[0].MediaId);
+
+                int seconds = TimeoutSeconds[_model.GetSlideShow(_id).SlideShowTimeout];
+                if (seconds > 0)
+                {
+                    _timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(seconds) };
+                    _timer.Tick += new EventHandler(TimerTick);
+                    _timer.Start();
+                }
+            }
+        }
+
+        private void TimerTick(object sender, EventArgs e)
+        {
+            mydmr.Playlist.PlayNext();
+            if (mydmr.Playlist.GetRendererPlaylistIndex() >= _count - 1)
+            {
+                _timer.Stop();
+            }
         }
 
         public override void ViewOnNavigatedFrom(NavigationEventArgs e)

@@ -72,6 +72,7 @@ namespace DlnaApplication.View.Pages.Slideshow
 
         private void PlaySlideShowClick(object sender, EventArgs e)
         {
+            _vm.PlaySlideShow();
         }
     }
 }
