@@ -29,7 +29,7 @@ namespace DlnaApplication.Tests
         }
 
         [Fact]
-        public void PicturesHubTokenWithNoConnectionGoesToSettingsWithThatPicture()
+        public void PicturesHubTokenGoesToSettingsThenSharesThatPicture()
         {
             string dir = PhoneMaker.Make((phone, folder) =>
             {
@@ -90,14 +90,13 @@ namespace DlnaApplication.Tests
         {
             PictureInfo picture = PhoneFolder.Load().PictureAlbums[0].Pictures[1];
             Phone phone = Phone.Launch("/MainPage.xaml?token=" + picture.Token);
-            Shown<Settings>(phone);
-            ImageLibrary hub = Ui(() => (ImageLibrary)AppUtils.GetAppImageData());
-            Assert.Equal(picture.Token, hub.CurrentExternalId);
-            ExternalImage image = Assert.IsType<ExternalImage>(Assert.Single(hub));
-            Assert.Equal(picture.Token, image.ExternalId);
-            Assert.Equal((uint)new FileInfo(Path.Combine(PhoneFolder.Path, picture.File)).Length, image.ByteLength());
-            Assert.Equal(24, Ui(() => image.Bitmap.PixelWidth));
-            Assert.Equal("/SharePicture.xaml", Ui(() => Application.Current.Resources[AppUtils.SharingTargetProperty].ToString()));
+            Tap(Shown<Settings>(phone), "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+            Shown<SharePicture>(phone);
+            Until(() => Renderers.ItemType == MediaType.IntegratedPhoto && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show the hub's picture");
+            Assert.Equal(File.ReadAllBytes(Path.Combine(PhoneFolder.Path, picture.File)), Renderers.ExternalJpeg);
             phone.Close();
         }
 

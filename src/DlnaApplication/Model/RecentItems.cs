@@ -83,7 +83,7 @@ namespace DlnaApplication.Model
                 {
                     AddToRecentsList(recentItem);
                     ImageSourceConverter ISC = new ImageSourceConverter();
-                    MemoryStream ms = (MemoryStream)ISC.ConvertTo(((ImageItem)recentItem).Source, typeof(MemoryStream));
+                    MemoryStream ms = (MemoryStream)ISC.ConvertTo(((MediaShareMediaItem)recentItem).Thumbnail.Source, typeof(MemoryStream));
                     AddRecentItemToDB(recentItem.Class, recentItem.MediaId, 0, recentItem.RotationAngle, recentItem.AspectRatio, ms);
                 }
                 else if (recentItem.MediaType == MediaItemBase.MediaExtendedType.Video)

@@ -208,6 +208,16 @@ namespace DlnaApplication.ViewModel.Classes
                     mydmr.Playlist.ToggleAutoAdvance(false);
                     playlistIndex = 0;
                     uint mid = 0;
+                    // A picture from the Pictures hub waits in the image library (PanoramaViewModel.HandlePictureHubEntry)
+                    ImageLibrary hubImages = (ImageLibrary)AppUtils.GetAppImageData();
+                    if (!showNowPlaying && hubImages != null && hubImages.CurrentExternalId != null && hubImages.Count > 0)
+                    {
+                        hubImages.CurrentExternalId = null;
+                        currentImage.Source = ((ExternalImage)hubImages[0]).Bitmap;
+                        mydmr.Playlist.Play(MediaSharing.MediaType.IntegratedPhoto, hubImages, UInt32.MaxValue);
+                        loaded = true;
+                        return;
+                    }
                     if (showNowPlaying)
                     {
                         var mi = DMR.instance.SharingStatus.LastSuccessfullyShared;
