@@ -38,16 +38,7 @@ namespace DlnaApplication.Tests
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
-            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
-            Tap(main, "ConnectionTextBlock");
-            Tap(Shown<Settings>(phone), "ShareContent");
-            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
-            Until(() => devices.Items.Count == 1, "the renderer in the device list");
-            TapItem(devices, 0);
-            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            main = Shown<MainPage>(phone);
+            main = ConnectFromMainPage(phone);
 
             Tap(main, "musicTextBlock");
             MusicPivotPage pivot = Shown<MusicPivotPage>(phone);

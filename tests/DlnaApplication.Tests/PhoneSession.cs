@@ -87,6 +87,28 @@ namespace DlnaApplication.Tests
             Ui(() => ((UIElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content).RaiseTap());
         }
 
+        /// <summary>The element named in the item template of the list's row at index.</summary>
+        public static T RowElement<T>(ItemsControl list, int index, string name) where T : FrameworkElement
+        {
+            return Ui(() => (T)((FrameworkElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content).FindName(name));
+        }
+
+        /// <summary>From the main page: Settings, the device list, a tap on the only renderer; back on the main page once connected.</summary>
+        public static MainPage ConnectFromMainPage(PhoneHost.Phone phone)
+        {
+            Until(() => DlnaApplication.Model.DMR.Instance().CurrentSSID != null, "the engine to read the Wi-Fi network");
+            Tap(Shown<MainPage>(phone), "ConnectionTextBlock");
+            Tap(Shown<Settings>(phone), "ShareContent");
+            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
+            Until(() => devices.Items.Count == 1, "the renderer in the device list");
+            TapItem(devices, 0);
+            Until(() => DlnaApplication.Model.DMR.Instance().ConnectionState == DlnaApplication.Model.DMRConnection.StateType.connected, "the connection");
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Shown<Settings>(phone);
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            return Shown<MainPage>(phone);
+        }
+
         /// <summary>Waits until the condition, checked on the UI thread, holds; fails after the timeout.</summary>
         public static void Until(Func<bool> condition, string what, int seconds = 10)
         {

@@ -40,14 +40,7 @@ namespace DlnaApplication.Tests
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
-            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
-            Tap(main, "ConnectionTextBlock");
-            PickRenderer(phone);
-            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Shown<Settings>(phone);
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            main = Shown<MainPage>(phone);
+            main = ConnectFromMainPage(phone);
 
             Tap(main, "PicturesTextBlock");
             AlbumPictures album = OpenAlbum(phone, 1, "Trip");
@@ -126,13 +119,6 @@ namespace DlnaApplication.Tests
             Until(() => albums.Items.Count > index / 2 && ((XnaAlbumItem)((XnaSplittedItem)albums.Items[index / 2]).RowItems[index % 2]).AlbumName == name, "the album " + name);
             Ui(() => RowElement<Image>(albums, index / 2, (index % 2) + ".album").RaiseTap());
             return Shown<AlbumPictures>(phone);
-        }
-
-        /// <summary>The element named `name` in the item template of the list's row at index.</summary>
-        private static T RowElement<T>(ListBox list, int index, string name) where T : FrameworkElement
-        {
-            FrameworkElement row = (FrameworkElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content;
-            return (T)row.FindName(name);
         }
 
         /// <summary>A finger moving over the picture: to the left (-1) brings the next one, to the right (1) the previous one.</summary>

@@ -45,7 +45,7 @@ namespace DlnaApplication.Tests
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
-            Connect(phone, main);
+            main = ConnectFromMainPage(phone);
             SharePicture(phone, main, 1);
             for (int back = 0; back < 3; back++)
             {
@@ -100,21 +100,6 @@ namespace DlnaApplication.Tests
             phone.Close();
         }
 
-        private static void Connect(Phone phone, MainPage main)
-        {
-            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
-            Tap(main, "ConnectionTextBlock");
-            Tap(Shown<Settings>(phone), "ShareContent");
-            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
-            Until(() => devices.Items.Count == 1, "the renderer in the device list");
-            TapItem(devices, 0);
-            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Shown<Settings>(phone);
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Shown<MainPage>(phone);
-        }
-
         /// <summary>Shares the picture at index of the Camera Roll: Pictures, the album, a tap on the picture.</summary>
         private static void SharePicture(Phone phone, MainPage main, int index)
         {
@@ -122,11 +107,11 @@ namespace DlnaApplication.Tests
             Pictures pictures = Shown<Pictures>(phone);
             ListBox albums = Named<ListBox>(pictures, "AlbumImageListBox");
             Until(() => albums.Items.Count == 1, "the album");
-            Ui(() => RowElement(albums, 0, "0.album").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(albums, 0, "0.album").RaiseTap());
             AlbumPictures album = Shown<AlbumPictures>(phone);
             ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
             Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems.Count >= 2, "the album's pictures");
-            Ui(() => RowElement(rows, 0, index.ToString()).RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(rows, 0, index.ToString()).RaiseTap());
             Shown<SharePicture>(phone);
             uint id = PhoneFolder.PictureBase + (uint)index;
             Until(() => Renderers.ItemId == id && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show picture " + id);
@@ -135,12 +120,6 @@ namespace DlnaApplication.Tests
         private static uint RecentId(MainPage main, string image)
         {
             return Ui(() => ((MediaItemBase)Named<FrameworkElement>(main, image).DataContext).MediaId);
-        }
-
-        private static UIElement RowElement(ListBox list, int index, string name)
-        {
-            FrameworkElement row = (FrameworkElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content;
-            return (UIElement)row.FindName(name);
         }
     }
 }

@@ -52,12 +52,12 @@ namespace DlnaApplication.Tests
             SlideShowPicturesPivot pictures = Shown<SlideShowPicturesPivot>(phone);
             ListBox albums = Named<ListBox>(pictures, "AlbumImageListBox");
             Until(() => albums.Items.Count == 1, "the album");
-            Ui(() => RowElement(albums, 0, "0.album").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(albums, 0, "0.album").RaiseTap());
             SlideShowPictureAlbum album = Shown<SlideShowPictureAlbum>(phone);
             ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
             Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's two pictures");
-            Ui(() => RowElement(rows, 0, "0").RaiseTap());
-            Ui(() => RowElement(rows, 0, "1").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(rows, 0, "0").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(rows, 0, "1").RaiseTap());
             Click(album, 0);
 
             info = Shown<SlideShowInfoPage>(phone);
@@ -86,16 +86,16 @@ namespace DlnaApplication.Tests
         {
             Phone phone = Phone.Launch(null);
             MainPage main = Shown<MainPage>(phone);
-            Connect(phone, main);
+            main = ConnectFromMainPage(phone);
 
             // A shared picture goes to the slideshow kept from the last start
             Tap(main, "PicturesTextBlock");
             ListBox albums = Named<ListBox>(Shown<Pictures>(phone), "AlbumImageListBox");
             Until(() => albums.Items.Count == 1, "the album");
-            Ui(() => RowElement(albums, 0, "0.album").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(albums, 0, "0.album").RaiseTap());
             ListBox rows = Named<ListBox>(Shown<AlbumPictures>(phone), "AlbumImageListBox");
             Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's two pictures");
-            Ui(() => RowElement(rows, 0, "1").RaiseTap());
+            Ui(() => RowElement<FrameworkElement>(rows, 0, "1").RaiseTap());
             SharePicture share = Shown<SharePicture>(phone);
             Until(() => Renderers.ItemId == PhoneFolder.PictureBase + 1, "the shared picture on the renderer");
             Ui(() => share.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>().Single(m => m.Text == "add to slideshow").RaiseClick());
@@ -139,20 +139,6 @@ namespace DlnaApplication.Tests
             phone.Close();
         }
 
-        private static void Connect(Phone phone, MainPage main)
-        {
-            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
-            Tap(main, "ConnectionTextBlock");
-            Tap(Shown<Settings>(phone), "ShareContent");
-            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
-            Until(() => devices.Items.Count == 1, "the renderer in the device list");
-            TapItem(devices, 0);
-            Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the connection");
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
-            Shown<MainPage>(phone);
-        }
-
         /// <summary>The rectangle over a row of the slideshow list: it takes the row's taps and holds its context menu.</summary>
         private static Rectangle RowRectangle(ListBox list, int index)
         {
@@ -163,13 +149,6 @@ namespace DlnaApplication.Tests
         private static void Click(PhoneApplicationPage page, int button)
         {
             Ui(() => ((ApplicationBarIconButton)page.ApplicationBar.Buttons[button]).RaiseClick());
-        }
-
-        /// <summary>The element named `name` in the item template of the list's row at index.</summary>
-        private static FrameworkElement RowElement(ListBox list, int index, string name)
-        {
-            FrameworkElement row = (FrameworkElement)((ContentControl)list.ItemContainerGenerator.ContainerFromIndex(index)).Content;
-            return (FrameworkElement)row.FindName(name);
         }
     }
 }
