@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Windows.Controls;
+using DlnaApplication.L10n;
 using DlnaApplication.Model;
+using Microsoft.Phone.Tasks;
 using MediaSharing;
 using PhoneHost;
 using PhoneStandIn;
@@ -21,6 +23,23 @@ namespace DlnaApplication.Tests
             });
             Run(dir, typeof(ConnectTests), "Connect");
             Run(dir, typeof(ConnectTests), "ReconnectThenLoseRenderer");
+        }
+
+        [Fact]
+        public void WithoutWifiSettingsShowsTheSetUpTextAndOpensWifiSettings()
+        {
+            Run(PhoneMaker.Make((phone, folder) => { phone.Wifi = null; }), typeof(ConnectTests), "NoWifi");
+        }
+
+        public static void NoWifi()
+        {
+            Phone phone = Phone.Launch(null);
+            Tap(Shown<MainPage>(phone), "ConnectionTextBlock");
+            Settings settings = Shown<Settings>(phone);
+            Until(() => Named<TextBlock>(settings, "WifiEnable").Text == AppResources.NwwpDLNAConnectionScreenWiFiSetupListItem2Text, "the Wi-Fi set-up text");
+            Tap(settings, "WifiEnable");
+            Assert.Equal(ConnectionSettingsType.WiFi, ConnectionSettingsTask.LastShown);
+            phone.Close();
         }
 
         public static void Connect()
