@@ -99,22 +99,17 @@ namespace MediaSharing
         #endregion
     }
 
-    /// <summary>Renderers (and media servers) appearing on and leaving the network.</summary>
+    /// <summary>Renderers appearing on and leaving the network.</summary>
     public interface IMSDDiscoveryUpdateCallback
     {
         void DeviceAdded(string deviceUDN, string friendlyName);
         void DeviceRemoved(string deviceUDN);
-        void SearchTerminated();
     }
 
-    /// <summary>What the selected renderer reports while it plays.</summary>
+    /// <summary>The selected renderer's state changes.</summary>
     public interface IMSDPlaybackUpdateCallback
     {
         void RendererStateUpdate(uint rendererState);
-        void PlaylistIndexUpdate(int playlistIndex);
-        void MediaError(uint mediaId);
-        void VolumeUpdate(ushort volume);
-        void MuteUpdate(bool mute);
     }
 
     /// <summary>The second version adds the report of a renderer lost through an error.</summary>

@@ -1,9 +1,7 @@
 // Stand-in for comediashare.dll's MediaShare3 object, the phone's DLNA engine: it reads the phone's media
-// database, Wi-Fi and the renderers on the network from the phone folder (PhoneStandIn.PhoneFolder, re-read
-// on each call and watched every 200 ms), drives the selected renderer (Renderer.cs), keeps the local media
-// server's state, and calls the app back on its own background thread. One engine lives at a time: creating
-// a new one shuts the previous one down, and the read-only view MediaSharing.Renderers (Renderer.cs) follows
-// the newest.
+// database, Wi-Fi and renderers from the phone folder (re-read on each call and every 200 ms), drives the
+// selected renderer (Renderer.cs), keeps the local server's state and calls the app back on its own thread.
+// Creating a new engine shuts the previous one down; MediaSharing.Renderers shows the newest.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -21,21 +19,13 @@ namespace MediaSharing
     /// <summary>Stand-in for the device set-up the app runs before it creates the engine.</summary>
     public static class Devices
     {
-        public static bool Initialized { get; private set; }
-
         public static void Initialize()
         {
-            Initialized = true;
         }
     }
 
     public class MediaShare3 : IMediaShare3
     {
-        public const uint ExternalItemId = 0xFFFFFFFF;
-        private const int E_FAIL = unchecked((int)0x80004005);
-        private const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
-        private const int SurveyMilliseconds = 200;
-
         private static readonly object CurrentLock = new object();
         private static MediaShare3 current;
 
@@ -46,17 +36,16 @@ namespace MediaSharing
 
         private IMSDSyncUpdateCallback syncCallback;
         private IMSDDiscoveryUpdateCallback deviceCallback;
-        private IMSDDiscoveryUpdateCallback serverCallback;
         private IMSDPlaybackUpdateCallback playbackCallback;
-        private int callbacksDelivered;
-
-        private List<RendererInfo> present = new List<RendererInfo>();
         private bool syncActive;
-        private Renderer renderer;
 
-        private bool serverRunning;
-        private string serverSsid;
-        private readonly List<WifiInfo> allowedNetworks = new List<WifiInfo>();
+        // What MediaSharing.Renderers shows; read and written under Sync.
+        internal Renderer SelectedRenderer;
+        internal List<RendererInfo> Present = new List<RendererInfo>();
+        internal bool ServerRunning;
+        internal string ServerSsid;
+        internal readonly List<WifiInfo> AllowedNetworks = new List<WifiInfo>();
+        internal int CallbacksDelivered;
 
         /// <summary>Throws COMException when the phone folder says the driver is not installed.</summary>
         public MediaShare3()
@@ -71,7 +60,7 @@ namespace MediaSharing
                 PhoneFolder phone = PhoneFolder.Load();
                 if (!phone.DriverInstalled)
                 {
-                    throw new COMException("The media sharing driver is not installed.", REGDB_E_CLASSNOTREG);
+                    throw new COMException("The media sharing driver is not installed.", unchecked((int)0x80040154));
                 }
                 syncActive = phone.ZuneSync;
                 Survey(phone);
@@ -80,45 +69,14 @@ namespace MediaSharing
             StartThread();
         }
 
-        /// <summary>The engine the view (Renderers) shows, or null.</summary>
         internal static MediaShare3 Current
         {
             get { lock (CurrentLock) { return current; } }
         }
 
-        internal Renderer SelectedRenderer
-        {
-            get { return renderer; }
-        }
-
-        internal bool ServerRunning
-        {
-            get { return serverRunning; }
-        }
-
-        internal string ServerSsid
-        {
-            get { return serverSsid; }
-        }
-
-        internal string[] AllowedNetworkNames
-        {
-            get { return allowedNetworks.Select(n => n.Ssid).ToArray(); }
-        }
-
-        internal string[] PresentRenderers
-        {
-            get { return present.Select(r => r.Udn).ToArray(); }
-        }
-
-        internal int CallbacksDelivered
-        {
-            get { return callbacksDelivered; }
-        }
-
         internal static COMException Failure(string message)
         {
-            return new COMException(message, E_FAIL);
+            return new COMException(message, unchecked((int)0x80004005));
         }
 
         #region Life-cycle and the engine thread
@@ -135,7 +93,6 @@ namespace MediaSharing
             {
                 syncCallback = null;
                 deviceCallback = null;
-                serverCallback = null;
                 playbackCallback = null;
             }
             StopThread();
@@ -152,11 +109,7 @@ namespace MediaSharing
             Uninitialize();
             lock (Sync)
             {
-                if (renderer != null)
-                {
-                    renderer.Drop();
-                    renderer = null;
-                }
+                Deselect();
             }
         }
 
@@ -223,42 +176,38 @@ namespace MediaSharing
                 }
                 lock (Sync)
                 {
-                    if (renderer != null)
+                    if (SelectedRenderer != null)
                     {
-                        renderer.Tick();
+                        SelectedRenderer.Tick();
                     }
                 }
                 if (DateTime.UtcNow >= nextSurvey)
                 {
-                    nextSurvey = DateTime.UtcNow.AddMilliseconds(SurveyMilliseconds);
-                    PhoneFolder phone = null;
+                    nextSurvey = DateTime.UtcNow.AddMilliseconds(200);
+                    PhoneFolder phone;
                     try
                     {
                         phone = PhoneFolder.Load();
                     }
                     catch (Exception)
                     {
-                        // phone.json is being written or is gone for a moment: look again next time.
+                        continue; // phone.json is being written or is gone for a moment: look again next time.
                     }
-                    if (phone != null)
+                    try
                     {
-                        try
+                        lock (Sync)
                         {
-                            lock (Sync)
-                            {
-                                Survey(phone);
-                            }
+                            Survey(phone);
                         }
-                        catch (Exception e)
-                        {
-                            Console.Error.WriteLine("MediaShare could not read the phone folder: " + e.Message);
-                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("MediaShare could not read the phone folder: " + e.Message);
                     }
                 }
             }
         }
 
-        /// <summary>Runs the action on the engine thread.</summary>
         internal void Post(Action action)
         {
             work.Add(action);
@@ -267,20 +216,22 @@ namespace MediaSharing
         /// <summary>Queues a callback; it is delivered only if that callback is still the registered one.</summary>
         private void PostCallback<T>(T callback, Func<T> registered, Action<T> call) where T : class
         {
-            if (callback != null)
+            if (callback == null)
             {
-                Post(delegate
-                {
-                    lock (Sync)
-                    {
-                        if (registered() != callback)
-                        {
-                            return;
-                        }
-                    }
-                    Deliver(delegate { call(callback); });
-                });
+                return;
             }
+            Post(delegate
+            {
+                bool still;
+                lock (Sync)
+                {
+                    still = registered() == callback;
+                }
+                if (still)
+                {
+                    Deliver(delegate { call(callback); });
+                }
+            });
         }
 
         internal void PostPlayback(Action<IMSDPlaybackUpdateCallback> call)
@@ -293,21 +244,17 @@ namespace MediaSharing
             PostCallback(deviceCallback, delegate { return deviceCallback; }, call);
         }
 
-        private void PostSync(bool active)
-        {
-            PostCallback(syncCallback, delegate { return syncCallback; }, delegate(IMSDSyncUpdateCallback cb) { cb.SyncStateChanged(active); });
-        }
-
         private void Deliver(Action call)
         {
-            Interlocked.Increment(ref callbacksDelivered);
+            Interlocked.Increment(ref CallbacksDelivered);
             call();
         }
 
         /// <summary>Compares a reading of the phone folder with what the engine saw last and reports the changes.</summary>
         private void Survey(PhoneFolder phone)
         {
-            string ssid = WifiSsid(phone);
+            string bssid;
+            string ssid = WifiSsid(phone, out bssid);
             List<RendererInfo> now = new List<RendererInfo>();
             if (ssid != null && phone.Renderers != null)
             {
@@ -319,14 +266,13 @@ namespace MediaSharing
                     }
                 }
             }
-
-            foreach (RendererInfo old in present)
+            foreach (RendererInfo old in Present)
             {
                 string udn = old.Udn;
                 if (!now.Any(n => n.Udn == udn))
                 {
                     PostDevice(delegate(IMSDDiscoveryUpdateCallback cb) { cb.DeviceRemoved(udn); });
-                    if (renderer != null && renderer.Udn == udn)
+                    if (SelectedRenderer != null && SelectedRenderer.Udn == udn)
                     {
                         Deselect();
                         PostPlayback(delegate(IMSDPlaybackUpdateCallback cb)
@@ -344,20 +290,19 @@ namespace MediaSharing
             {
                 string udn = r.Udn;
                 string name = r.Name;
-                if (!present.Any(o => o.Udn == udn))
+                if (!Present.Any(o => o.Udn == udn))
                 {
                     PostDevice(delegate(IMSDDiscoveryUpdateCallback cb) { cb.DeviceAdded(udn, name); });
                 }
             }
-            present = now;
+            Present = now;
 
             if (phone.ZuneSync != syncActive)
             {
-                syncActive = phone.ZuneSync;
-                PostSync(syncActive);
+                bool active = syncActive = phone.ZuneSync;
+                PostCallback(syncCallback, delegate { return syncCallback; }, delegate(IMSDSyncUpdateCallback cb) { cb.SyncStateChanged(active); });
             }
-
-            if (serverRunning && !IsAllowed(ssid, WifiBssid(phone)))
+            if (ServerRunning && !IsAllowed(phone))
             {
                 SetServer(false, null);
             }
@@ -375,8 +320,7 @@ namespace MediaSharing
             lock (Sync)
             {
                 syncCallback = callback;
-                syncActive = PhoneFolder.Load().ZuneSync;
-                active = syncActive;
+                active = syncActive = PhoneFolder.Load().ZuneSync;
             }
             if (active && callback != null)
             {
@@ -401,7 +345,7 @@ namespace MediaSharing
                 deviceCallback = null;
                 Survey(PhoneFolder.Load());
                 deviceCallback = callback;
-                foreach (RendererInfo r in present)
+                foreach (RendererInfo r in Present)
                 {
                     string udn = r.Udn;
                     string name = r.Name;
@@ -438,10 +382,6 @@ namespace MediaSharing
         /// <summary>The phone folder lists no media servers, so nothing is reported.</summary>
         public void RegisterForServerUpdate(IMSDDiscoveryUpdateCallback callback)
         {
-            lock (Sync)
-            {
-                serverCallback = callback;
-            }
         }
 
         #endregion
@@ -452,8 +392,8 @@ namespace MediaSharing
         {
             lock (Sync)
             {
-                udn = renderer != null ? renderer.Udn : null;
-                friendlyName = renderer != null ? renderer.Name : null;
+                udn = SelectedRenderer != null ? SelectedRenderer.Udn : null;
+                friendlyName = SelectedRenderer != null ? SelectedRenderer.Name : null;
             }
         }
 
@@ -461,7 +401,7 @@ namespace MediaSharing
         {
             if (udn != null)
             {
-                // Reaching a renderer over the network takes the engine a moment: the app shows "connecting" meanwhile
+                // Reaching a renderer takes the engine a moment: the app shows "connecting" meanwhile.
                 Thread.Sleep(300);
             }
             lock (Sync)
@@ -472,45 +412,45 @@ namespace MediaSharing
                     return;
                 }
                 Survey(PhoneFolder.Load());
-                RendererInfo found = present.FirstOrDefault(r => r.Udn == udn);
+                RendererInfo found = Present.FirstOrDefault(r => r.Udn == udn);
                 if (found == null)
                 {
                     throw new FileNotFoundException("No renderer " + udn + " on the network.", udn);
                 }
-                if (renderer != null && renderer.Udn == udn)
+                if (SelectedRenderer != null && SelectedRenderer.Udn == udn)
                 {
                     return;
                 }
                 Deselect();
-                renderer = new Renderer(this, found.Udn, String.IsNullOrEmpty(found.Name) ? found.Udn : found.Name);
-                Console.WriteLine("renderer " + renderer.Name + ": connected");
+                SelectedRenderer = new Renderer(this, found.Udn, String.IsNullOrEmpty(found.Name) ? found.Udn : found.Name);
+                Console.WriteLine("renderer " + SelectedRenderer.Name + ": connected");
             }
         }
 
         private void Deselect()
         {
-            if (renderer != null)
+            if (SelectedRenderer != null)
             {
-                renderer.Drop();
-                Console.WriteLine("renderer " + renderer.Name + ": disconnected");
-                renderer = null;
+                SelectedRenderer.Drop();
+                Console.WriteLine("renderer " + SelectedRenderer.Name + ": disconnected");
+                SelectedRenderer = null;
             }
         }
 
         private Renderer Selected()
         {
-            if (renderer == null)
+            if (SelectedRenderer == null)
             {
                 throw Failure("No renderer is selected.");
             }
-            return renderer;
+            return SelectedRenderer;
         }
 
         public void GetRenderState(out uint state)
         {
             lock (Sync)
             {
-                state = renderer != null ? renderer.State : 0;
+                state = SelectedRenderer != null ? SelectedRenderer.State : 0;
             }
         }
 
@@ -541,21 +481,23 @@ namespace MediaSharing
         public void PlaylistItemInsert(uint index, uint mediaId)
         {
             PhoneFolder phone = PhoneFolder.Load();
+            SongInfo song = phone.Song(mediaId);
+            VideoInfo video = phone.Video(mediaId);
             RendererItem item = new RendererItem();
             item.Id = mediaId;
             if (phone.Picture(mediaId) != null)
             {
                 item.Kind = MediaType.Photo;
             }
-            else if (phone.Song(mediaId) != null)
+            else if (song != null)
             {
                 item.Kind = MediaType.Music;
-                item.LengthMs = Milliseconds(phone.Song(mediaId).Seconds);
+                item.LengthMs = Milliseconds(song.Seconds);
             }
-            else if (phone.Video(mediaId) != null)
+            else if (video != null)
             {
                 item.Kind = MediaType.Video;
-                item.LengthMs = Milliseconds(phone.Video(mediaId).Seconds);
+                item.LengthMs = Milliseconds(video.Seconds);
             }
             else
             {
@@ -570,7 +512,7 @@ namespace MediaSharing
         public void PlaylistExternalItemInsert(uint index, string data, uint byteLength, string extra)
         {
             RendererItem item = new RendererItem();
-            item.Id = ExternalItemId;
+            item.Id = 0xFFFFFFFF;
             item.Kind = MediaType.IntegratedPhoto;
             item.Jpeg = Wire.ParseBytes(data, byteLength);
             lock (Sync)
@@ -601,13 +543,24 @@ namespace MediaSharing
 
         #region Media library
 
-        private static uint[] ParseIds(string ids)
+        /// <summary>The items the packed IDs name, null where find finds none.</summary>
+        private static List<T> Lookup<T>(string ids, Func<uint, T> find)
         {
-            return Wire.ParseIds(ids);
+            return Wire.ParseIds(ids).Select(find).ToList();
+        }
+
+        private static T ById<T>(IEnumerable<T> items, uint id, Func<T, uint> idOf) where T : class
+        {
+            return items.FirstOrDefault(i => idOf(i) == id);
+        }
+
+        private static MusicGroup Group(List<MusicGroup> groups, uint id)
+        {
+            return ById(groups, id, g => g.Id);
         }
 
         /// <summary>Song and video lengths the way XNA's Duration.TotalMilliseconds gives them.</summary>
-        internal static uint Milliseconds(double seconds)
+        private static uint Milliseconds(double seconds)
         {
             return seconds > 0 ? (uint)TimeSpan.FromSeconds(seconds).TotalMilliseconds : 0;
         }
@@ -630,7 +583,7 @@ namespace MediaSharing
             IEnumerable<PictureInfo> pictures = phone.AllPictures;
             if (albumId != 0)
             {
-                AlbumInfo album = phone.PictureAlbums.FirstOrDefault(a => a.Id == albumId);
+                AlbumInfo album = ById(phone.PictureAlbums, albumId, a => a.Id);
                 pictures = album != null ? album.Pictures : new List<PictureInfo>();
             }
             ids = Wire.Ids(pictures.Select(p => p.Id));
@@ -639,36 +592,21 @@ namespace MediaSharing
         /// <summary>The root (0) holds the folder's albums; albums hold no sub-albums.</summary>
         public void GetZPhotoAlbumIds(uint albumId, out string ids)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            ids = albumId == 0 ? Wire.Ids(phone.PictureAlbums.Select(a => a.Id)) : "";
+            ids = albumId == 0 ? Wire.Ids(PhoneFolder.Load().PictureAlbums.Select(a => a.Id)) : "";
         }
 
         /// <summary>Special albums come back as their GUID names. The count is not used (callers disagree on it).</summary>
         public void GetZPhotoAlbums(string ids, int count, out string names)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            List<string> list = new List<string>();
-            foreach (uint id in ParseIds(ids))
-            {
-                AlbumInfo album = phone.PictureAlbums.FirstOrDefault(a => a.Id == id);
-                list.Add(album == null ? "" : (album.SpecialGuid ?? album.Name));
-            }
-            names = Wire.Names(list);
+            List<AlbumInfo> albums = PhoneFolder.Load().PictureAlbums;
+            names = Wire.Names(Lookup(ids, id => ById(albums, id, a => a.Id)).Select(a => a == null ? null : (a.SpecialGuid ?? a.Name)));
         }
 
         public void GetZPhotos(string ids, int count, out string names, out string dates)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            List<string> nameList = new List<string>();
-            List<long> dateList = new List<long>();
-            foreach (uint id in ParseIds(ids))
-            {
-                PictureInfo picture = phone.Picture(id);
-                nameList.Add(picture != null ? picture.Name : "");
-                dateList.Add(picture != null ? FileTime(picture.Date) : 0);
-            }
-            names = Wire.Names(nameList);
-            dates = Wire.Longs(dateList);
+            List<PictureInfo> pictures = Lookup(ids, PhoneFolder.Load().Picture);
+            names = Wire.Names(pictures.Select(p => p != null ? p.Name : null));
+            dates = Wire.Longs(pictures.Select(p => p != null ? FileTime(p.Date) : 0));
         }
 
         public void GetZPhotoFavoriteIds(out string ids)
@@ -676,7 +614,7 @@ namespace MediaSharing
             ids = Wire.Ids(PhoneFolder.Load().AllPictures.Where(p => p.Favorite).Select(p => p.Id));
         }
 
-        internal static VideoType KindOf(VideoInfo video)
+        private static VideoType KindOf(VideoInfo video)
         {
             VideoType type;
             if (video.Kind != null && Enum.TryParse<VideoType>(video.Kind, true, out type) && type != VideoType.All)
@@ -689,53 +627,36 @@ namespace MediaSharing
         /// <summary>Oldest first; All includes Personal. Videos sit in no album, so albumId must be 0.</summary>
         public void GetZVideoIds(VideoType type, uint albumId, out string ids)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            IEnumerable<VideoInfo> videos = phone.Videos.Where(v => albumId == 0 && (type == VideoType.All || KindOf(v) == type));
+            IEnumerable<VideoInfo> videos = PhoneFolder.Load().Videos.Where(v => albumId == 0 && (type == VideoType.All || KindOf(v) == type));
             ids = Wire.Ids(videos.OrderBy(v => v.Date).Select(v => v.Id));
         }
 
         /// <summary>attributes: the VideoType code; dates: the video's date as FILETIME; lengths in ms.</summary>
         public void GetZVideos(string ids, int count, out string attributes, out string names, out string dates, out string lengths, out string artists, out string series)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            List<ushort> kinds = new List<ushort>();
-            List<string> nameList = new List<string>(), artistList = new List<string>(), seriesList = new List<string>();
-            List<long> dateList = new List<long>();
-            List<uint> lengthList = new List<uint>();
-            foreach (uint id in ParseIds(ids))
+            List<VideoInfo> videos = Lookup(ids, PhoneFolder.Load().Video);
+            int missing = videos.IndexOf(null);
+            if (missing >= 0)
             {
-                VideoInfo video = phone.Video(id);
-                if (video == null)
-                {
-                    throw Failure("No video " + id + " on the phone.");
-                }
-                kinds.Add((ushort)KindOf(video));
-                nameList.Add(video.Name);
-                dateList.Add(FileTime(video.Date));
-                lengthList.Add(Milliseconds(video.Seconds));
-                artistList.Add(video.Artist);
-                seriesList.Add(video.Series);
+                throw Failure("No video " + Wire.ParseIds(ids)[missing] + " on the phone.");
             }
-            attributes = Wire.Shorts(kinds);
-            names = Wire.Names(nameList);
-            dates = Wire.Longs(dateList);
-            lengths = Wire.Ids(lengthList);
-            artists = Wire.Names(artistList);
-            series = Wire.Names(seriesList);
+            attributes = Wire.Shorts(videos.Select(v => (ushort)KindOf(v)));
+            names = Wire.Names(videos.Select(v => v.Name));
+            dates = Wire.Longs(videos.Select(v => FileTime(v.Date)));
+            lengths = Wire.Ids(videos.Select(v => Milliseconds(v.Seconds)));
+            artists = Wire.Names(videos.Select(v => v.Artist));
+            series = Wire.Names(videos.Select(v => v.Series));
         }
 
         /// <summary>The songs of a music container (album, artist, genre or playlist), or null when the ID is none of them.</summary>
         private static List<SongInfo> SongsOf(PhoneFolder phone, uint id)
         {
-            foreach (List<MusicGroup> groups in new List<MusicGroup>[] { phone.MusicAlbums, phone.Artists, phone.Genres })
+            MusicGroup group = Group(phone.MusicAlbums, id) ?? Group(phone.Artists, id) ?? Group(phone.Genres, id);
+            if (group != null)
             {
-                MusicGroup group = groups.FirstOrDefault(g => g.Id == id);
-                if (group != null)
-                {
-                    return group.Songs;
-                }
+                return group.Songs;
             }
-            PlaylistInfo playlist = phone.Playlists.FirstOrDefault(p => p.Id == id);
+            PlaylistInfo playlist = ById(phone.Playlists, id, p => p.Id);
             return playlist != null ? phone.PlaylistSongs(playlist) : null;
         }
 
@@ -749,57 +670,34 @@ namespace MediaSharing
 
         public void GetZMusicSongs(string ids, int count, out string titles, out string albums, out string artists, out string lengths)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            List<string> titleList = new List<string>(), albumList = new List<string>(), artistList = new List<string>();
-            List<uint> lengthList = new List<uint>();
-            foreach (uint id in ParseIds(ids))
-            {
-                SongInfo song = phone.Song(id);
-                titleList.Add(song != null ? song.Title : "");
-                albumList.Add(song != null ? song.Album : "");
-                artistList.Add(song != null ? song.Artist : "");
-                lengthList.Add(song != null ? Milliseconds(song.Seconds) : 0);
-            }
-            titles = Wire.Names(titleList);
-            albums = Wire.Names(albumList);
-            artists = Wire.Names(artistList);
-            lengths = Wire.Ids(lengthList);
+            List<SongInfo> songs = Lookup(ids, PhoneFolder.Load().Song);
+            titles = Wire.Names(songs.Select(s => s != null ? s.Title : null));
+            albums = Wire.Names(songs.Select(s => s != null ? s.Album : null));
+            artists = Wire.Names(songs.Select(s => s != null ? s.Artist : null));
+            lengths = Wire.Ids(songs.Select(s => s != null ? Milliseconds(s.Seconds) : 0));
         }
 
         /// <summary>0 = all albums; an artist or genre ID gives the albums holding its songs.</summary>
         public void GetZMusicAlbumIds(uint parentId, out string ids)
         {
             PhoneFolder phone = PhoneFolder.Load();
-            List<MusicGroup> albums = phone.MusicAlbums;
-            IEnumerable<MusicGroup> result = albums;
+            IEnumerable<MusicGroup> albums = phone.MusicAlbums;
             if (parentId != 0)
             {
-                List<SongInfo> songs = SongsOf(phone, parentId);
-                if (songs == null || albums.Any(a => a.Id == parentId))
-                {
-                    songs = new List<SongInfo>();
-                }
-                result = albums.Where(a => a.Songs.Any(s => songs.Contains(s)));
+                List<SongInfo> songs = Group(phone.MusicAlbums, parentId) == null ? SongsOf(phone, parentId) : null;
+                albums = albums.Where(a => songs != null && a.Songs.Any(s => songs.Contains(s)));
             }
-            ids = Wire.Ids(result.Select(a => a.Id));
+            ids = Wire.Ids(albums.Select(a => a.Id));
         }
 
         /// <summary>The phone folder holds no album dates: they come back as 0 (no date).</summary>
         public void GetZMusicAlbums(string ids, int count, out string albums, out string artists, out string dates)
         {
             List<MusicGroup> all = PhoneFolder.Load().MusicAlbums;
-            List<string> albumList = new List<string>(), artistList = new List<string>();
-            List<long> dateList = new List<long>();
-            foreach (uint id in ParseIds(ids))
-            {
-                MusicGroup album = all.FirstOrDefault(a => a.Id == id);
-                albumList.Add(album != null ? album.Name : "");
-                artistList.Add(album != null ? album.Artist : "");
-                dateList.Add(0);
-            }
-            albums = Wire.Names(albumList);
-            artists = Wire.Names(artistList);
-            dates = Wire.Longs(dateList);
+            List<MusicGroup> found = Lookup(ids, id => Group(all, id));
+            albums = Wire.Names(found.Select(a => a != null ? a.Name : null));
+            artists = Wire.Names(found.Select(a => a != null ? a.Artist : null));
+            dates = Wire.Longs(found.Select(a => 0L));
         }
 
         public void GetZMusicArtistIds(out string ids)
@@ -824,13 +722,7 @@ namespace MediaSharing
 
         private static string GroupNames(List<MusicGroup> groups, string ids)
         {
-            List<string> names = new List<string>();
-            foreach (uint id in ParseIds(ids))
-            {
-                MusicGroup group = groups.FirstOrDefault(g => g.Id == id);
-                names.Add(group != null ? group.Name : "");
-            }
-            return Wire.Names(names);
+            return Wire.Names(Lookup(ids, id => Group(groups, id)).Select(g => g != null ? g.Name : null));
         }
 
         public void GetZMusicPlaylistIds(out string ids)
@@ -842,24 +734,11 @@ namespace MediaSharing
         public void GetZMusicPlaylists(string ids, int count, out string names, out string songCounts, out string lengths)
         {
             PhoneFolder phone = PhoneFolder.Load();
-            List<string> nameList = new List<string>();
-            List<uint> countList = new List<uint>(), lengthList = new List<uint>();
-            foreach (uint id in ParseIds(ids))
-            {
-                PlaylistInfo playlist = phone.Playlists.FirstOrDefault(p => p.Id == id);
-                List<SongInfo> songs = playlist != null ? phone.PlaylistSongs(playlist) : new List<SongInfo>();
-                nameList.Add(playlist != null ? playlist.Name : "");
-                countList.Add((uint)songs.Count);
-                uint total = 0;
-                foreach (SongInfo song in songs)
-                {
-                    total += Milliseconds(song.Seconds);
-                }
-                lengthList.Add(total);
-            }
-            names = Wire.Names(nameList);
-            songCounts = Wire.Ids(countList);
-            lengths = Wire.Ids(lengthList);
+            List<PlaylistInfo> playlists = Lookup(ids, id => ById(phone.Playlists, id, p => p.Id));
+            List<List<SongInfo>> songs = playlists.Select(p => p != null ? phone.PlaylistSongs(p) : new List<SongInfo>()).ToList();
+            names = Wire.Names(playlists.Select(p => p != null ? p.Name : null));
+            songCounts = Wire.Ids(songs.Select(s => (uint)s.Count));
+            lengths = Wire.Ids(songs.Select(list => list.Aggregate(0u, (total, s) => total + Milliseconds(s.Seconds))));
         }
 
         private static byte[] ArtOf(PhoneFolder phone, IEnumerable<SongInfo> songs)
@@ -886,12 +765,12 @@ namespace MediaSharing
         public void GetImage(uint mediaId, ArtSize size, out string data)
         {
             PhoneFolder phone = PhoneFolder.Load();
-            byte[] bytes;
             PictureInfo picture = phone.Picture(mediaId);
             VideoInfo video = phone.Video(mediaId);
             SongInfo song = phone.Song(mediaId);
-            AlbumInfo album = phone.PictureAlbums.FirstOrDefault(a => a.Id == mediaId);
+            AlbumInfo album = ById(phone.PictureAlbums, mediaId, a => a.Id);
             List<SongInfo> songs = SongsOf(phone, mediaId);
+            byte[] bytes;
             if (picture != null)
             {
                 bytes = phone.ReadFile(picture.File);
@@ -923,53 +802,34 @@ namespace MediaSharing
 
         #region Wi-Fi and the local media server
 
-        private static string WifiSsid(PhoneFolder phone)
+        /// <summary>The SSID of the phone's Wi-Fi network and its BSSID; both null when it is on none.</summary>
+        private static string WifiSsid(PhoneFolder phone, out string bssid)
         {
-            return phone.Wifi != null && !String.IsNullOrEmpty(phone.Wifi.Ssid) ? phone.Wifi.Ssid : null;
+            bool on = phone.Wifi != null && !String.IsNullOrEmpty(phone.Wifi.Ssid);
+            bssid = on ? phone.Wifi.Bssid : null;
+            return on ? phone.Wifi.Ssid : null;
         }
 
-        private static string WifiBssid(PhoneFolder phone)
-        {
-            return WifiSsid(phone) != null ? phone.Wifi.Bssid : null;
-        }
-
-        /// <summary>ssid (and bssid) are null when the phone is on no Wi-Fi network.</summary>
         public int GetConnectedWifiEx(out string ssid, out string bssid)
         {
-            PhoneFolder phone = PhoneFolder.Load();
-            ssid = WifiSsid(phone);
-            bssid = WifiBssid(phone);
+            ssid = WifiSsid(PhoneFolder.Load(), out bssid);
             return 0;
         }
 
-        /// <summary>An allowed network matches by BSSID when both sides have one, else by SSID.</summary>
-        private bool IsAllowed(string ssid, string bssid)
+        /// <summary>Whether the phone's network is allowed: by BSSID when both sides have one, else by SSID.</summary>
+        private bool IsAllowed(PhoneFolder phone)
         {
-            if (ssid == null)
-            {
-                return false;
-            }
-            foreach (WifiInfo network in allowedNetworks)
-            {
-                if (!String.IsNullOrEmpty(network.Bssid) && !String.IsNullOrEmpty(bssid))
-                {
-                    if (String.Equals(network.Bssid, bssid, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return true;
-                    }
-                }
-                else if (network.Ssid == ssid)
-                {
-                    return true;
-                }
-            }
-            return false;
+            string bssid;
+            string ssid = WifiSsid(phone, out bssid);
+            return ssid != null && AllowedNetworks.Any(n => !String.IsNullOrEmpty(n.Bssid) && !String.IsNullOrEmpty(bssid)
+                ? String.Equals(n.Bssid, bssid, StringComparison.OrdinalIgnoreCase)
+                : n.Ssid == ssid);
         }
 
         private void SetServer(bool run, string ssid)
         {
-            serverRunning = run;
-            serverSsid = run ? ssid : null;
+            ServerRunning = run;
+            ServerSsid = run ? ssid : null;
             Console.WriteLine(run ? "local server: running on " + ssid : "local server: stopped");
         }
 
@@ -977,7 +837,7 @@ namespace MediaSharing
         {
             lock (Sync)
             {
-                running = serverRunning;
+                running = ServerRunning;
             }
             return 0;
         }
@@ -987,7 +847,7 @@ namespace MediaSharing
             PhoneFolder phone = PhoneFolder.Load();
             lock (Sync)
             {
-                allowed = IsAllowed(WifiSsid(phone), WifiBssid(phone));
+                allowed = IsAllowed(phone);
             }
             return 0;
         }
@@ -997,8 +857,8 @@ namespace MediaSharing
         {
             lock (Sync)
             {
-                count = (uint)allowedNetworks.Count;
-                names = Wire.Names(allowedNetworks.Select(n => n.Ssid));
+                count = (uint)AllowedNetworks.Count;
+                names = Wire.Names(AllowedNetworks.Select(n => n.Ssid));
             }
             return 0;
         }
@@ -1011,12 +871,12 @@ namespace MediaSharing
             }
             lock (Sync)
             {
-                if (!allowedNetworks.Any(n => n.Ssid == ssid && n.Bssid == bssid))
+                if (!AllowedNetworks.Any(n => n.Ssid == ssid && n.Bssid == bssid))
                 {
                     WifiInfo network = new WifiInfo();
                     network.Ssid = ssid;
                     network.Bssid = bssid;
-                    allowedNetworks.Add(network);
+                    AllowedNetworks.Add(network);
                 }
             }
         }
@@ -1027,12 +887,12 @@ namespace MediaSharing
             PhoneFolder phone = PhoneFolder.Load();
             lock (Sync)
             {
-                if (index >= allowedNetworks.Count)
+                if (index >= AllowedNetworks.Count)
                 {
                     throw new ArgumentException("No allowed network at " + index + ".", "index");
                 }
-                allowedNetworks.RemoveAt((int)index);
-                if (serverRunning && !IsAllowed(WifiSsid(phone), WifiBssid(phone)))
+                AllowedNetworks.RemoveAt((int)index);
+                if (ServerRunning && !IsAllowed(phone))
                 {
                     SetServer(false, null);
                 }
@@ -1046,14 +906,14 @@ namespace MediaSharing
             PhoneFolder phone = PhoneFolder.Load();
             lock (Sync)
             {
-                string ssid = WifiSsid(phone);
-                if (!IsAllowed(ssid, WifiBssid(phone)))
+                if (!IsAllowed(phone))
                 {
                     throw Failure("The current network is not allowed for sharing.");
                 }
-                if (!serverRunning)
+                if (!ServerRunning)
                 {
-                    SetServer(true, ssid);
+                    string bssid;
+                    SetServer(true, WifiSsid(phone, out bssid));
                 }
             }
         }
@@ -1062,7 +922,7 @@ namespace MediaSharing
         {
             lock (Sync)
             {
-                if (serverRunning)
+                if (ServerRunning)
                 {
                     SetServer(false, null);
                 }
@@ -1110,25 +970,38 @@ namespace MediaSharing
     /// <summary>The engine's string packing (the formats the app's MediaComConverters decodes).</summary>
     internal static class Wire
     {
-        public const char Separator = '\uFDD0';
-
-        public static string Ids(IEnumerable<uint> values)
+        /// <summary>Each value in that many UTF-16 units, low first.</summary>
+        private static string Units(IEnumerable<long> values, int units)
         {
             StringBuilder builder = new StringBuilder();
-            foreach (uint v in values)
+            foreach (long v in values)
             {
-                builder.Append((char)(v & 0xFFFF));
-                builder.Append((char)(v >> 16));
+                for (int i = 0; i < units; i++)
+                {
+                    builder.Append((char)((v >> (16 * i)) & 0xFFFF));
+                }
             }
             return builder.ToString();
         }
 
+        public static string Ids(IEnumerable<uint> values)
+        {
+            return Units(values.Select(v => (long)v), 2);
+        }
+
+        public static string Shorts(IEnumerable<ushort> values)
+        {
+            return Units(values.Select(v => (long)v), 1);
+        }
+
+        public static string Longs(IEnumerable<long> values)
+        {
+            return Units(values, 4);
+        }
+
         public static uint[] ParseIds(string s)
         {
-            if (s == null)
-            {
-                return new uint[0];
-            }
+            s = s ?? "";
             uint[] values = new uint[s.Length / 2];
             for (int i = 0; i < values.Length; i++)
             {
@@ -1137,42 +1010,17 @@ namespace MediaSharing
             return values;
         }
 
-        public static string Shorts(IEnumerable<ushort> values)
-        {
-            StringBuilder builder = new StringBuilder();
-            foreach (ushort v in values)
-            {
-                builder.Append((char)v);
-            }
-            return builder.ToString();
-        }
-
-        public static string Longs(IEnumerable<long> values)
-        {
-            StringBuilder builder = new StringBuilder();
-            foreach (long v in values)
-            {
-                for (int shift = 0; shift < 64; shift += 16)
-                {
-                    builder.Append((char)((v >> shift) & 0xFFFF));
-                }
-            }
-            return builder.ToString();
-        }
-
+        /// <summary>Joined by U+FDD0; null is "".</summary>
         public static string Names(IEnumerable<string> names)
         {
-            return String.Join(Separator.ToString(), names.Select(n => n ?? ""));
+            return String.Join("\uFDD0", names.Select(n => n ?? ""));
         }
 
         /// <summary>Two bytes per unit, low byte first; an odd last byte sits alone in the last unit.</summary>
         public static string Bytes(byte[] bytes)
         {
-            if (bytes == null)
-            {
-                return "";
-            }
-            StringBuilder builder = new StringBuilder((bytes.Length + 1) / 2);
+            bytes = bytes ?? new byte[0];
+            StringBuilder builder = new StringBuilder();
             for (int i = 0; i < bytes.Length; i += 2)
             {
                 int high = i + 1 < bytes.Length ? bytes[i + 1] : 0;
@@ -1183,16 +1031,11 @@ namespace MediaSharing
 
         public static byte[] ParseBytes(string s, uint length)
         {
-            if (s == null)
+            s = s ?? "";
+            byte[] bytes = new byte[(int)Math.Min(length, (uint)s.Length * 2)];
+            for (int i = 0; i < bytes.Length; i++)
             {
-                s = "";
-            }
-            int count = (int)Math.Min(length, (uint)s.Length * 2);
-            byte[] bytes = new byte[count];
-            for (int i = 0; i < count; i++)
-            {
-                char c = s[i / 2];
-                bytes[i] = (byte)(i % 2 == 0 ? c & 0xFF : c >> 8);
+                bytes[i] = (byte)(i % 2 == 0 ? s[i / 2] & 0xFF : s[i / 2] >> 8);
             }
             return bytes;
         }

@@ -4,11 +4,9 @@
 //     renderer <name>: connected | disconnected
 //     local server: running on <ssid> | stopped           (printed by the engine)
 //
-// Read-only view for tests and the host: MediaSharing.Renderers, over the newest MediaShare3 (it starts empty
-// again when a new MediaShare3 is created):
-//     SelectedUdn, SelectedName   the renderer the app selected (null when none)
+// Read-only view for tests and the host: MediaSharing.Renderers, over the newest MediaShare3:
+//     SelectedUdn                 the renderer the app selected (null when none)
 //     State                       its RenderState as uint (STOPPED 1, PLAYING 2, TRANSITIONING 3, PAUSED 4; 0 = none selected)
-//     PlaylistType                the MediaType of its last PlaylistReset
 //     ItemType, ItemId            what it shows: Photo/Music/Video and the media ID, or IntegratedPhoto and
 //                                 0xFFFFFFFF for an external JPEG; ItemId 0 when nothing is loaded
 //     ExternalJpeg                the bytes of that external JPEG (null otherwise)
@@ -19,6 +17,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 
 namespace MediaSharing
 {
@@ -47,19 +46,9 @@ namespace MediaSharing
             get { return ReadSelected(delegate(Renderer r) { return r.Udn; }, null); }
         }
 
-        public static string SelectedName
-        {
-            get { return ReadSelected(delegate(Renderer r) { return r.Name; }, null); }
-        }
-
         public static uint State
         {
             get { return ReadSelected(delegate(Renderer r) { return r.State; }, 0u); }
-        }
-
-        public static MediaType PlaylistType
-        {
-            get { return ReadSelected(delegate(Renderer r) { return r.PlaylistType; }, MediaType.Music); }
         }
 
         public static MediaType ItemType
@@ -84,7 +73,7 @@ namespace MediaSharing
 
         public static string[] Present
         {
-            get { return Read(delegate(MediaShare3 e) { return e.PresentRenderers; }, new string[0]); }
+            get { return Read(delegate(MediaShare3 e) { return e.Present.Select(r => r.Udn).ToArray(); }, new string[0]); }
         }
 
         public static bool LocalServerRunning
@@ -99,7 +88,7 @@ namespace MediaSharing
 
         public static string[] AllowedNetworks
         {
-            get { return Read(delegate(MediaShare3 e) { return e.AllowedNetworkNames; }, new string[0]); }
+            get { return Read(delegate(MediaShare3 e) { return e.AllowedNetworks.Select(n => n.Ssid).ToArray(); }, new string[0]); }
         }
 
         public static int CallbacksDelivered

@@ -34,11 +34,13 @@ namespace DlnaApplication.Tests
         public static void NoWifi()
         {
             Phone phone = Phone.Launch(null);
-            Tap(Shown<MainPage>(phone), "ConnectionTextBlock");
+            Shown<MainPage>(phone);
+            Until(() => MainPage.popup.IsOpen, "the first start's set-up popup");
+            Ui(() => MainPage.buttonOne.RaiseClick());
             Settings settings = Shown<Settings>(phone);
             Until(() => Named<TextBlock>(settings, "WifiEnable").Text == AppResources.NwwpDLNAConnectionScreenWiFiSetupListItem2Text, "the Wi-Fi set-up text");
             Tap(settings, "WifiEnable");
-            Assert.Equal(ConnectionSettingsType.WiFi, ConnectionSettingsTask.LastShown);
+            Until(() => ConnectionSettingsTask.LastShown == ConnectionSettingsType.WiFi, "the phone's Wi-Fi settings");
             phone.Close();
         }
 

@@ -5,32 +5,18 @@ namespace Microsoft.Phone.Tasks
 {
     public enum ConnectionSettingsType
     {
-        WiFi,
-        Bluetooth,
-        Cellular,
-        AirplaneMode
+        WiFi
     }
 
     /// <summary>Opens the browser: here it prints the address and keeps it in LastShown.</summary>
     public sealed class WebBrowserTask
     {
-        /// <summary>The address of the last Show(), for the host and tests.</summary>
         public static string LastShown { get; set; }
 
         public Uri Uri { get; set; }
 
-        public string URL
-        {
-            get { return Uri == null ? null : Uri.OriginalString; }
-            set { Uri = value == null ? null : new Uri(value, UriKind.RelativeOrAbsolute); }
-        }
-
         public void Show()
         {
-            if (Uri == null)
-            {
-                throw new InvalidOperationException("WebBrowserTask: no Uri set.");
-            }
             LastShown = Uri.OriginalString;
             Console.WriteLine("WebBrowserTask: " + LastShown);
         }
@@ -39,7 +25,6 @@ namespace Microsoft.Phone.Tasks
     /// <summary>Opens a settings page of the phone: here it prints which one and keeps it in LastShown.</summary>
     public sealed class ConnectionSettingsTask
     {
-        /// <summary>The settings page of the last Show(), for the host and tests.</summary>
         public static ConnectionSettingsType? LastShown { get; set; }
 
         public ConnectionSettingsType ConnectionSettingsType { get; set; }

@@ -7,17 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
 
-namespace System.Windows
-{
-    /// <summary>A collection of elements owned by a parent element.</summary>
-    public abstract class PresentationFrameworkCollection<T> : Collection<T>
-    {
-        internal PresentationFrameworkCollection()
-        {
-        }
-    }
-}
-
 namespace System.Windows.Controls
 {
     public enum Orientation
@@ -29,19 +18,17 @@ namespace System.Windows.Controls
     public enum SelectionMode
     {
         Single,
-        Multiple,
-        Extended
+        Multiple
     }
 
     public enum ScrollBarVisibility
     {
         Disabled,
-        Auto,
-        Hidden,
-        Visible
+        Auto
     }
 
-    public sealed class UIElementCollection : PresentationFrameworkCollection<UIElement>
+    /// <summary>The children of a panel: each one's logical parent is the panel.</summary>
+    public sealed class UIElementCollection : Collection<UIElement>
     {
         private readonly DependencyObject owner;
 
@@ -82,13 +69,7 @@ namespace System.Windows.Controls
     {
         public SelectionChangedEventArgs(IList removedItems, IList addedItems)
         {
-            RemovedItems = removedItems ?? new object[0];
-            AddedItems = addedItems ?? new object[0];
         }
-
-        public IList AddedItems { get; private set; }
-
-        public IList RemovedItems { get; private set; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -97,9 +78,7 @@ namespace System.Windows.Controls
     {
     }
 
-    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
-
-    /// <summary>Base of controls. Focus() moves the focus here: LostFocus on the previous element, GotFocus on this one (both bubble).</summary>
+    /// <summary>Base of controls. Focus() raises LostFocus on the control that had the focus.</summary>
     public abstract class Control : FrameworkElement
     {
         private static Control focused;
@@ -107,7 +86,6 @@ namespace System.Windows.Controls
         protected Control()
         {
             IsEnabled = true;
-            IsTabStop = true;
             FontSize = 20.0;
         }
 
@@ -117,31 +95,11 @@ namespace System.Windows.Controls
 
         public Brush BorderBrush { get; set; }
 
-        public Thickness BorderThickness { get; set; }
-
-        public Thickness Padding { get; set; }
-
         public double FontSize { get; set; }
 
         public FontFamily FontFamily { get; set; }
 
-        public FontWeight FontWeight { get; set; }
-
         public bool IsEnabled { get; set; }
-
-        public bool IsTabStop { get; set; }
-
-        public int TabIndex { get; set; }
-
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-
-        public VerticalAlignment VerticalContentAlignment { get; set; }
-
-        /// <summary>The control that has the focus, if any.</summary>
-        public static Control FocusedElement
-        {
-            get { return focused; }
-        }
 
         public bool Focus()
         {
@@ -150,16 +108,11 @@ namespace System.Windows.Controls
                 return false;
             }
             Control old = focused;
-            if (old == this)
-            {
-                return true;
-            }
             focused = this;
-            if (old != null)
+            if (old != null && old != this)
             {
                 old.RaiseLostFocus();
             }
-            RaiseGotFocus();
             return true;
         }
     }
@@ -170,53 +123,11 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(object), typeof(ContentControl), new PropertyMetadata(OnContentPropertyChanged));
 
-        public ContentControl()
-        {
-        }
-
         public object Content
         {
             get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
         }
-
-        public DataTemplate ContentTemplate { get; set; }
-
-        protected virtual void OnContentChanged(object oldContent, object newContent)
-        {
-        }
-
-        protected internal override void CollectChildren(List<DependencyObject> children, bool generate)
-        {
-            UIElement content = Content as UIElement;
-            if (content != null)
-            {
-                children.Add(content);
-            }
-        }
-
-        private static void OnContentPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ContentControl control = (ContentControl)d;
-            UIElement.Adopt(control, e.OldValue, e.NewValue);
-            control.OnContentChanged(e.OldValue, e.NewValue);
-        }
-    }
-
-    /// <summary>The container ItemsControl makes for an item.</summary>
-    [ContentProperty("Content")]
-    public class ContentPresenter : FrameworkElement
-    {
-        public static readonly DependencyProperty ContentProperty =
-            DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(OnContentPropertyChanged));
-
-        public object Content
-        {
-            get { return GetValue(ContentProperty); }
-            set { SetValue(ContentProperty, value); }
-        }
-
-        public DataTemplate ContentTemplate { get; set; }
 
         protected internal override void CollectChildren(List<DependencyObject> children, bool generate)
         {
@@ -237,10 +148,6 @@ namespace System.Windows.Controls
     public class UserControl : Control
     {
         private UIElement content;
-
-        public UserControl()
-        {
-        }
 
         public UIElement Content
         {
@@ -292,94 +199,17 @@ namespace System.Windows.Controls
         public Orientation Orientation { get; set; }
     }
 
-    public class Canvas : Panel
-    {
-        public static readonly DependencyProperty LeftProperty =
-            DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
-
-        public static readonly DependencyProperty TopProperty =
-            DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-
-        public static readonly DependencyProperty ZIndexProperty =
-            DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), null);
-
-        public static double GetLeft(UIElement element)
-        {
-            return (double)element.GetValue(LeftProperty);
-        }
-
-        public static void SetLeft(UIElement element, double length)
-        {
-            element.SetValue(LeftProperty, length);
-        }
-
-        public static double GetTop(UIElement element)
-        {
-            return (double)element.GetValue(TopProperty);
-        }
-
-        public static void SetTop(UIElement element, double length)
-        {
-            element.SetValue(TopProperty, length);
-        }
-
-        public static int GetZIndex(UIElement element)
-        {
-            return (int)element.GetValue(ZIndexProperty);
-        }
-
-        public static void SetZIndex(UIElement element, int value)
-        {
-            element.SetValue(ZIndexProperty, value);
-        }
-    }
-
     public class RowDefinition : DependencyObject
     {
-        public RowDefinition()
-        {
-            Height = new GridLength(1.0, GridUnitType.Star);
-        }
-
         public GridLength Height { get; set; }
-
-        public double MinHeight { get; set; }
-
-        public double MaxHeight { get; set; }
-
-        public double ActualHeight
-        {
-            get { return 0.0; }
-        }
     }
 
     public class ColumnDefinition : DependencyObject
     {
-        public ColumnDefinition()
-        {
-            Width = new GridLength(1.0, GridUnitType.Star);
-        }
-
         public GridLength Width { get; set; }
-
-        public double MinWidth { get; set; }
-
-        public double MaxWidth { get; set; }
-
-        public double ActualWidth
-        {
-            get { return 0.0; }
-        }
     }
 
-    public sealed class RowDefinitionCollection : PresentationFrameworkCollection<RowDefinition>
-    {
-    }
-
-    public sealed class ColumnDefinitionCollection : PresentationFrameworkCollection<ColumnDefinition>
-    {
-    }
-
+    /// <summary>Row and column of the children are kept (set from XAML), never read: there is no layout.</summary>
     public class Grid : Panel
     {
         public static readonly DependencyProperty RowProperty =
@@ -394,59 +224,17 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ColumnSpanProperty =
             DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
 
-        private readonly RowDefinitionCollection rows = new RowDefinitionCollection();
-        private readonly ColumnDefinitionCollection columns = new ColumnDefinitionCollection();
+        private readonly Collection<RowDefinition> rows = new Collection<RowDefinition>();
+        private readonly Collection<ColumnDefinition> columns = new Collection<ColumnDefinition>();
 
-        public RowDefinitionCollection RowDefinitions
+        public Collection<RowDefinition> RowDefinitions
         {
             get { return rows; }
         }
 
-        public ColumnDefinitionCollection ColumnDefinitions
+        public Collection<ColumnDefinition> ColumnDefinitions
         {
             get { return columns; }
-        }
-
-        public bool ShowGridLines { get; set; }
-
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
-        public static void SetRow(FrameworkElement element, int value)
-        {
-            element.SetValue(RowProperty, value);
-        }
-
-        public static int GetColumn(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnProperty);
-        }
-
-        public static void SetColumn(FrameworkElement element, int value)
-        {
-            element.SetValue(ColumnProperty, value);
-        }
-
-        public static int GetRowSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowSpanProperty);
-        }
-
-        public static void SetRowSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(RowSpanProperty, value);
-        }
-
-        public static int GetColumnSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnSpanProperty);
-        }
-
-        public static void SetColumnSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(ColumnSpanProperty, value);
         }
     }
 
@@ -470,8 +258,6 @@ namespace System.Windows.Controls
         public Brush BorderBrush { get; set; }
 
         public Thickness BorderThickness { get; set; }
-
-        public CornerRadius CornerRadius { get; set; }
 
         public Thickness Padding { get; set; }
 
@@ -502,8 +288,6 @@ namespace System.Windows.Controls
 
         public double FontSize { get; set; }
 
-        public FontFamily FontFamily { get; set; }
-
         public FontWeight FontWeight { get; set; }
 
         public Brush Foreground { get; set; }
@@ -511,8 +295,6 @@ namespace System.Windows.Controls
         public TextAlignment TextAlignment { get; set; }
 
         public TextWrapping TextWrapping { get; set; }
-
-        public Thickness Padding { get; set; }
 
         public override string ToString()
         {
@@ -532,42 +314,15 @@ namespace System.Windows.Controls
             set { SetValue(TextProperty, value ?? String.Empty); }
         }
 
-        public int MaxLength { get; set; }
-
-        public bool AcceptsReturn { get; set; }
-
-        public bool IsReadOnly { get; set; }
-
-        public TextWrapping TextWrapping { get; set; }
-
-        public TextAlignment TextAlignment { get; set; }
-
-        public int SelectionStart { get; set; }
-
-        public int SelectionLength { get; set; }
-
-        public event TextChangedEventHandler TextChanged;
-
-        public void Select(int start, int length)
-        {
-            SelectionStart = start;
-            SelectionLength = length;
-        }
-
-        public void SelectAll()
-        {
-            Select(0, Text.Length);
-        }
+        public event EventHandler<TextChangedEventArgs> TextChanged;
 
         private static void OnTextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TextBox box = (TextBox)d;
-            TextChangedEventHandler handler = box.TextChanged;
+            EventHandler<TextChangedEventArgs> handler = box.TextChanged;
             if (handler != null)
             {
-                TextChangedEventArgs args = new TextChangedEventArgs();
-                args.OriginalSource = box;
-                handler(box, args);
+                handler(box, new TextChangedEventArgs());
             }
         }
     }
@@ -576,11 +331,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty SourceProperty =
             DependencyProperty.Register("Source", typeof(ImageSource), typeof(Image), null);
-
-        public Image()
-        {
-            Stretch = Stretch.Uniform;
-        }
 
         public ImageSource Source
         {
@@ -591,40 +341,10 @@ namespace System.Windows.Controls
         public Stretch Stretch { get; set; }
 
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-
-        /// <summary>For the host and tests: raises ImageFailed.</summary>
-        public void RaiseImageFailed(Exception error)
-        {
-            EventHandler<ExceptionRoutedEventArgs> handler = ImageFailed;
-            if (handler != null)
-            {
-                ExceptionRoutedEventArgs e = new ExceptionRoutedEventArgs(error);
-                e.OriginalSource = this;
-                handler(this, e);
-            }
-        }
     }
 
     public class Button : ButtonBase
     {
-    }
-
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-
-        public string TargetName { get; set; }
-    }
-
-    public class CheckBox : ToggleButton
-    {
-    }
-
-    public class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
     }
 
     public class Slider : RangeBase
@@ -632,94 +352,26 @@ namespace System.Windows.Controls
         public Slider()
         {
             Maximum = 10.0;
-            SmallChange = 0.1;
-            LargeChange = 1.0;
         }
-
-        public Orientation Orientation { get; set; }
-
-        public bool IsDirectionReversed { get; set; }
     }
 
-    public class ProgressBar : RangeBase
-    {
-        public ProgressBar()
-        {
-            Maximum = 100.0;
-        }
-
-        public bool IsIndeterminate { get; set; }
-    }
-
+    /// <summary>No layout: nothing to scroll.</summary>
     public class ScrollViewer : ContentControl
     {
-        public static readonly DependencyProperty VerticalScrollBarVisibilityProperty =
-            DependencyProperty.RegisterAttached("VerticalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Visible));
-
-        public static readonly DependencyProperty HorizontalScrollBarVisibilityProperty =
-            DependencyProperty.RegisterAttached("HorizontalScrollBarVisibility", typeof(ScrollBarVisibility), typeof(ScrollViewer), new PropertyMetadata(ScrollBarVisibility.Disabled));
-
         public double VerticalOffset { get; private set; }
 
         public double HorizontalOffset { get; private set; }
 
-        /// <summary>No layout: nothing to scroll.</summary>
-        public double ScrollableHeight
-        {
-            get { return 0.0; }
-        }
+        public double ScrollableHeight { get; private set; }
 
-        public double ScrollableWidth
-        {
-            get { return 0.0; }
-        }
+        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
 
-        public ScrollBarVisibility VerticalScrollBarVisibility
-        {
-            get { return (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); }
-            set { SetValue(VerticalScrollBarVisibilityProperty, value); }
-        }
-
-        public ScrollBarVisibility HorizontalScrollBarVisibility
-        {
-            get { return (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); }
-            set { SetValue(HorizontalScrollBarVisibilityProperty, value); }
-        }
-
-        public static ScrollBarVisibility GetVerticalScrollBarVisibility(DependencyObject element)
-        {
-            return (ScrollBarVisibility)element.GetValue(VerticalScrollBarVisibilityProperty);
-        }
-
-        public static void SetVerticalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
-        {
-            element.SetValue(VerticalScrollBarVisibilityProperty, value);
-        }
-
-        public static ScrollBarVisibility GetHorizontalScrollBarVisibility(DependencyObject element)
-        {
-            return (ScrollBarVisibility)element.GetValue(HorizontalScrollBarVisibilityProperty);
-        }
-
-        public static void SetHorizontalScrollBarVisibility(DependencyObject element, ScrollBarVisibility value)
-        {
-            element.SetValue(HorizontalScrollBarVisibilityProperty, value);
-        }
-
-        public void ScrollToVerticalOffset(double offset)
-        {
-            VerticalOffset = offset;
-        }
-
-        public void ScrollToHorizontalOffset(double offset)
-        {
-            HorizontalOffset = offset;
-        }
+        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
     }
 
     /// <summary>The panel template of an ItemsControl (kept, never used: there is no layout).</summary>
     [ContentProperty("Panel")]
-    public sealed class ItemsPanelTemplate : FrameworkTemplate
+    public sealed class ItemsPanelTemplate : DependencyObject
     {
         public Panel Panel { get; set; }
     }

@@ -33,14 +33,11 @@ namespace System.Windows
 
     public sealed class DependencyPropertyChangedEventArgs : EventArgs
     {
-        public DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object oldValue, object newValue)
         {
-            Property = property;
             OldValue = oldValue;
             NewValue = newValue;
         }
-
-        public DependencyProperty Property { get; private set; }
 
         public object OldValue { get; private set; }
 
@@ -49,61 +46,24 @@ namespace System.Windows
 
     public sealed class DependencyProperty
     {
-        public static readonly object UnsetValue = new object();
-
-        private static readonly List<DependencyProperty> registered = new List<DependencyProperty>();
-
         private readonly PropertyMetadata metadata;
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
+        private DependencyProperty(Type propertyType, PropertyMetadata metadata)
         {
-            Name = name;
             PropertyType = propertyType;
-            OwnerType = ownerType;
-            IsAttached = attached;
             this.metadata = metadata;
         }
 
-        public string Name { get; private set; }
-
         public Type PropertyType { get; private set; }
-
-        public Type OwnerType { get; private set; }
-
-        public bool IsAttached { get; private set; }
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return Add(new DependencyProperty(name, propertyType, ownerType, typeMetadata, false));
+            return new DependencyProperty(propertyType, typeMetadata);
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
-            return Add(new DependencyProperty(name, propertyType, ownerType, defaultMetadata, true));
-        }
-
-        /// <summary>For the XAML loader: the property named <paramref name="name"/> registered by the type or one of its bases, else null.</summary>
-        public static DependencyProperty Find(Type ownerType, string name)
-        {
-            lock (registered)
-            {
-                for (Type t = ownerType; t != null; t = t.BaseType)
-                {
-                    foreach (DependencyProperty dp in registered)
-                    {
-                        if (dp.OwnerType == t && dp.Name == name)
-                        {
-                            return dp;
-                        }
-                    }
-                }
-            }
-            return null;
-        }
-
-        public PropertyMetadata GetMetadata(Type forType)
-        {
-            return metadata;
+            return new DependencyProperty(propertyType, defaultMetadata);
         }
 
         internal PropertyChangedCallback Callback
@@ -119,26 +79,8 @@ namespace System.Windows
                 {
                     return metadata.DefaultValue;
                 }
-                if (PropertyType.IsValueType)
-                {
-                    return Activator.CreateInstance(PropertyType);
-                }
-                return null;
+                return PropertyType.IsValueType ? Activator.CreateInstance(PropertyType) : null;
             }
-        }
-
-        public override string ToString()
-        {
-            return OwnerType.Name + "." + Name;
-        }
-
-        private static DependencyProperty Add(DependencyProperty dp)
-        {
-            lock (registered)
-            {
-                registered.Add(dp);
-            }
-            return dp;
         }
     }
 
@@ -212,35 +154,6 @@ namespace System.Windows
             OnValueChanged(dp, old, value);
         }
 
-        public void ClearValue(DependencyProperty dp)
-        {
-            object old = GetValue(dp);
-            RemoveBinding(dp);
-            lock (values)
-            {
-                values.Remove(dp);
-            }
-            OnValueChanged(dp, old, GetValue(dp));
-        }
-
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            BindingExpression expression = GetBindingExpressionCore(dp);
-            if (expression != null)
-            {
-                return expression;
-            }
-            object value;
-            lock (values)
-            {
-                if (values.TryGetValue(dp, out value))
-                {
-                    return value;
-                }
-            }
-            return DependencyProperty.UnsetValue;
-        }
-
         /// <summary>The value when none is set locally: FrameworkElement inherits DataContext here.</summary>
         internal virtual object GetUnsetValue(DependencyProperty dp)
         {
@@ -304,7 +217,7 @@ namespace System.Windows
             PropertyChangedCallback callback = dp.Callback;
             if (callback != null)
             {
-                callback(this, new DependencyPropertyChangedEventArgs(dp, oldValue, newValue));
+                callback(this, new DependencyPropertyChangedEventArgs(oldValue, newValue));
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's data binding (System.Windows.Data): a Binding is kept on the element's property and evaluated (path over Source, ElementName or the DataContext, then Converter) when the code reads the property.
+// Stand-in for Silverlight's data binding (System.Windows.Data): a Binding is kept on the element's property and evaluated (path over Source or the DataContext, then Converter) when the code reads the property.
 using System;
 using System.Globalization;
 using System.Reflection;
@@ -9,7 +9,6 @@ namespace System.Windows.Data
     public enum BindingMode
     {
         OneWay = 1,
-        OneTime = 2,
         TwoWay = 3
     }
 
@@ -22,11 +21,6 @@ namespace System.Windows.Data
 
     public abstract class BindingBase
     {
-        public object FallbackValue { get; set; }
-
-        public object TargetNullValue { get; set; }
-
-        public string StringFormat { get; set; }
     }
 
     public class Binding : BindingBase
@@ -47,19 +41,11 @@ namespace System.Windows.Data
 
         public object Source { get; set; }
 
-        public string ElementName { get; set; }
-
         public BindingMode Mode { get; set; }
 
         public IValueConverter Converter { get; set; }
 
         public object ConverterParameter { get; set; }
-
-        public CultureInfo ConverterCulture { get; set; }
-
-        public bool NotifyOnValidationError { get; set; }
-
-        public bool ValidatesOnExceptions { get; set; }
     }
 
     public class BindingExpressionBase
@@ -84,8 +70,8 @@ namespace System.Windows.Data
 
         public Binding ParentBinding { get; private set; }
 
-        /// <summary>The object the path starts from: Source, else the element named ElementName, else the target's DataContext.</summary>
-        public object DataItem
+        /// <summary>The object the path starts from: Source, else the target's DataContext.</summary>
+        private object DataItem
         {
             get
             {
@@ -94,20 +80,11 @@ namespace System.Windows.Data
                     return ParentBinding.Source;
                 }
                 FrameworkElement element = target as FrameworkElement;
-                if (!String.IsNullOrEmpty(ParentBinding.ElementName))
-                {
-                    return element == null ? null : element.FindName(ParentBinding.ElementName);
-                }
                 return element == null ? null : element.DataContext;
             }
         }
 
-        /// <summary>Writes the target's current value back to the source (TwoWay).</summary>
-        public void UpdateSource()
-        {
-            UpdateSource(target.GetValue(property));
-        }
-
+        /// <summary>Writes the value back to the source (TwoWay).</summary>
         internal void UpdateSource(object value)
         {
             object item = DataItem;
@@ -132,7 +109,7 @@ namespace System.Windows.Data
             object converted = value;
             if (ParentBinding.Converter != null)
             {
-                converted = ParentBinding.Converter.ConvertBack(value, info.PropertyType, ParentBinding.ConverterParameter, Culture());
+                converted = ParentBinding.Converter.ConvertBack(value, info.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
             }
             info.SetValue(item, ValueConversion.To(converted, info.PropertyType), null);
         }
@@ -157,22 +134,13 @@ namespace System.Windows.Data
                 }
                 if (ParentBinding.Converter != null)
                 {
-                    item = ParentBinding.Converter.Convert(item, property.PropertyType, ParentBinding.ConverterParameter, Culture());
-                }
-                if (item == null && ParentBinding.TargetNullValue != null)
-                {
-                    item = ParentBinding.TargetNullValue;
+                    item = ParentBinding.Converter.Convert(item, property.PropertyType, ParentBinding.ConverterParameter, CultureInfo.CurrentCulture);
                 }
                 value = ValueConversion.To(item, property.PropertyType);
                 return true;
             }
             catch (Exception)
             {
-                if (ParentBinding.FallbackValue != null)
-                {
-                    value = ValueConversion.To(ParentBinding.FallbackValue, property.PropertyType);
-                    return true;
-                }
                 return false;
             }
         }
@@ -185,11 +153,6 @@ namespace System.Windows.Data
                 return new string[0];
             }
             return path.Split('.');
-        }
-
-        private CultureInfo Culture()
-        {
-            return ParentBinding.ConverterCulture ?? CultureInfo.CurrentCulture;
         }
 
         private static object Read(object item, string name)

@@ -8,31 +8,18 @@ using System.Windows.Media;
 
 namespace System.Windows
 {
-    /// <summary>
-    /// An element. Input comes from the host and tests through RaiseTap()/RaiseDoubleTap()/RaiseHold()/RaiseManipulation...():
-    /// the event is raised on this element, then bubbles up the Parent chain until an argument says Handled (as on the phone).
-    /// </summary>
+    /// <summary>An element. RaiseTap()/RaiseDoubleTap()/RaiseManipulation...() (host and tests) bubble up the Parent chain until Handled.</summary>
     public abstract class UIElement : DependencyObject
     {
         public static readonly DependencyProperty VisibilityProperty =
             DependencyProperty.Register("Visibility", typeof(Visibility), typeof(UIElement), new PropertyMetadata(Visibility.Visible));
 
-        public static readonly DependencyProperty OpacityProperty =
-            DependencyProperty.Register("Opacity", typeof(double), typeof(UIElement), new PropertyMetadata(1.0));
-
-        public static readonly DependencyProperty RenderTransformProperty =
-            DependencyProperty.Register("RenderTransform", typeof(Transform), typeof(UIElement), null);
-
-        public static readonly DependencyProperty ProjectionProperty =
-            DependencyProperty.Register("Projection", typeof(Projection), typeof(UIElement), null);
-
-        public static readonly DependencyProperty IsHitTestVisibleProperty =
-            DependencyProperty.Register("IsHitTestVisible", typeof(bool), typeof(UIElement), new PropertyMetadata(true));
-
         private DependencyObject logicalParent;
 
         internal UIElement()
         {
+            Opacity = 1.0;
+            IsHitTestVisible = true;
         }
 
         public Visibility Visibility
@@ -41,33 +28,13 @@ namespace System.Windows
             set { SetValue(VisibilityProperty, value); }
         }
 
-        public double Opacity
-        {
-            get { return (double)GetValue(OpacityProperty); }
-            set { SetValue(OpacityProperty, value); }
-        }
+        public double Opacity { get; set; }
 
-        public Transform RenderTransform
-        {
-            get { return (Transform)GetValue(RenderTransformProperty); }
-            set { SetValue(RenderTransformProperty, value); }
-        }
+        public Transform RenderTransform { get; set; }
 
-        public Point RenderTransformOrigin { get; set; }
+        public Projection Projection { get; set; }
 
-        public Projection Projection
-        {
-            get { return (Projection)GetValue(ProjectionProperty); }
-            set { SetValue(ProjectionProperty, value); }
-        }
-
-        public bool IsHitTestVisible
-        {
-            get { return (bool)GetValue(IsHitTestVisibleProperty); }
-            set { SetValue(IsHitTestVisibleProperty, value); }
-        }
-
-        public CacheMode CacheMode { get; set; }
+        public bool IsHitTestVisible { get; set; }
 
         internal DependencyObject LogicalParent
         {
@@ -87,40 +54,18 @@ namespace System.Windows
 
         public event EventHandler<ManipulationCompletedEventArgs> ManipulationCompleted;
 
-        public event RoutedEventHandler GotFocus;
-
         public event RoutedEventHandler LostFocus;
 
         #region Input from the host and tests
 
         public void RaiseTap()
         {
-            RaiseTap(new GestureEventArgs());
-        }
-
-        public void RaiseTap(GestureEventArgs e)
-        {
-            Bubble(e, delegate(UIElement el) { return el.Tap; });
+            Bubble(new GestureEventArgs(), delegate(UIElement el) { return el.Tap; });
         }
 
         public void RaiseDoubleTap()
         {
-            RaiseDoubleTap(new GestureEventArgs());
-        }
-
-        public void RaiseDoubleTap(GestureEventArgs e)
-        {
-            Bubble(e, delegate(UIElement el) { return el.DoubleTap; });
-        }
-
-        public void RaiseHold()
-        {
-            RaiseHold(new GestureEventArgs());
-        }
-
-        public void RaiseHold(GestureEventArgs e)
-        {
-            Bubble(e, delegate(UIElement el) { return el.Hold; });
+            Bubble(new GestureEventArgs(), delegate(UIElement el) { return el.DoubleTap; });
         }
 
         public void RaiseManipulationStarted(ManipulationStartedEventArgs e)
@@ -132,15 +77,6 @@ namespace System.Windows
             Bubble(e, delegate(UIElement el) { return el.ManipulationStarted; });
         }
 
-        public void RaiseManipulationDelta(ManipulationDeltaEventArgs e)
-        {
-            if (e.ManipulationContainer == null)
-            {
-                e.ManipulationContainer = this;
-            }
-            Bubble(e, delegate(UIElement el) { return el.ManipulationDelta; });
-        }
-
         public void RaiseManipulationCompleted(ManipulationCompletedEventArgs e)
         {
             if (e.ManipulationContainer == null)
@@ -150,24 +86,9 @@ namespace System.Windows
             Bubble(e, delegate(UIElement el) { return el.ManipulationCompleted; });
         }
 
-        public void RaiseGotFocus()
+        internal void RaiseLostFocus()
         {
             RoutedEventArgs e = new RoutedEventArgs();
-            e.OriginalSource = this;
-            for (UIElement el = this; el != null; el = el.logicalParent as UIElement)
-            {
-                RoutedEventHandler handler = el.GotFocus;
-                if (handler != null)
-                {
-                    handler(el, e);
-                }
-            }
-        }
-
-        public void RaiseLostFocus()
-        {
-            RoutedEventArgs e = new RoutedEventArgs();
-            e.OriginalSource = this;
             for (UIElement el = this; el != null; el = el.logicalParent as UIElement)
             {
                 RoutedEventHandler handler = el.LostFocus;
@@ -182,10 +103,6 @@ namespace System.Windows
 
         private void Bubble<T>(T e, HandlerOf<T> handlerOf) where T : RoutedEventArgs, IHandledEventArgs
         {
-            if (e.OriginalSource == null)
-            {
-                e.OriginalSource = this;
-            }
             for (UIElement el = this; el != null && !e.Handled; el = el.logicalParent as UIElement)
             {
                 EventHandler<T> handler = handlerOf(el);
@@ -198,7 +115,7 @@ namespace System.Windows
 
         #endregion
 
-        /// <summary>The logical children (content, children, child, item containers) for VisualTreeHelper, FindName and RaiseLoaded; controls of other assemblies override it. generate: make item containers that do not exist yet.</summary>
+        /// <summary>The logical children (content, children, child, item containers); generate: make item containers not made yet.</summary>
         protected internal virtual void CollectChildren(List<DependencyObject> children, bool generate)
         {
         }
@@ -226,33 +143,16 @@ namespace System.Windows
         public static readonly DependencyProperty MarginProperty =
             DependencyProperty.Register("Margin", typeof(Thickness), typeof(FrameworkElement), null);
 
-        public static readonly DependencyProperty WidthProperty =
-            DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(Double.NaN));
-
-        public static readonly DependencyProperty HeightProperty =
-            DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(Double.NaN));
-
-        public static readonly DependencyProperty TagProperty =
-            DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
-
         private ResourceDictionary resources;
         private Dictionary<string, object> nameScope;
 
         internal FrameworkElement()
         {
-            MinWidth = 0;
-            MinHeight = 0;
-            MaxWidth = Double.PositiveInfinity;
-            MaxHeight = Double.PositiveInfinity;
+            Width = Double.NaN;
+            Height = Double.NaN;
         }
 
         public string Name { get; set; }
-
-        public object Tag
-        {
-            get { return GetValue(TagProperty); }
-            set { SetValue(TagProperty, value); }
-        }
 
         /// <summary>The local value, else the parent's (inherited down the logical tree).</summary>
         public object DataContext
@@ -279,25 +179,9 @@ namespace System.Windows
             set { resources = value; }
         }
 
-        public double Width
-        {
-            get { return (double)GetValue(WidthProperty); }
-            set { SetValue(WidthProperty, value); }
-        }
+        public double Width { get; set; }
 
-        public double Height
-        {
-            get { return (double)GetValue(HeightProperty); }
-            set { SetValue(HeightProperty, value); }
-        }
-
-        public double MinWidth { get; set; }
-
-        public double MinHeight { get; set; }
-
-        public double MaxWidth { get; set; }
-
-        public double MaxHeight { get; set; }
+        public double Height { get; set; }
 
         /// <summary>No layout: the set Width, else 0.</summary>
         public double ActualWidth
@@ -329,8 +213,6 @@ namespace System.Windows
 
         public event EventHandler LayoutUpdated;
 
-        public event SizeChangedEventHandler SizeChanged;
-
         /// <summary>The element registered under the name in the name scope of this element or of an ancestor, else the first descendant of the root with that Name.</summary>
         public object FindName(string name)
         {
@@ -359,7 +241,7 @@ namespace System.Windows
         }
 
         /// <summary>For the XAML loader: registers an x:Name in this element's name scope (the root of a loaded XAML or template).</summary>
-        public void RegisterName(string name, object scopedElement)
+        internal void RegisterName(string name, object scopedElement)
         {
             if (nameScope == null)
             {
@@ -374,11 +256,6 @@ namespace System.Windows
         public BindingExpression SetBinding(DependencyProperty dp, Binding binding)
         {
             return SetBindingCore(dp, binding);
-        }
-
-        public BindingExpression GetBindingExpression(DependencyProperty dp)
-        {
-            return GetBindingExpressionCore(dp);
         }
 
         /// <summary>Raises Loaded on the logical children (already created ones) and then on this element. Used by the frame when a page is shown.</summary>
@@ -397,9 +274,7 @@ namespace System.Windows
             RoutedEventHandler handler = Loaded;
             if (handler != null)
             {
-                RoutedEventArgs e = new RoutedEventArgs();
-                e.OriginalSource = this;
-                handler(this, e);
+                handler(this, new RoutedEventArgs());
             }
         }
 
@@ -409,9 +284,7 @@ namespace System.Windows
             RoutedEventHandler handler = Unloaded;
             if (handler != null)
             {
-                RoutedEventArgs e = new RoutedEventArgs();
-                e.OriginalSource = this;
-                handler(this, e);
+                handler(this, new RoutedEventArgs());
             }
             List<DependencyObject> children = new List<DependencyObject>();
             CollectChildren(children, false);
@@ -422,15 +295,6 @@ namespace System.Windows
                 {
                     fe.RaiseUnloaded();
                 }
-            }
-        }
-
-        public void RaiseLayoutUpdated()
-        {
-            EventHandler handler = LayoutUpdated;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
             }
         }
 
@@ -491,29 +355,8 @@ namespace System.Windows
         }
     }
 
-    public class SizeChangedEventArgs : RoutedEventArgs
-    {
-        public Size NewSize { get; set; }
-
-        public Size PreviousSize { get; set; }
-    }
-
-    public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);
-
     /// <summary>Styles are not applied; kept only so XAML can name one.</summary>
     public sealed class Style : DependencyObject
     {
-        public Style()
-        {
-        }
-
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
-        public Type TargetType { get; set; }
-
-        public Style BasedOn { get; set; }
     }
 }

@@ -11,46 +11,21 @@ namespace System.Windows.Input
     /// <summary>Tap, DoubleTap and Hold.</summary>
     public class GestureEventArgs : RoutedEventArgs, IHandledEventArgs
     {
-        public GestureEventArgs()
-        {
-        }
-
         public bool Handled { get; set; }
-
-        /// <summary>Where the gesture happened (settable by tests); GetPosition returns it whatever the element.</summary>
-        public Point Position { get; set; }
-
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return Position;
-        }
     }
 
     public sealed class ManipulationDelta
     {
-        public ManipulationDelta()
-        {
-            Scale = new Point(1, 1);
-        }
-
         public Point Translation { get; set; }
-
-        public Point Scale { get; set; }
     }
 
     public sealed class ManipulationVelocities
     {
         public Point LinearVelocity { get; set; }
-
-        public Point ExpansionVelocity { get; set; }
     }
 
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs, IHandledEventArgs
     {
-        public ManipulationStartedEventArgs()
-        {
-        }
-
         public bool Handled { get; set; }
 
         public UIElement ManipulationContainer { get; set; }
@@ -68,7 +43,6 @@ namespace System.Windows.Input
         {
             CumulativeManipulation = new ManipulationDelta();
             DeltaManipulation = new ManipulationDelta();
-            Velocities = new ManipulationVelocities();
         }
 
         public bool Handled { get; set; }
@@ -80,10 +54,6 @@ namespace System.Windows.Input
         public ManipulationDelta CumulativeManipulation { get; set; }
 
         public ManipulationDelta DeltaManipulation { get; set; }
-
-        public ManipulationVelocities Velocities { get; set; }
-
-        public bool IsInertial { get; set; }
 
         public void Complete()
         {
@@ -107,7 +77,5 @@ namespace System.Windows.Input
         public ManipulationDelta TotalManipulation { get; set; }
 
         public ManipulationVelocities FinalVelocities { get; set; }
-
-        public bool IsInertial { get; set; }
     }
 }

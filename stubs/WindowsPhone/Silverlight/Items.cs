@@ -10,10 +10,8 @@ using System.Windows.Markup;
 
 namespace System.Windows.Controls
 {
-    /// <summary>
-    /// The items of an ItemsControl: its own list, or (when ItemsSource is set) a live read-only view of the source.
-    /// </summary>
-    public sealed class ItemCollection : IList<object>, IList, INotifyCollectionChanged
+    /// <summary>The items of an ItemsControl: its own list (filled from XAML), or (when ItemsSource is set) a live read-only view of the source.</summary>
+    public sealed class ItemCollection : IList, IEnumerable<object>
     {
         private readonly ItemsControl owner;
         private readonly List<object> own = new List<object>();
@@ -24,94 +22,28 @@ namespace System.Windows.Controls
             this.owner = owner;
         }
 
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
-
+        /// <summary>The source's own Count, indexer and IndexOf when it is a list (no enumeration).</summary>
         public int Count
         {
-            get
-            {
-                if (source == null)
-                {
-                    return own.Count;
-                }
-                ICollection collection = source as ICollection;
-                if (collection != null)
-                {
-                    return collection.Count;
-                }
-                return Snapshot().Count;
-            }
-        }
-
-        public bool IsReadOnly
-        {
-            get { return source != null; }
+            get { return List.Count; }
         }
 
         public object this[int index]
         {
-            get
-            {
-                if (source == null)
-                {
-                    return own[index];
-                }
-                IList list = source as IList;
-                return list != null ? list[index] : Snapshot()[index];
-            }
-            set
-            {
-                CheckWritable();
-                object old = own[index];
-                own[index] = value;
-                owner.OnItemAdopted(old, value);
-                Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
-            }
+            get { return List[index]; }
+            set { throw new NotSupportedException(); }
         }
 
-        public void Add(object item)
+        public int Add(object item)
         {
-            Insert(own.Count, item);
-        }
-
-        public void Insert(int index, object item)
-        {
-            CheckWritable();
-            own.Insert(index, item);
+            if (source != null)
+            {
+                throw new InvalidOperationException("Operation not supported while ItemsSource is set.");
+            }
+            own.Add(item);
             owner.OnItemAdopted(null, item);
-            Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
-        }
-
-        public bool Remove(object item)
-        {
-            CheckWritable();
-            int index = own.IndexOf(item);
-            if (index < 0)
-            {
-                return false;
-            }
-            RemoveAt(index);
-            return true;
-        }
-
-        public void RemoveAt(int index)
-        {
-            CheckWritable();
-            object item = own[index];
-            own.RemoveAt(index);
-            owner.OnItemAdopted(item, null);
-            Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
-        }
-
-        public void Clear()
-        {
-            CheckWritable();
-            foreach (object item in own)
-            {
-                owner.OnItemAdopted(item, null);
-            }
-            own.Clear();
-            Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            Changed(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, own.Count - 1));
+            return own.Count - 1;
         }
 
         public bool Contains(object item)
@@ -121,17 +53,7 @@ namespace System.Windows.Controls
 
         public int IndexOf(object item)
         {
-            if (source == null)
-            {
-                return own.IndexOf(item);
-            }
-            IList list = source as IList;
-            return list != null ? list.IndexOf(item) : Snapshot().IndexOf(item);
-        }
-
-        public void CopyTo(object[] array, int arrayIndex)
-        {
-            Snapshot().CopyTo(array, arrayIndex);
+            return List.IndexOf(item);
         }
 
         public IEnumerator<object> GetEnumerator()
@@ -170,6 +92,11 @@ namespace System.Windows.Controls
             Changed(e);
         }
 
+        private IList List
+        {
+            get { return source == null ? own : (source as IList ?? Snapshot()); }
+        }
+
         private List<object> Snapshot()
         {
             if (source == null)
@@ -184,29 +111,21 @@ namespace System.Windows.Controls
             return items;
         }
 
-        private void CheckWritable()
-        {
-            if (source != null)
-            {
-                throw new InvalidOperationException("Operation not supported while ItemsSource is set.");
-            }
-        }
-
         private void Changed(NotifyCollectionChangedEventArgs e)
         {
             owner.OnItemsChangedCore(e);
-            NotifyCollectionChangedEventHandler handler = CollectionChanged;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
         }
 
-        #region IList
+        #region IList (the app only adds, from XAML)
 
         bool IList.IsFixedSize
         {
             get { return false; }
+        }
+
+        bool IList.IsReadOnly
+        {
+            get { return source != null; }
         }
 
         bool ICollection.IsSynchronized
@@ -219,15 +138,24 @@ namespace System.Windows.Controls
             get { return own; }
         }
 
-        int IList.Add(object value)
+        void IList.Insert(int index, object value)
         {
-            Add(value);
-            return own.Count - 1;
+            throw new NotSupportedException();
         }
 
         void IList.Remove(object value)
         {
-            Remove(value);
+            throw new NotSupportedException();
+        }
+
+        void IList.RemoveAt(int index)
+        {
+            throw new NotSupportedException();
+        }
+
+        void IList.Clear()
+        {
+            throw new NotSupportedException();
         }
 
         void ICollection.CopyTo(Array array, int index)
@@ -265,27 +193,6 @@ namespace System.Windows.Controls
                 return null;
             }
             return ContainerFor(item);
-        }
-
-        public int IndexFromContainer(DependencyObject container)
-        {
-            object item = ItemFromContainer(container);
-            return item == null ? -1 : owner.Items.IndexOf(item);
-        }
-
-        public object ItemFromContainer(DependencyObject container)
-        {
-            lock (containers)
-            {
-                foreach (KeyValuePair<object, DependencyObject> pair in containers)
-                {
-                    if (pair.Value == container)
-                    {
-                        return pair.Key;
-                    }
-                }
-            }
-            return owner.Items.Contains(container) ? container : null;
         }
 
         /// <summary>The containers made so far, in item order.</summary>
@@ -402,8 +309,6 @@ namespace System.Windows.Controls
 
         public ItemsPanelTemplate ItemsPanel { get; set; }
 
-        public string DisplayMemberPath { get; set; }
-
         public ItemContainerGenerator ItemContainerGenerator
         {
             get { return generator; }
@@ -411,7 +316,7 @@ namespace System.Windows.Controls
 
         protected virtual DependencyObject GetContainerForItemOverride()
         {
-            return new ContentPresenter();
+            return new ContentControl();
         }
 
         protected virtual bool IsItemItsOwnContainerOverride(object item)
@@ -436,15 +341,7 @@ namespace System.Windows.Controls
             ContentControl contentControl = container as ContentControl;
             if (contentControl != null)
             {
-                contentControl.ContentTemplate = ItemTemplate;
                 contentControl.Content = content;
-                return;
-            }
-            ContentPresenter presenter = container as ContentPresenter;
-            if (presenter != null)
-            {
-                presenter.ContentTemplate = ItemTemplate;
-                presenter.Content = content;
             }
         }
 
@@ -515,14 +412,7 @@ namespace System.Windows.Controls
 
     public class ListBoxItem : ContentControl
     {
-        public static readonly DependencyProperty IsSelectedProperty =
-            DependencyProperty.Register("IsSelected", typeof(bool), typeof(ListBoxItem), null);
-
-        public bool IsSelected
-        {
-            get { return (bool)GetValue(IsSelectedProperty); }
-            set { SetValue(IsSelectedProperty, value); }
-        }
+        public bool IsSelected { get; set; }
     }
 
     public class ListBox : Selector
@@ -530,11 +420,6 @@ namespace System.Windows.Controls
         private readonly ObservableCollection<object> selectedItems = new ObservableCollection<object>();
 
         public SelectionMode SelectionMode { get; set; }
-
-        public IList SelectedItems
-        {
-            get { return selectedItems; }
-        }
 
         /// <summary>Selects every item (Multiple/Extended mode) and raises SelectionChanged with the newly selected ones.</summary>
         public void SelectAll()
@@ -563,10 +448,6 @@ namespace System.Windows.Controls
             }
         }
 
-        public void ScrollIntoView(object item)
-        {
-        }
-
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new ListBoxItem();
@@ -590,24 +471,7 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ComboBoxItem : ListBoxItem
-    {
-    }
-
     public class ComboBox : Selector
     {
-        public bool IsDropDownOpen { get; set; }
-
-        public double MaxDropDownHeight { get; set; }
-
-        protected override DependencyObject GetContainerForItemOverride()
-        {
-            return new ComboBoxItem();
-        }
-
-        protected override bool IsItemItsOwnContainerOverride(object item)
-        {
-            return item is ComboBoxItem;
-        }
     }
 }

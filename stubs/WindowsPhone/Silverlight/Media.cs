@@ -12,24 +12,8 @@ namespace System.Windows.Media
 {
     public enum Stretch
     {
-        None,
-        Fill,
         Uniform,
         UniformToFill
-    }
-
-    public enum AlignmentX
-    {
-        Left,
-        Center,
-        Right
-    }
-
-    public enum AlignmentY
-    {
-        Top,
-        Center,
-        Bottom
     }
 
     public struct Color
@@ -125,20 +109,9 @@ namespace System.Windows.Media
         }
 
         public static Color Black { get { return Color.FromArgb(0xFF, 0x00, 0x00, 0x00); } }
-        public static Color Blue { get { return Color.FromArgb(0xFF, 0x00, 0x00, 0xFF); } }
-        public static Color Brown { get { return Color.FromArgb(0xFF, 0xA5, 0x2A, 0x2A); } }
-        public static Color Cyan { get { return Color.FromArgb(0xFF, 0x00, 0xFF, 0xFF); } }
-        public static Color DarkGray { get { return Color.FromArgb(0xFF, 0xA9, 0xA9, 0xA9); } }
         public static Color Gray { get { return Color.FromArgb(0xFF, 0x80, 0x80, 0x80); } }
-        public static Color Green { get { return Color.FromArgb(0xFF, 0x00, 0x80, 0x00); } }
-        public static Color LightGray { get { return Color.FromArgb(0xFF, 0xD3, 0xD3, 0xD3); } }
-        public static Color Magenta { get { return Color.FromArgb(0xFF, 0xFF, 0x00, 0xFF); } }
-        public static Color Orange { get { return Color.FromArgb(0xFF, 0xFF, 0xA5, 0x00); } }
-        public static Color Purple { get { return Color.FromArgb(0xFF, 0x80, 0x00, 0x80); } }
-        public static Color Red { get { return Color.FromArgb(0xFF, 0xFF, 0x00, 0x00); } }
         public static Color Transparent { get { return Color.FromArgb(0x00, 0xFF, 0xFF, 0xFF); } }
         public static Color White { get { return Color.FromArgb(0xFF, 0xFF, 0xFF, 0xFF); } }
-        public static Color Yellow { get { return Color.FromArgb(0xFF, 0xFF, 0xFF, 0x00); } }
     }
 
     public sealed class FontFamily
@@ -158,14 +131,7 @@ namespace System.Windows.Media
 
     public abstract class Brush : DependencyObject
     {
-        protected Brush()
-        {
-            Opacity = 1.0;
-        }
-
         public double Opacity { get; set; }
-
-        public Transform Transform { get; set; }
     }
 
     public sealed class SolidColorBrush : Brush
@@ -187,27 +153,11 @@ namespace System.Windows.Media
         }
     }
 
-    public abstract class TileBrush : Brush
-    {
-        protected TileBrush()
-        {
-            Stretch = Stretch.Fill;
-            AlignmentX = AlignmentX.Center;
-            AlignmentY = AlignmentY.Center;
-        }
-
-        public Stretch Stretch { get; set; }
-
-        public AlignmentX AlignmentX { get; set; }
-
-        public AlignmentY AlignmentY { get; set; }
-    }
-
-    public sealed class ImageBrush : TileBrush
+    public sealed class ImageBrush : Brush
     {
         public ImageSource ImageSource { get; set; }
 
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
+        public Stretch Stretch { get; set; }
     }
 
     /// <summary>Something an Image can show.</summary>
@@ -218,169 +168,24 @@ namespace System.Windows.Media
         }
     }
 
-    /// <summary>Converts a path string to a BitmapImage; and (RecentItems) a bitmap to a MemoryStream of its JPEG/encoded bytes (null when it has none).</summary>
+    /// <summary>(RecentItems) a bitmap to a MemoryStream of its encoded bytes (null when it has none).</summary>
     public class ImageSourceConverter : TypeConverter
     {
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
-        {
-            return sourceType == typeof(string) || sourceType == typeof(Uri);
-        }
-
-        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
-        {
-            return destinationType == typeof(MemoryStream) || destinationType == typeof(Stream) || destinationType == typeof(string);
-        }
-
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-        {
-            Uri uri = value as Uri;
-            if (uri == null && value is string)
-            {
-                uri = new Uri((string)value, UriKind.RelativeOrAbsolute);
-            }
-            return uri == null ? null : new BitmapImage(uri);
-        }
-
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            if (destinationType == typeof(MemoryStream) || destinationType == typeof(Stream))
-            {
-                BitmapSource bitmap = value as BitmapSource;
-                if (bitmap == null)
-                {
-                    return null;
-                }
-                byte[] bytes = bitmap.GetEncodedBytes();
-                return bytes == null ? null : new MemoryStream(bytes);
-            }
-            if (destinationType == typeof(string))
-            {
-                BitmapImage image = value as BitmapImage;
-                return image != null && image.UriSource != null ? image.UriSource.OriginalString : null;
-            }
-            return base.ConvertTo(context, culture, value, destinationType);
+            BitmapSource bitmap = value as BitmapSource;
+            byte[] bytes = bitmap == null ? null : bitmap.GetEncodedBytes();
+            return bytes == null ? null : new MemoryStream(bytes);
         }
     }
 
-    public abstract class CacheMode : DependencyObject
-    {
-    }
-
-    public sealed class BitmapCache : CacheMode
-    {
-    }
-
-    public abstract class GeneralTransform : DependencyObject
-    {
-    }
-
-    public abstract class Transform : GeneralTransform
+    public abstract class Transform : DependencyObject
     {
     }
 
     public sealed class CompositeTransform : Transform
     {
-        public static readonly DependencyProperty TranslateXProperty = Double("TranslateX", 0.0);
-        public static readonly DependencyProperty TranslateYProperty = Double("TranslateY", 0.0);
-        public static readonly DependencyProperty ScaleXProperty = Double("ScaleX", 1.0);
-        public static readonly DependencyProperty ScaleYProperty = Double("ScaleY", 1.0);
-        public static readonly DependencyProperty RotationProperty = Double("Rotation", 0.0);
-        public static readonly DependencyProperty SkewXProperty = Double("SkewX", 0.0);
-        public static readonly DependencyProperty SkewYProperty = Double("SkewY", 0.0);
-        public static readonly DependencyProperty CenterXProperty = Double("CenterX", 0.0);
-        public static readonly DependencyProperty CenterYProperty = Double("CenterY", 0.0);
-
-        public double TranslateX
-        {
-            get { return (double)GetValue(TranslateXProperty); }
-            set { SetValue(TranslateXProperty, value); }
-        }
-
-        public double TranslateY
-        {
-            get { return (double)GetValue(TranslateYProperty); }
-            set { SetValue(TranslateYProperty, value); }
-        }
-
-        public double ScaleX
-        {
-            get { return (double)GetValue(ScaleXProperty); }
-            set { SetValue(ScaleXProperty, value); }
-        }
-
-        public double ScaleY
-        {
-            get { return (double)GetValue(ScaleYProperty); }
-            set { SetValue(ScaleYProperty, value); }
-        }
-
-        public double Rotation
-        {
-            get { return (double)GetValue(RotationProperty); }
-            set { SetValue(RotationProperty, value); }
-        }
-
-        public double SkewX
-        {
-            get { return (double)GetValue(SkewXProperty); }
-            set { SetValue(SkewXProperty, value); }
-        }
-
-        public double SkewY
-        {
-            get { return (double)GetValue(SkewYProperty); }
-            set { SetValue(SkewYProperty, value); }
-        }
-
-        public double CenterX
-        {
-            get { return (double)GetValue(CenterXProperty); }
-            set { SetValue(CenterXProperty, value); }
-        }
-
-        public double CenterY
-        {
-            get { return (double)GetValue(CenterYProperty); }
-            set { SetValue(CenterYProperty, value); }
-        }
-
-        private static DependencyProperty Double(string name, double defaultValue)
-        {
-            return DependencyProperty.Register(name, typeof(double), typeof(CompositeTransform), new PropertyMetadata(defaultValue));
-        }
-    }
-
-    public sealed class TranslateTransform : Transform
-    {
-        public double X { get; set; }
-
-        public double Y { get; set; }
-    }
-
-    public sealed class ScaleTransform : Transform
-    {
-        public ScaleTransform()
-        {
-            ScaleX = 1.0;
-            ScaleY = 1.0;
-        }
-
-        public double ScaleX { get; set; }
-
-        public double ScaleY { get; set; }
-
-        public double CenterX { get; set; }
-
-        public double CenterY { get; set; }
-    }
-
-    public sealed class RotateTransform : Transform
-    {
-        public double Angle { get; set; }
-
-        public double CenterX { get; set; }
-
-        public double CenterY { get; set; }
+        public double TranslateX { get; set; }
     }
 
     public abstract class Projection : DependencyObject
@@ -389,45 +194,13 @@ namespace System.Windows.Media
 
     public sealed class PlaneProjection : Projection
     {
-        public static readonly DependencyProperty RotationXProperty = Double("RotationX", 0.0);
-        public static readonly DependencyProperty RotationYProperty = Double("RotationY", 0.0);
-        public static readonly DependencyProperty RotationZProperty = Double("RotationZ", 0.0);
-        public static readonly DependencyProperty CenterOfRotationXProperty = Double("CenterOfRotationX", 0.5);
-        public static readonly DependencyProperty CenterOfRotationYProperty = Double("CenterOfRotationY", 0.5);
+        public static readonly DependencyProperty RotationXProperty =
+            DependencyProperty.Register("RotationX", typeof(double), typeof(PlaneProjection), null);
 
         public double RotationX
         {
             get { return (double)GetValue(RotationXProperty); }
             set { SetValue(RotationXProperty, value); }
-        }
-
-        public double RotationY
-        {
-            get { return (double)GetValue(RotationYProperty); }
-            set { SetValue(RotationYProperty, value); }
-        }
-
-        public double RotationZ
-        {
-            get { return (double)GetValue(RotationZProperty); }
-            set { SetValue(RotationZProperty, value); }
-        }
-
-        public double CenterOfRotationX
-        {
-            get { return (double)GetValue(CenterOfRotationXProperty); }
-            set { SetValue(CenterOfRotationXProperty, value); }
-        }
-
-        public double CenterOfRotationY
-        {
-            get { return (double)GetValue(CenterOfRotationYProperty); }
-            set { SetValue(CenterOfRotationYProperty, value); }
-        }
-
-        private static DependencyProperty Double(string name, double defaultValue)
-        {
-            return DependencyProperty.Register(name, typeof(double), typeof(PlaneProjection), new PropertyMetadata(defaultValue));
         }
     }
 
@@ -447,21 +220,6 @@ namespace System.Windows.Media
             }
             List<DependencyObject> children = ChildrenOf(reference);
             return childIndex >= 0 && childIndex < children.Count ? children[childIndex] : null;
-        }
-
-        public static int GetChildrenCount(DependencyObject reference)
-        {
-            System.Windows.Controls.ItemsControl items = reference as System.Windows.Controls.ItemsControl;
-            if (items != null)
-            {
-                return items.Items.Count;
-            }
-            return ChildrenOf(reference).Count;
-        }
-
-        public static DependencyObject GetParent(DependencyObject reference)
-        {
-            return FrameworkElement.ParentOf(reference);
         }
 
         private static List<DependencyObject> ChildrenOf(DependencyObject reference)

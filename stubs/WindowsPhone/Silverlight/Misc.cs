@@ -9,22 +9,9 @@ namespace System.Windows.Shapes
     public abstract class Shape : FrameworkElement
     {
         public Brush Fill { get; set; }
-
-        public Brush Stroke { get; set; }
-
-        public double StrokeThickness { get; set; }
-
-        public Stretch Stretch { get; set; }
     }
 
     public sealed class Rectangle : Shape
-    {
-        public double RadiusX { get; set; }
-
-        public double RadiusY { get; set; }
-    }
-
-    public sealed class Ellipse : Shape
     {
     }
 }
@@ -36,12 +23,9 @@ namespace System.Windows.Resources
         public StreamResourceInfo(Stream stream, string contentType)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
         public Stream Stream { get; private set; }
-
-        public string ContentType { get; private set; }
     }
 }
 

@@ -1,7 +1,6 @@
 // Stand-in for namespaces of Silverlight for Windows Phone that the app only names in `using` directives (nothing in them is used): one type each so the directives resolve.
 namespace System.Windows.Ink
 {
-    /// <summary>Not used by the app; present so `using System.Windows.Ink;` resolves.</summary>
     public sealed class Stroke
     {
     }
@@ -9,7 +8,6 @@ namespace System.Windows.Ink
 
 namespace System.Windows.Media.Effects
 {
-    /// <summary>Not used by the app; present so `using System.Windows.Media.Effects;` resolves.</summary>
     public abstract class Effect : System.Windows.DependencyObject
     {
     }
@@ -17,7 +15,6 @@ namespace System.Windows.Media.Effects
 
 namespace Microsoft.Phone.Info
 {
-    /// <summary>Not used by the app; present so `using Microsoft.Phone.Info;` resolves.</summary>
     public static class DeviceStatus
     {
     }
@@ -25,7 +22,6 @@ namespace Microsoft.Phone.Info
 
 namespace Microsoft.Phone.UserData
 {
-    /// <summary>Not used by the app; present so `using Microsoft.Phone.UserData;` resolves.</summary>
     public sealed class Contacts
     {
     }
@@ -33,7 +29,6 @@ namespace Microsoft.Phone.UserData
 
 namespace Microsoft.Phone.Storage
 {
-    /// <summary>Not used by the app; present so `using Microsoft.Phone.Storage;` resolves.</summary>
     public static class ExternalStorage
     {
     }
@@ -41,7 +36,6 @@ namespace Microsoft.Phone.Storage
 
 namespace Microsoft.Phone.BackgroundAudio
 {
-    /// <summary>Not used by the app; present so `using Microsoft.Phone.BackgroundAudio;` resolves.</summary>
     public sealed class BackgroundAudioPlayer
     {
     }

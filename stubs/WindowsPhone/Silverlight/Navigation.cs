@@ -8,9 +8,7 @@ namespace System.Windows.Navigation
     {
         New,
         Back,
-        Forward,
-        Refresh,
-        Reset
+        Forward
     }
 
     public sealed class NavigationEventArgs : EventArgs
@@ -42,47 +40,20 @@ namespace System.Windows.Navigation
     public sealed class NavigatingCancelEventArgs : EventArgs
     {
         public NavigatingCancelEventArgs(Uri uri, NavigationMode mode)
-            : this(uri, mode, true, true)
-        {
-        }
-
-        public NavigatingCancelEventArgs(Uri uri, NavigationMode mode, bool isCancelable, bool isNavigationInitiator)
         {
             Uri = uri;
             NavigationMode = mode;
-            IsCancelable = isCancelable;
-            IsNavigationInitiator = isNavigationInitiator;
+            IsNavigationInitiator = true;
         }
 
         public Uri Uri { get; private set; }
 
         public NavigationMode NavigationMode { get; private set; }
 
-        public bool IsCancelable { get; private set; }
-
         public bool IsNavigationInitiator { get; private set; }
 
         public bool Cancel { get; set; }
     }
-
-    public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
-
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-
-        public Exception Exception { get; private set; }
-
-        public bool Handled { get; set; }
-    }
-
-    public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
     public sealed class JournalEntry : DependencyObject
     {
@@ -97,16 +68,6 @@ namespace System.Windows.Navigation
         {
             return Source == null ? String.Empty : Source.ToString();
         }
-    }
-
-    public sealed class JournalEntryRemovedEventArgs : EventArgs
-    {
-        public JournalEntryRemovedEventArgs(JournalEntry entry)
-        {
-            Entry = entry;
-        }
-
-        public JournalEntry Entry { get; private set; }
     }
 
     /// <summary>The page's query string (keys and values unescaped by the frame).</summary>

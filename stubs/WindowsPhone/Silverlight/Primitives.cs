@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's System.Windows.Controls.Primitives: ButtonBase (RaiseClick), ToggleButton, RangeBase (Value raises ValueChanged), Selector (SelectedIndex/SelectedItem raise SelectionChanged), Popup.
+// Stand-in for Silverlight's System.Windows.Controls.Primitives: ButtonBase (RaiseClick), RangeBase (Value raises ValueChanged), Selector (SelectedIndex/SelectedItem raise SelectionChanged), Popup.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -6,83 +6,18 @@ using System.Windows.Markup;
 
 namespace System.Windows.Controls.Primitives
 {
-    public enum ClickMode
-    {
-        Release,
-        Press,
-        Hover
-    }
-
     public abstract class ButtonBase : ContentControl
     {
-        public ClickMode ClickMode { get; set; }
-
-        public bool IsPressed { get; protected set; }
-
         public event RoutedEventHandler Click;
 
         /// <summary>For the host and tests: a click on the button.</summary>
         public void RaiseClick()
         {
-            OnClick();
-        }
-
-        protected virtual void OnClick()
-        {
             RoutedEventHandler handler = Click;
             if (handler != null)
             {
-                RoutedEventArgs e = new RoutedEventArgs();
-                e.OriginalSource = this;
-                handler(this, e);
+                handler(this, new RoutedEventArgs());
             }
-        }
-    }
-
-    /// <summary>A click toggles IsChecked (raising Checked/Unchecked), then raises Click.</summary>
-    public class ToggleButton : ButtonBase
-    {
-        private bool? isChecked = false;
-
-        public bool? IsChecked
-        {
-            get { return isChecked; }
-            set
-            {
-                if (isChecked == value)
-                {
-                    return;
-                }
-                isChecked = value;
-                RoutedEventHandler handler = value == true ? Checked : (value == false ? Unchecked : Indeterminate);
-                if (handler != null)
-                {
-                    RoutedEventArgs e = new RoutedEventArgs();
-                    e.OriginalSource = this;
-                    handler(this, e);
-                }
-            }
-        }
-
-        public bool IsThreeState { get; set; }
-
-        public event RoutedEventHandler Checked;
-
-        public event RoutedEventHandler Unchecked;
-
-        public event RoutedEventHandler Indeterminate;
-
-        protected override void OnClick()
-        {
-            if (isChecked == true)
-            {
-                IsChecked = IsThreeState ? (bool?)null : false;
-            }
-            else
-            {
-                IsChecked = isChecked.HasValue;
-            }
-            base.OnClick();
         }
     }
 
@@ -97,12 +32,6 @@ namespace System.Windows.Controls.Primitives
 
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, OnValuePropertyChanged));
-
-        protected RangeBase()
-        {
-            SmallChange = 0.1;
-            LargeChange = 1.0;
-        }
 
         public double Minimum
         {
@@ -130,10 +59,6 @@ namespace System.Windows.Controls.Primitives
             }
         }
 
-        public double SmallChange { get; set; }
-
-        public double LargeChange { get; set; }
-
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
 
         protected virtual void OnValueChanged(double oldValue, double newValue)
@@ -141,9 +66,7 @@ namespace System.Windows.Controls.Primitives
             RoutedPropertyChangedEventHandler<double> handler = ValueChanged;
             if (handler != null)
             {
-                RoutedPropertyChangedEventArgs<double> e = new RoutedPropertyChangedEventArgs<double>(oldValue, newValue);
-                e.OriginalSource = this;
-                handler(this, e);
+                handler(this, new RoutedPropertyChangedEventArgs<double>(oldValue, newValue));
             }
         }
 
@@ -197,7 +120,6 @@ namespace System.Windows.Controls.Primitives
             SelectionChangedEventHandler handler = SelectionChanged;
             if (handler != null)
             {
-                e.OriginalSource = this;
                 handler(this, e);
             }
         }
@@ -245,7 +167,6 @@ namespace System.Windows.Controls.Primitives
     public sealed class Popup : FrameworkElement
     {
         private UIElement child;
-        private bool isOpen;
 
         public UIElement Child
         {
@@ -257,32 +178,11 @@ namespace System.Windows.Controls.Primitives
             }
         }
 
-        /// <summary>Just holds the state (Opened/Closed are raised on change).</summary>
-        public bool IsOpen
-        {
-            get { return isOpen; }
-            set
-            {
-                if (isOpen == value)
-                {
-                    return;
-                }
-                isOpen = value;
-                EventHandler handler = value ? Opened : Closed;
-                if (handler != null)
-                {
-                    handler(this, EventArgs.Empty);
-                }
-            }
-        }
+        public bool IsOpen { get; set; }
 
         public double HorizontalOffset { get; set; }
 
         public double VerticalOffset { get; set; }
-
-        public event EventHandler Opened;
-
-        public event EventHandler Closed;
 
         protected internal override void CollectChildren(List<DependencyObject> children, bool generate)
         {

@@ -55,7 +55,6 @@ namespace System.Windows.Threading
             {
                 throw new ArgumentNullException("a");
             }
-            DispatcherOperation operation = new DispatcherOperation();
             Enqueue(delegate
             {
                 try
@@ -66,12 +65,8 @@ namespace System.Windows.Threading
                 {
                     Report(ex);
                 }
-                finally
-                {
-                    operation.Done();
-                }
             });
-            return operation;
+            return new DispatcherOperation();
         }
 
         public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
@@ -238,21 +233,8 @@ namespace System.Windows.Threading
 
     public sealed class DispatcherOperation
     {
-        private readonly ManualResetEvent done = new ManualResetEvent(false);
-
         internal DispatcherOperation()
         {
-        }
-
-        /// <summary>For the host and tests: waits until the queued work has run.</summary>
-        public bool Wait(TimeSpan timeout)
-        {
-            return done.WaitOne(timeout);
-        }
-
-        internal void Done()
-        {
-            done.Set();
         }
     }
 
@@ -267,10 +249,6 @@ namespace System.Windows.Threading
         private bool enabled;
         private bool tickQueued;
         private int generation;
-
-        public DispatcherTimer()
-        {
-        }
 
         public TimeSpan Interval
         {

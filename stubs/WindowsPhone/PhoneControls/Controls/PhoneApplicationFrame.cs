@@ -16,8 +16,6 @@ namespace Microsoft.Phone.Controls
 {
     public class PhoneApplicationFrame : ContentControl
     {
-        private const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
-
         private readonly NavigationService service;
         private readonly List<Visit> backStack = new List<Visit>();
         private Uri currentSource;
@@ -37,30 +35,12 @@ namespace Microsoft.Phone.Controls
         /// <summary>The URI of the page shown, as it was navigated to (query string included).</summary>
         public Uri CurrentSource
         {
-            get
-            {
-                lock (backStack)
-                {
-                    return currentSource;
-                }
-            }
+            get { lock (backStack) { return currentSource; } }
         }
 
-        public Uri Source
+        private bool CanGoBack
         {
-            get { return CurrentSource; }
-            set { Navigate(value); }
-        }
-
-        public bool CanGoBack
-        {
-            get
-            {
-                lock (backStack)
-                {
-                    return backStack.Count > 0;
-                }
-            }
+            get { lock (backStack) { return backStack.Count > 0; } }
         }
 
         /// <summary>The pages to go back to, most recent first.</summary>
@@ -80,22 +60,11 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        public event NavigatingCancelEventHandler Navigating;
-
         public event NavigatedEventHandler Navigated;
-
-        public event NavigationFailedEventHandler NavigationFailed;
-
-        /// <summary>For the host: the back key was pressed on the first page, so the phone would close the app.</summary>
-        public event EventHandler ExitRequested;
 
         /// <summary>Queues the navigation on the UI thread.</summary>
         public bool Navigate(Uri source)
         {
-            if (source == null)
-            {
-                throw new ArgumentNullException("source");
-            }
             Dispatcher.BeginInvoke(delegate { Show(source, NavigationMode.New); });
             return true;
         }
@@ -109,17 +78,17 @@ namespace Microsoft.Phone.Controls
             }
             Dispatcher.BeginInvoke(delegate
             {
-                Uri source = null;
+                Visit last = null;
                 lock (backStack)
                 {
                     if (backStack.Count > 0)
                     {
-                        source = backStack[backStack.Count - 1].Entry.Source;
+                        last = backStack[backStack.Count - 1];
                     }
                 }
-                if (source != null)
+                if (last != null)
                 {
-                    Show(source, NavigationMode.Back);
+                    Show(last.Entry.Source, NavigationMode.Back);
                 }
             });
         }
@@ -139,7 +108,7 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        /// <summary>For the host and tests: the hardware back key. The page may cancel; else the frame goes back, or raises ExitRequested on the first page.</summary>
+        /// <summary>For the host and tests: the hardware back key. The page may cancel; else the frame goes back (on the first page nothing happens).</summary>
         public void RaiseBackKeyPress()
         {
             Dispatcher.Invoke(delegate
@@ -150,21 +119,9 @@ namespace Microsoft.Phone.Controls
                 {
                     page.CallBackKeyPress(e);
                 }
-                if (e.Cancel)
-                {
-                    return;
-                }
-                if (CanGoBack)
+                if (!e.Cancel && CanGoBack)
                 {
                     GoBack();
-                }
-                else
-                {
-                    EventHandler handler = ExitRequested;
-                    if (handler != null)
-                    {
-                        handler(this, EventArgs.Empty);
-                    }
                 }
             });
         }
@@ -176,11 +133,6 @@ namespace Microsoft.Phone.Controls
             if (oldPage != null)
             {
                 oldPage.CallNavigatingFrom(navigating);
-            }
-            NavigatingCancelEventHandler navigatingHandler = Navigating;
-            if (!navigating.Cancel && navigatingHandler != null)
-            {
-                navigatingHandler(this, navigating);
             }
             if (navigating.Cancel)
             {
@@ -202,15 +154,7 @@ namespace Microsoft.Phone.Controls
             }
             else
             {
-                try
-                {
-                    page = CreatePage(source);
-                }
-                catch (Exception ex)
-                {
-                    Fail(source, ex);
-                    return;
-                }
+                page = CreatePage(source);
             }
             page.NavigationService = service;
             if (mode != NavigationMode.Back || page.NavigationContext == null)
@@ -240,42 +184,18 @@ namespace Microsoft.Phone.Controls
             {
                 oldPage.RaiseUnloaded();
             }
-            NavigatedEventHandler navigatedHandler = Navigated;
-            if (navigatedHandler != null)
+            NavigatedEventHandler navigated = Navigated;
+            if (navigated != null)
             {
-                navigatedHandler(this, e);
+                navigated(this, e);
             }
-            try
-            {
-                page.CallNavigatedTo(e);
-            }
-            catch (Exception ex)
-            {
-                Fail(source, ex);
-                return;
-            }
+            page.CallNavigatedTo(e);
             page.RaiseLoaded();
-        }
-
-        /// <summary>Raises NavigationFailed; the exception goes on to the dispatcher unless a handler set Handled.</summary>
-        private void Fail(Uri source, Exception ex)
-        {
-            NavigationFailedEventHandler handler = NavigationFailed;
-            if (handler != null)
-            {
-                NavigationFailedEventArgs e = new NavigationFailedEventArgs(source, ex);
-                handler(this, e);
-                if (e.Handled)
-                {
-                    return;
-                }
-            }
-            ExceptionDispatchInfo.Capture(ex).Throw();
         }
 
         private static Page CreatePage(Uri source)
         {
-            string path = PathOf(source);
+            string path = source.OriginalString.Split('?')[0];
             StreamResourceInfo info = Application.GetResourceStream(new Uri(path, UriKind.Relative));
             if (info == null)
             {
@@ -283,23 +203,12 @@ namespace Microsoft.Phone.Controls
             }
             string className;
             using (Stream stream = info.Stream)
+            using (XmlReader reader = XmlReader.Create(stream))
             {
-                using (XmlReader reader = XmlReader.Create(stream))
-                {
-                    reader.MoveToContent();
-                    className = reader.GetAttribute("Class", XamlNamespace);
-                }
+                reader.MoveToContent();
+                className = reader.GetAttribute("Class", "http://schemas.microsoft.com/winfx/2006/xaml");
             }
-            if (String.IsNullOrEmpty(className))
-            {
-                throw new InvalidOperationException("The XAML at '" + path + "' names no x:Class.");
-            }
-            Assembly assembly = Application.Current != null ? Application.Current.GetType().Assembly : Assembly.GetEntryAssembly();
-            Type type = assembly.GetType(className, false);
-            if (type == null)
-            {
-                throw new InvalidOperationException("The page class " + className + " of '" + path + "' is not in " + assembly.GetName().Name + ".");
-            }
+            Type type = Application.Current.GetType().Assembly.GetType(className, true);
             try
             {
                 return (Page)Activator.CreateInstance(type);
@@ -311,32 +220,18 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        private static string PathOf(Uri source)
-        {
-            string text = source.OriginalString;
-            int query = text.IndexOf('?');
-            return query < 0 ? text : text.Substring(0, query);
-        }
-
+        /// <summary>The query string's keys and values, unescaped.</summary>
         private static IDictionary<string, string> ParseQuery(Uri source)
         {
             Dictionary<string, string> query = new Dictionary<string, string>();
-            string text = source.OriginalString;
-            int start = text.IndexOf('?');
-            if (start < 0)
+            string[] parts = source.OriginalString.Split(new char[] { '?' }, 2);
+            foreach (string pair in parts.Length > 1 ? parts[1].Split('&') : new string[0])
             {
-                return query;
-            }
-            foreach (string pair in text.Substring(start + 1).Split('&'))
-            {
-                if (pair.Length == 0)
+                if (pair.Length > 0)
                 {
-                    continue;
+                    string[] kv = pair.Split(new char[] { '=' }, 2);
+                    query[Uri.UnescapeDataString(kv[0])] = Uri.UnescapeDataString(kv.Length > 1 ? kv[1] : "");
                 }
-                int equals = pair.IndexOf('=');
-                string key = equals < 0 ? pair : pair.Substring(0, equals);
-                string value = equals < 0 ? "" : pair.Substring(equals + 1);
-                query[Uri.UnescapeDataString(key)] = Uri.UnescapeDataString(value);
             }
             return query;
         }

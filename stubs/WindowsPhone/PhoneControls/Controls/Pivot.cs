@@ -28,25 +28,13 @@ namespace Microsoft.Phone.Controls
         public object Header { get; set; }
     }
 
-    [ContentProperty("Items")]
-    public class Panorama : Selector
+    /// <summary>Holds its items and selection as a Pivot does.</summary>
+    public class Panorama : Pivot
     {
-        public object Title { get; set; }
-
-        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
-        {
-            base.OnItemsChanged(e);
-            if (SelectedIndex == -1 && Items.Count > 0)
-            {
-                SelectedIndex = 0;
-            }
-        }
     }
 
-    public class PanoramaItem : ContentControl
+    public class PanoramaItem : PivotItem
     {
-        public object Header { get; set; }
-
         public Orientation Orientation { get; set; }
     }
 }

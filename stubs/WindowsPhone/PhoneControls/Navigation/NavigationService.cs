@@ -19,17 +19,6 @@ namespace System.Windows.Navigation
             get { return frame.CurrentSource; }
         }
 
-        public Uri Source
-        {
-            get { return frame.Source; }
-            set { frame.Source = value; }
-        }
-
-        public bool CanGoBack
-        {
-            get { return frame.CanGoBack; }
-        }
-
         /// <summary>The pages to go back to, most recent first.</summary>
         public IEnumerable<JournalEntry> BackStack
         {

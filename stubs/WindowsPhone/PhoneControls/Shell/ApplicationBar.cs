@@ -20,22 +20,11 @@ namespace Microsoft.Phone.Shell
         bool IsVisible { get; set; }
 
         bool IsMenuEnabled { get; set; }
-
-        double Opacity { get; set; }
-
-        ApplicationBarMode Mode { get; set; }
-
-        event EventHandler<ApplicationBarStateChangedEventArgs> StateChanged;
     }
 
     public class ApplicationBarStateChangedEventArgs : EventArgs
     {
-        public ApplicationBarStateChangedEventArgs(bool isMenuVisible)
-        {
-            IsMenuVisible = isMenuVisible;
-        }
-
-        public bool IsMenuVisible { get; private set; }
+        public bool IsMenuVisible { get; set; }
     }
 
     /// <summary>The bar of a page. XAML children are its Buttons; menu items come through ApplicationBar.MenuItems.</summary>
@@ -81,12 +70,6 @@ namespace Microsoft.Phone.Shell
             IsEnabled = true;
         }
 
-        public ApplicationBarMenuItem(string text)
-            : this()
-        {
-            Text = text;
-        }
-
         public string Text { get; set; }
 
         public bool IsEnabled { get; set; }
@@ -103,18 +86,8 @@ namespace Microsoft.Phone.Shell
         }
     }
 
-    /// <summary>An icon button of the bar.</summary>
     public class ApplicationBarIconButton : ApplicationBarMenuItem
     {
-        public ApplicationBarIconButton()
-        {
-        }
-
-        public ApplicationBarIconButton(Uri iconUri)
-        {
-            IconUri = iconUri;
-        }
-
         public Uri IconUri { get; set; }
     }
 }

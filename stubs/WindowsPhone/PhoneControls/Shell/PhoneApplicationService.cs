@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.Phone.Shell.PhoneApplicationService: the app's life-cycle events, raised by the host or tests on the UI thread.
 using System;
-using System.Collections.Generic;
 using System.Windows;
 
 namespace Microsoft.Phone.Shell
@@ -11,12 +10,6 @@ namespace Microsoft.Phone.Shell
 
     public sealed class ActivatedEventArgs : EventArgs
     {
-        public ActivatedEventArgs(bool isApplicationInstancePreserved)
-        {
-            IsApplicationInstancePreserved = isApplicationInstancePreserved;
-        }
-
-        public bool IsApplicationInstancePreserved { get; private set; }
     }
 
     public sealed class DeactivatedEventArgs : EventArgs
@@ -29,29 +22,12 @@ namespace Microsoft.Phone.Shell
 
     public class PhoneApplicationService
     {
-        private static readonly object sync = new object();
-        private static PhoneApplicationService current;
-        private readonly Dictionary<string, object> state = new Dictionary<string, object>();
+        private static readonly PhoneApplicationService current = new PhoneApplicationService();
 
-        /// <summary>The one service; created on first use (App.xaml declared it in Windows Phone).</summary>
+        /// <summary>The one service (App.xaml declared it in Windows Phone).</summary>
         public static PhoneApplicationService Current
         {
-            get
-            {
-                lock (sync)
-                {
-                    if (current == null)
-                    {
-                        current = new PhoneApplicationService();
-                    }
-                    return current;
-                }
-            }
-        }
-
-        public IDictionary<string, object> State
-        {
-            get { return state; }
+            get { return current; }
         }
 
         public event EventHandler<LaunchingEventArgs> Launching;
@@ -59,56 +35,40 @@ namespace Microsoft.Phone.Shell
         public event EventHandler<DeactivatedEventArgs> Deactivated;
         public event EventHandler<ClosingEventArgs> Closing;
 
-        /// <summary>Host/tests: the phone starts the app.</summary>
-        public void RaiseLaunching()
+        private void Raise<T>(Func<EventHandler<T>> handler, T args) where T : EventArgs
         {
             Deployment.Current.Dispatcher.Invoke(delegate
             {
-                EventHandler<LaunchingEventArgs> handler = Launching;
-                if (handler != null)
+                EventHandler<T> h = handler();
+                if (h != null)
                 {
-                    handler(this, new LaunchingEventArgs());
+                    h(this, args);
                 }
             });
+        }
+
+        /// <summary>Host/tests: the phone starts the app.</summary>
+        public void RaiseLaunching()
+        {
+            Raise(delegate { return Launching; }, new LaunchingEventArgs());
         }
 
         /// <summary>Host/tests: the user returns to the app (the instance was kept).</summary>
         public void RaiseActivated()
         {
-            Deployment.Current.Dispatcher.Invoke(delegate
-            {
-                EventHandler<ActivatedEventArgs> handler = Activated;
-                if (handler != null)
-                {
-                    handler(this, new ActivatedEventArgs(true));
-                }
-            });
+            Raise(delegate { return Activated; }, new ActivatedEventArgs());
         }
 
         /// <summary>Host/tests: the user leaves the app without closing it.</summary>
         public void RaiseDeactivated()
         {
-            Deployment.Current.Dispatcher.Invoke(delegate
-            {
-                EventHandler<DeactivatedEventArgs> handler = Deactivated;
-                if (handler != null)
-                {
-                    handler(this, new DeactivatedEventArgs());
-                }
-            });
+            Raise(delegate { return Deactivated; }, new DeactivatedEventArgs());
         }
 
         /// <summary>Host/tests: the app closes.</summary>
         public void RaiseClosing()
         {
-            Deployment.Current.Dispatcher.Invoke(delegate
-            {
-                EventHandler<ClosingEventArgs> handler = Closing;
-                if (handler != null)
-                {
-                    handler(this, new ClosingEventArgs());
-                }
-            });
+            Raise(delegate { return Closing; }, new ClosingEventArgs());
         }
     }
 }

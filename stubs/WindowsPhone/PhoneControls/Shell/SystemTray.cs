@@ -22,44 +22,14 @@ namespace Microsoft.Phone.Shell
         public static readonly DependencyProperty ProgressIndicatorProperty =
             DependencyProperty.RegisterAttached("ProgressIndicator", typeof(ProgressIndicator), typeof(SystemTray), null);
 
-        public static bool GetIsVisible(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsVisibleProperty);
-        }
-
         public static void SetIsVisible(DependencyObject element, bool isVisible)
         {
             element.SetValue(IsVisibleProperty, isVisible);
         }
 
-        public static double GetOpacity(DependencyObject element)
-        {
-            return (double)element.GetValue(OpacityProperty);
-        }
-
         public static void SetOpacity(DependencyObject element, double opacity)
         {
             element.SetValue(OpacityProperty, opacity);
-        }
-
-        public static Color GetBackgroundColor(DependencyObject element)
-        {
-            return (Color)element.GetValue(BackgroundColorProperty);
-        }
-
-        public static void SetBackgroundColor(DependencyObject element, Color color)
-        {
-            element.SetValue(BackgroundColorProperty, color);
-        }
-
-        public static Color GetForegroundColor(DependencyObject element)
-        {
-            return (Color)element.GetValue(ForegroundColorProperty);
-        }
-
-        public static void SetForegroundColor(DependencyObject element, Color color)
-        {
-            element.SetValue(ForegroundColorProperty, color);
         }
 
         public static ProgressIndicator GetProgressIndicator(DependencyObject element)
@@ -74,14 +44,12 @@ namespace Microsoft.Phone.Shell
     }
 
     /// <summary>The status bar's progress line and text.</summary>
-    public class ProgressIndicator : DependencyObject
+    public class ProgressIndicator
     {
         public bool IsVisible { get; set; }
 
         public bool IsIndeterminate { get; set; }
 
         public string Text { get; set; }
-
-        public double Value { get; set; }
     }
 }

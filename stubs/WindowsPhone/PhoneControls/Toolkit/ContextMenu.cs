@@ -23,17 +23,15 @@ namespace Microsoft.Phone.Controls
             return (ContextMenu)element.GetValue(ContextMenuProperty);
         }
 
+        /// <summary>Set by the XAML.</summary>
         public static void SetContextMenu(DependencyObject element, ContextMenu value)
         {
             element.SetValue(ContextMenuProperty, value);
-            if (value != null)
-            {
-                value.SetOwner(element);
-            }
+            value.SetOwner(element);
         }
     }
 
-    public class MenuItem : ItemsControl
+    public class MenuItem : Control
     {
         public object Header { get; set; }
 

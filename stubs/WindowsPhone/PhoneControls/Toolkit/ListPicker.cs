@@ -9,17 +9,13 @@ namespace Microsoft.Phone.Controls
     public enum ListPickerMode
     {
         Normal,
-        Expanded,
-        Full
+        Expanded
     }
 
     public class ListPicker : Selector
     {
         public ListPickerMode ListPickerMode { get; private set; }
 
-        public object Header { get; set; }
-
-        /// <summary>Opens the choice of items; choosing one (SelectedIndex/SelectedItem) closes it.</summary>
         public bool Open()
         {
             ListPickerMode = ListPickerMode.Expanded;

@@ -43,52 +43,26 @@ namespace Microsoft.Phone.Controls
         {
         }
 
-        /// <summary>One item of a row, with the group it belongs to.</summary>
         public class ItemTuple
         {
-            public ItemTuple(object group, object item)
-            {
-                Group = group;
-                Item = item;
-            }
-
-            public object Group { get; private set; }
-
-            public object Item { get; private set; }
+            public object Item { get; set; }
         }
 
-        /// <summary>A row of items shown by one item template.</summary>
         public class SplittedItem
         {
-            public SplittedItem(IList<ItemTuple> rowItems)
-            {
-                RowItems = rowItems;
-            }
-
-            public IList<ItemTuple> RowItems { get; private set; }
+            public IList<ItemTuple> RowItems { get; set; }
         }
     }
 
     public class GroupViewOpenedEventArgs : EventArgs
     {
-        public GroupViewOpenedEventArgs(ItemsControl itemsControl)
-        {
-            ItemsControl = itemsControl;
-        }
-
-        public ItemsControl ItemsControl { get; private set; }
+        public ItemsControl ItemsControl { get; set; }
     }
 
     public class GroupViewClosingEventArgs : CancelEventArgs
     {
-        public GroupViewClosingEventArgs(ItemsControl itemsControl, object selectedGroup)
-        {
-            ItemsControl = itemsControl;
-            SelectedGroup = selectedGroup;
-        }
+        public ItemsControl ItemsControl { get; set; }
 
-        public ItemsControl ItemsControl { get; private set; }
-
-        public object SelectedGroup { get; private set; }
+        public object SelectedGroup { get; set; }
     }
 }

@@ -7,7 +7,6 @@ namespace Microsoft.Phone.Controls
 {
     public class WrapPanel : Panel
     {
-        public Orientation Orientation { get; set; }
     }
 
     public class PerformanceProgressBar : Control

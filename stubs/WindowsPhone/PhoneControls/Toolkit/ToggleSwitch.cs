@@ -1,4 +1,4 @@
-// Stand-in for the Windows Phone Toolkit's ToggleSwitch: RaiseClick() (host/tests) toggles IsChecked, raising Checked/Unchecked, then raises Click.
+// Stand-in for the Windows Phone Toolkit's ToggleSwitch: RaiseClick() (host/tests) toggles IsChecked, then raises Click.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,44 +10,21 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty IsCheckedProperty =
             DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleSwitch), new PropertyMetadata(false));
 
-        public static readonly DependencyProperty HeaderProperty =
-            DependencyProperty.Register("Header", typeof(object), typeof(ToggleSwitch), null);
-
-        /// <summary>May be bound (TwoWay): the value is then read from and written to the source. A change raises Checked or Unchecked.</summary>
+        /// <summary>May be bound (TwoWay): the value is then read from and written to the source.</summary>
         public bool? IsChecked
         {
             get { return (bool?)GetValue(IsCheckedProperty); }
-            set
-            {
-                bool? old = IsChecked;
-                SetValue(IsCheckedProperty, value);
-                if (old != value)
-                {
-                    Raise(value == true ? Checked : Unchecked);
-                }
-            }
+            set { SetValue(IsCheckedProperty, value); }
         }
 
-        public object Header
-        {
-            get { return GetValue(HeaderProperty); }
-            set { SetValue(HeaderProperty, value); }
-        }
-
-        public event EventHandler<RoutedEventArgs> Checked;
-
-        public event EventHandler<RoutedEventArgs> Unchecked;
+        public object Header { get; set; }
 
         public event EventHandler<RoutedEventArgs> Click;
 
         public void RaiseClick()
         {
             IsChecked = IsChecked != true;
-            Raise(Click);
-        }
-
-        private void Raise(EventHandler<RoutedEventArgs> handler)
-        {
+            EventHandler<RoutedEventArgs> handler = Click;
             if (handler != null)
             {
                 RoutedEventArgs e = new RoutedEventArgs();

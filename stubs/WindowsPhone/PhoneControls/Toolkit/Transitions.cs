@@ -20,21 +20,14 @@ namespace Microsoft.Phone.Controls
 
         void Pause();
 
-        void Resume();
-
         void Stop();
     }
 
-    public abstract class TransitionElement : DependencyObject
-    {
-        public abstract ITransition GetTransition(UIElement element);
-    }
-
-    public class TurnstileTransition : TransitionElement
+    public class TurnstileTransition
     {
         public TurnstileTransitionMode Mode { get; set; }
 
-        public override ITransition GetTransition(UIElement element)
+        public ITransition GetTransition(UIElement element)
         {
             return new Transition(element);
         }
@@ -63,10 +56,6 @@ namespace Microsoft.Phone.Controls
             }
 
             public void Pause()
-            {
-            }
-
-            public void Resume()
             {
             }
 

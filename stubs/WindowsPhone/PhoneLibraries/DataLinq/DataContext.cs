@@ -13,12 +13,12 @@ namespace System.Data.Linq
 {
     public class DataContext : IDisposable
     {
-        private readonly DatabaseFile database;
+        internal readonly DatabaseFile Database;
         private readonly List<Tuple<Type, object, bool>> pending = new List<Tuple<Type, object, bool>>();
 
         public DataContext(string connectionString)
         {
-            database = DatabaseFile.Open(FilePath(connectionString));
+            Database = DatabaseFile.Open(FilePath(connectionString));
             List<Type> entityTypes = new List<Type>();
             foreach (FieldInfo field in GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
@@ -28,47 +28,42 @@ namespace System.Data.Linq
                     entityTypes.Add(field.FieldType.GetGenericArguments()[0]);
                 }
             }
-            database.Refresh(entityTypes);
-        }
-
-        internal DatabaseFile Database
-        {
-            get { return database; }
+            Database.Refresh(entityTypes);
         }
 
         public bool DatabaseExists()
         {
-            return File.Exists(database.Path);
+            return File.Exists(Database.Path);
         }
 
         public void CreateDatabase()
         {
-            database.Create();
+            Database.Create();
         }
 
         public void DeleteDatabase()
         {
-            database.Delete();
+            Database.Delete();
         }
 
         /// <summary>Applies the waiting inserts (giving generated keys) and deletes, then writes the file.</summary>
         public void SubmitChanges()
         {
-            lock (database)
+            lock (Database)
             {
                 foreach (Tuple<Type, object, bool> change in pending)
                 {
                     if (change.Item3)
                     {
-                        database.Insert(change.Item1, change.Item2);
+                        Database.Insert(change.Item1, change.Item2);
                     }
                     else
                     {
-                        database.Rows(change.Item1).Remove(change.Item2);
+                        Database.Rows(change.Item1).Remove(change.Item2);
                     }
                 }
                 pending.Clear();
-                database.Save();
+                Database.Save();
             }
         }
 
@@ -78,25 +73,16 @@ namespace System.Data.Linq
 
         internal void Queue(Type table, object entity, bool insert)
         {
-            lock (database)
+            lock (Database)
             {
                 pending.Add(Tuple.Create(table, entity, insert));
             }
         }
 
-        /// <summary>"isostore:/X.sdf" or "Data Source=isostore:/X.sdf;..." to the file in isolated storage.</summary>
+        /// <summary>"isostore:/X.sdf" to the file in isolated storage.</summary>
         private static string FilePath(string connectionString)
         {
-            string source = connectionString.Split(';')[0].Trim();
-            if (source.StartsWith("Data Source", StringComparison.OrdinalIgnoreCase))
-            {
-                source = source.Substring(source.IndexOf('=') + 1).Trim();
-            }
-            if (source.StartsWith("isostore:", StringComparison.OrdinalIgnoreCase))
-            {
-                source = source.Substring("isostore:".Length);
-            }
-            return Path.Combine(PhoneFolder.IsolatedStore, source.TrimStart('/', '\\'));
+            return Path.Combine(PhoneFolder.IsolatedStore, connectionString.Substring("isostore:/".Length));
         }
     }
 }

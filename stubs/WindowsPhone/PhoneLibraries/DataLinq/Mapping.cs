@@ -6,27 +6,19 @@ namespace System.Data.Linq.Mapping
 {
     public enum AutoSync
     {
-        Default,
-        Always,
-        Never,
-        OnInsert,
-        OnUpdate
+        OnInsert
     }
 
     public enum UpdateCheck
     {
-        Always,
-        Never,
-        WhenChanged
+        Never
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public sealed class TableAttribute : Attribute
     {
     }
 
     /// <summary>A kept member; IsPrimaryKey + IsDbGenerated members get the next number on insert; IsVersion members are not kept.</summary>
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
     public sealed class ColumnAttribute : Attribute
     {
         public bool IsPrimaryKey { get; set; }

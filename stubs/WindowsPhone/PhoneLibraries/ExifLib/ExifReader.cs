@@ -44,7 +44,7 @@ namespace ExifLib
             }
             catch (Exception)
             {
-                info.Orientation = ExifOrientation.Undefined;
+                // Not a JPEG with EXIF: Undefined.
             }
         }
     }

@@ -16,12 +16,6 @@ namespace System.IO.IsolatedStorage
 {
     public sealed class IsolatedStorageSettings
     {
-        /// <summary>The assemblies of this stand-in's load context first (a host may load the app more than once), then the rest.</summary>
-        private static IEnumerable<Assembly> LoadedAssemblies()
-        {
-            return AssemblyLoadContext.GetLoadContext(typeof(IsolatedStorageSettings).Assembly).Assemblies.Concat(AppDomain.CurrentDomain.GetAssemblies());
-        }
-
         private const string FileName = "__ApplicationSettings";
         private static readonly object instanceLock = new object();
         private static IsolatedStorageSettings applicationSettings;
@@ -55,20 +49,8 @@ namespace System.IO.IsolatedStorage
 
         public object this[string key]
         {
-            get
-            {
-                lock (values)
-                {
-                    return values[key];
-                }
-            }
-            set
-            {
-                lock (values)
-                {
-                    values[key] = value;
-                }
-            }
+            get { lock (values) { return values[key]; } }
+            set { lock (values) { values[key] = value; } }
         }
 
         public bool Contains(string key)
@@ -153,10 +135,10 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        /// <summary>An assembly already loaded with that name (the app's may be loaded from anywhere), else the usual load.</summary>
+        /// <summary>An assembly already loaded with that name, this stand-in's load context first (a host may load the app more than once), else the usual load.</summary>
         private static Assembly FindAssembly(AssemblyName name)
         {
-            foreach (Assembly assembly in LoadedAssemblies())
+            foreach (Assembly assembly in AssemblyLoadContext.GetLoadContext(typeof(IsolatedStorageSettings).Assembly).Assemblies.Concat(AppDomain.CurrentDomain.GetAssemblies()))
             {
                 if (assembly.GetName().Name == name.Name)
                 {

@@ -2,6 +2,7 @@
 // phone folder (PhoneStandIn.PhoneFolder) when the library is created, in the folder's order.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PhoneStandIn;
 
 namespace Microsoft.Xna.Framework.Media
@@ -80,17 +81,14 @@ namespace Microsoft.Xna.Framework.Media
                 {
                     if (playlists == null)
                     {
-                        if (songs == null)
-                        {
-                            LoadMusic();
-                        }
+                        SongCollection all = Songs;
                         List<Playlist> list = new List<Playlist>();
                         foreach (PlaylistInfo info in phone.Playlists)
                         {
                             List<Song> playlistSongs = new List<Song>();
                             foreach (SongInfo song in phone.PlaylistSongs(info))
                             {
-                                playlistSongs.Add(FindSong(song.Id));
+                                playlistSongs.Add(all.FirstOrDefault(s => s.Id == song.Id));
                             }
                             list.Add(new Playlist(info.Name, new SongCollection(playlistSongs)));
                         }
@@ -135,18 +133,6 @@ namespace Microsoft.Xna.Framework.Media
                 album.SetSongs(list.FindAll(s => s.Album == album));
             }
             songs = new SongCollection(list);
-        }
-
-        private Song FindSong(uint id)
-        {
-            foreach (Song song in songs)
-            {
-                if (song.Id == id)
-                {
-                    return song;
-                }
-            }
-            return null;
         }
     }
 }

@@ -1,12 +1,5 @@
-// Stand-in for the XNA namespaces the app only names in `using` directives (Microsoft.Xna.Framework and its
-// Audio, GamerServices, Graphics and Input.Touch parts): nothing of them is used, so each holds only a marker.
-namespace Microsoft.Xna.Framework
-{
-    internal static class NamespaceMarker
-    {
-    }
-}
-
+// Stand-in for the XNA namespaces the app only names in `using` directives (Audio, GamerServices, Graphics and
+// Input.Touch of Microsoft.Xna.Framework): nothing of them is used, so each holds only a marker.
 namespace Microsoft.Xna.Framework.Audio
 {
     internal static class NamespaceMarker

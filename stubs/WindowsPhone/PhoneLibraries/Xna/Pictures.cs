@@ -34,7 +34,6 @@ namespace Microsoft.Xna.Framework.Media
             get { return Info.Date; }
         }
 
-        /// <summary>Width in pixels, from the JPEG header; 0 when there is no readable image.</summary>
         public int Width
         {
             get
@@ -66,39 +65,33 @@ namespace Microsoft.Xna.Framework.Media
             return GetImage();
         }
 
+        /// <summary>Width and height from the JPEG header; 0 when there is no readable image.</summary>
         private void ReadSize()
         {
             lock (this)
             {
-                if (width < 0)
+                if (width >= 0)
                 {
-                    ReadSizeFromHeader();
+                    return;
                 }
-            }
-        }
-
-        private void ReadSizeFromHeader()
-        {
-            int w = 0, h = 0;
-            try
-            {
-                using (Stream stream = GetImage())
+                width = height = 0;
+                try
                 {
-                    JpegDirectory jpeg = JpegMetadataReader.ReadMetadata(stream).OfType<JpegDirectory>().FirstOrDefault();
-                    if (jpeg != null)
+                    using (Stream stream = GetImage())
                     {
-                        w = jpeg.GetImageWidth();
-                        h = jpeg.GetImageHeight();
+                        JpegDirectory jpeg = JpegMetadataReader.ReadMetadata(stream).OfType<JpegDirectory>().FirstOrDefault();
+                        if (jpeg != null)
+                        {
+                            width = jpeg.GetImageWidth();
+                            height = jpeg.GetImageHeight();
+                        }
                     }
                 }
+                catch (Exception)
+                {
+                    width = height = 0;
+                }
             }
-            catch (Exception)
-            {
-                w = 0;
-                h = 0;
-            }
-            width = w;
-            height = h;
         }
     }
 

@@ -43,7 +43,7 @@ namespace System.Windows
             {
                 return null;
             }
-            return new StreamResourceInfo(stream, XamlLoader.ContentType(uriResource));
+            return new StreamResourceInfo(stream, null);
         }
     }
 }

@@ -6,8 +6,8 @@
 // - attributes converted to the property type; attached properties through static SetXxx(element, value);
 // - x:Name sets Name and is registered on the root (FrameworkElement.RegisterName); x:Key keys resources;
 // - events wired to the root component's handlers by name; {StaticResource k}; {Binding ...} kept with
-//   SetBinding (or in GetBindings when the property is not a dependency property); {x:Null};
-// - a DataTemplate keeps its XAML and builds it on LoadContent (a ControlTemplate is not built).
+//   SetBinding on dependency properties (dropped on others);
+// - a DataTemplate keeps its XAML and builds it on LoadContent.
 // Properties the element classes do not have are ignored; unknown element types and missing handlers throw.
 using System;
 using System.Collections;
@@ -19,6 +19,10 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Runtime.CompilerServices;
+using System.Windows.Data;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -26,12 +30,6 @@ namespace System.Windows.Markup
 {
     public sealed class XamlLoader
     {
-        /// <summary>The assemblies of this stand-in's load context first (a host may load the app more than once), then the rest.</summary>
-        private static IEnumerable<Assembly> LoadedAssemblies()
-        {
-            return AssemblyLoadContext.GetLoadContext(typeof(XamlLoader).Assembly).Assemblies.Concat(AppDomain.CurrentDomain.GetAssemblies());
-        }
-
         private const string PresentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
         private const string XamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";
         private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -45,8 +43,6 @@ namespace System.Windows.Markup
         private static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         private static readonly ConditionalWeakTable<object, Dictionary<string, object>> nameScopes =
             new ConditionalWeakTable<object, Dictionary<string, object>>();
-        private static readonly ConditionalWeakTable<object, List<KeyValuePair<string, object>>> bindings =
-            new ConditionalWeakTable<object, List<KeyValuePair<string, object>>>();
 
         private readonly object component;
         private readonly string source;
@@ -93,19 +89,7 @@ namespace System.Windows.Markup
             return null;
         }
 
-        /// <summary>For the stand-in's host and tests: the bindings set on properties that are not dependency properties
-        /// (property name, Binding).</summary>
-        public static IList<KeyValuePair<string, object>> GetBindings(object element)
-        {
-            List<KeyValuePair<string, object>> list;
-            if (element != null && bindings.TryGetValue(element, out list))
-            {
-                return list.AsReadOnly();
-            }
-            return new KeyValuePair<string, object>[0];
-        }
-
-        /// <summary>The element named name in the XAML loaded onto root (or in the template content root), or null.</summary>
+        /// <summary>The element named name in the XAML loaded onto root, or null (the generated code of App.xaml uses it).</summary>
         public static object FindName(object root, string name)
         {
             Dictionary<string, object> names;
@@ -123,17 +107,12 @@ namespace System.Windows.Markup
 
         private object Create(XElement element)
         {
-            Type type = ResolveType(element.Name, element);
+            Type type = ResolveType(element.Name);
             if (type == null)
             {
                 throw Error(element, "unknown XAML element type '" + element.Name.LocalName + "' (namespace '"
                     + element.Name.NamespaceName + "')");
             }
-            if (type == typeof(string) || type.IsPrimitive || type == typeof(decimal) || type == typeof(TimeSpan))
-            {
-                return ConvertString(element.Value.Trim(), type);
-            }
-
             object instance;
             try
             {
@@ -143,10 +122,6 @@ namespace System.Windows.Markup
             {
                 throw Error(element, "creating " + type.FullName + " failed: " + e.InnerException.Message, e.InnerException);
             }
-            catch (Exception e)
-            {
-                throw Error(element, "cannot create " + type.FullName + ": " + e.Message, e);
-            }
             if (scope == null)
             {
                 scope = instance;
@@ -155,13 +130,7 @@ namespace System.Windows.Markup
             return instance;
         }
 
-        /// <summary>DataTemplate (and ControlTemplate): content kept as XAML, built later. An ItemsPanelTemplate is built.</summary>
-        private static bool IsTemplate(Type type)
-        {
-            return typeof(DataTemplate).IsAssignableFrom(type) || type.Name == "ControlTemplate";
-        }
-
-        /// <summary>Sets x:Name, the attributes and the children of element on target.</summary>
+        /// <summary>Sets x:Name, the attributes and the children of element on target (a DataTemplate keeps its children as XAML).</summary>
         private void Fill(object target, XElement element)
         {
             string name = (string)element.Attribute(XName.Get("Name", XamlNs));
@@ -169,16 +138,11 @@ namespace System.Windows.Markup
             {
                 SetName(target, name);
             }
-
-            bool template = IsTemplate(target.GetType());
-            if (template)
+            DataTemplate template = target as DataTemplate;
+            if (template != null)
             {
-                DataTemplate dataTemplate = target as DataTemplate;
-                if (dataTemplate != null)
-                {
-                    List<object> around = new List<object>(ancestors);
-                    dataTemplate.SetXaml(element, component, around.ToArray());
-                }
+                template.SetXaml(element, component, ancestors.ToArray());
+                return;
             }
 
             ancestors.Add(target);
@@ -196,32 +160,15 @@ namespace System.Windows.Markup
                 {
                     SetAttribute(target, element, attribute);
                 }
-                if (template)
-                {
-                    return;
-                }
-                bool hasElements = false;
                 foreach (XElement child in element.Elements())
                 {
-                    hasElements = true;
-                    if (child.Name.LocalName.IndexOf('.') >= 0)
-                    {
-                        if (!child.Name.LocalName.EndsWith(".Resources"))
-                        {
-                            SetPropertyElement(target, child);
-                        }
-                    }
-                    else
+                    if (child.Name.LocalName.IndexOf('.') < 0)
                     {
                         AddContent(target, Create(child), child);
                     }
-                }
-                if (!hasElements && element.Value.Trim().Length > 0)
-                {
-                    string content = ContentPropertyName(target.GetType());
-                    if (content != null)
+                    else if (!child.Name.LocalName.EndsWith(".Resources"))
                     {
-                        SetValue(target, content, element.Value.Trim());
+                        SetPropertyElement(target, child);
                     }
                 }
             }
@@ -243,31 +190,25 @@ namespace System.Windows.Markup
                 return;
             }
             nameScopes.GetOrCreateValue(scope)[name] = target;
-            MethodInfo register = scope.GetType().GetMethod("RegisterName", new Type[] { typeof(string), typeof(object) });
-            if (register != null)
+            FrameworkElement root = scope as FrameworkElement;
+            if (root != null)
             {
-                register.Invoke(scope, new object[] { name, target });
+                root.RegisterName(name, target);
             }
         }
 
         /// <summary>Puts a child element into target's content property (or into target when it is a collection).</summary>
         private void AddContent(object target, object child, XElement childElement)
         {
-            string content = ContentPropertyName(target.GetType());
-            if (content != null)
+            object[] attributes = target.GetType().GetCustomAttributes(typeof(ContentPropertyAttribute), true);
+            if (attributes.Length > 0)
             {
-                SetOrAdd(target, content, new object[] { child }, new XElement[] { childElement });
+                SetOrAdd(target, ((ContentPropertyAttribute)attributes[0]).Name, new object[] { child }, new XElement[] { childElement });
             }
             else if (IsCollection(target))
             {
                 AddTo(target, child, childElement);
             }
-        }
-
-        private static string ContentPropertyName(Type type)
-        {
-            object[] attributes = type.GetCustomAttributes(typeof(ContentPropertyAttribute), true);
-            return attributes.Length == 0 ? null : ((ContentPropertyAttribute)attributes[0]).Name;
         }
 
         /// <summary>&lt;Owner.Property&gt;: the children are set (single value) or added (collection property).</summary>
@@ -276,7 +217,7 @@ namespace System.Windows.Markup
             string localName = element.Name.LocalName;
             int dot = localName.LastIndexOf('.');
             string property = localName.Substring(dot + 1);
-            Type owner = ResolveType(XName.Get(localName.Substring(0, dot), element.Name.NamespaceName), element);
+            Type owner = ResolveType(XName.Get(localName.Substring(0, dot), element.Name.NamespaceName));
 
             List<object> values = new List<object>();
             List<XElement> elements = new List<XElement>();
@@ -296,12 +237,6 @@ namespace System.Windows.Markup
                     elements.Add(child);
                 }
             }
-
-            if (values.Count == 0 && !element.HasElements && element.Value.Trim().Length > 0)
-            {
-                values.Add(element.Value.Trim());
-                elements.Add(element);
-            }
             if (values.Count == 0)
             {
                 return;
@@ -319,16 +254,12 @@ namespace System.Windows.Markup
             PropertyInfo info = FindProperty(target.GetType(), property);
             if (info == null)
             {
-                if (values.Length == 1)
-                {
-                    SetValue(target, property, values[0]);
-                }
                 return;
             }
-            object current = info.CanRead && info.GetIndexParameters().Length == 0 ? info.GetValue(target, null) : null;
+            object current = info.CanRead ? info.GetValue(target, null) : null;
             for (int i = 0; i < values.Length; i++)
             {
-                if (info.CanWrite && (values[i] == null || info.PropertyType.IsInstanceOfType(values[i]) || values[i] is string))
+                if (info.CanWrite && (values[i] == null || info.PropertyType.IsInstanceOfType(values[i])))
                 {
                     SetValue(target, property, values[i]);
                 }
@@ -341,53 +272,23 @@ namespace System.Windows.Markup
 
         private static bool IsCollection(object value)
         {
-            return value is IList || value is IDictionary || (!(value is string) && FindAdd(value.GetType()) != null);
+            return value is IList || value is IDictionary;
         }
 
-        /// <summary>Adds to a list (Add), or to a dictionary under x:Key or x:Name (an unkeyed dictionary merges).</summary>
+        /// <summary>Adds to a list, or to a dictionary under x:Key (else x:Name).</summary>
         private static void AddTo(object collection, object item, XElement element)
         {
             IDictionary dictionary = collection as IDictionary;
             if (dictionary != null)
             {
                 string key = (string)element.Attribute(XName.Get("Key", XamlNs)) ?? (string)element.Attribute(XName.Get("Name", XamlNs));
-                IDictionary entries = item as IDictionary;
                 if (key != null)
                 {
                     dictionary[key] = item;
                 }
-                else if (entries != null)
-                {
-                    foreach (DictionaryEntry entry in entries)
-                    {
-                        dictionary[entry.Key] = entry.Value;
-                    }
-                }
                 return;
             }
-            IList list = collection as IList;
-            if (list != null)
-            {
-                list.Add(item);
-                return;
-            }
-            MethodInfo add = FindAdd(collection.GetType());
-            if (add != null && (item == null || add.GetParameters()[0].ParameterType.IsInstanceOfType(item)))
-            {
-                add.Invoke(collection, new object[] { item });
-            }
-        }
-
-        private static MethodInfo FindAdd(Type type)
-        {
-            foreach (MethodInfo method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public))
-            {
-                if (method.Name == "Add" && method.GetParameters().Length == 1)
-                {
-                    return method;
-                }
-            }
-            return null;
+            ((IList)collection).Add(item);
         }
 
         #endregion
@@ -402,23 +303,15 @@ namespace System.Windows.Markup
             }
             string ns = attribute.Name.NamespaceName;
             string localName = attribute.Name.LocalName;
-            if (ns.Length == 0)
+            int dot = localName.IndexOf('.');
+            if (ns.Length == 0 && dot < 0)
             {
-                int dot = localName.IndexOf('.');
-                if (dot < 0)
-                {
-                    SetMember(target, localName, attribute.Value, element);
-                }
-                else
-                {
-                    Type owner = ResolveType(XName.Get(localName.Substring(0, dot), element.GetDefaultNamespace().NamespaceName), element);
-                    SetAttachedString(target, owner, localName.Substring(dot + 1), attribute.Value, element);
-                }
+                SetMember(target, localName, attribute.Value, element);
             }
-            else if (ns.StartsWith("clr-namespace:") && localName.IndexOf('.') > 0)
+            else if (dot > 0 && (ns.Length == 0 || ns.StartsWith("clr-namespace:")))
             {
-                int dot = localName.IndexOf('.');
-                Type owner = ResolveType(XName.Get(localName.Substring(0, dot), ns), element);
+                // An attached property: Owner.Property (the owner in the default namespace or a clr-namespace: prefix).
+                Type owner = ResolveType(XName.Get(localName.Substring(0, dot), ns.Length == 0 ? element.GetDefaultNamespace().NamespaceName : ns));
                 SetAttachedString(target, owner, localName.Substring(dot + 1), attribute.Value, element);
             }
             // x:Name was set first; x:Key, x:Class, d:, mc: ... are not properties.
@@ -435,9 +328,9 @@ namespace System.Windows.Markup
             {
                 return;
             }
-            if (value is BindingValue)
+            if (value is Binding)
             {
-                SetBinding(target, owner, property, ((BindingValue)value).Binding);
+                SetBinding(target, owner, property, (Binding)value);
                 return;
             }
             if (!SetAttached(target, owner, property, value) && owner.IsInstanceOfType(target))
@@ -462,7 +355,7 @@ namespace System.Windows.Markup
                     return true;
                 }
             }
-            object dp = FindDependencyProperty(owner, property);
+            DependencyProperty dp = FindDependencyProperty(owner, property);
             return dp != null && SetDependencyValue(target, dp, value);
         }
 
@@ -480,44 +373,20 @@ namespace System.Windows.Markup
             {
                 return;
             }
-            if (value is BindingValue)
+            if (value is Binding)
             {
-                SetBinding(target, target.GetType(), name, ((BindingValue)value).Binding);
+                SetBinding(target, target.GetType(), name, (Binding)value);
                 return;
             }
-            if (!SetValue(target, name, value) && IsHandlerName(text))
-            {
-                // Most likely an event the stand-in does not have: say so, the page still loads.
-                Console.Error.WriteLine("XAML " + source + ": " + target.GetType().Name + " has no event " + name
-                    + "; handler " + text + " not wired");
-            }
-        }
-
-        private bool IsHandlerName(string text)
-        {
-            if (component == null || text.Length == 0 || text.IndexOf(' ') >= 0)
-            {
-                return false;
-            }
-            for (Type t = component.GetType(); t != null; t = t.BaseType)
-            {
-                foreach (MethodInfo method in t.GetMethods(AnyInstance))
-                {
-                    if (method.Name == text && method.GetParameters().Length == 2)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return false;
+            SetValue(target, name, value);
         }
 
         /// <summary>Sets a CLR property (or else the dependency property) of that name; nothing when neither exists
-        /// or the value does not convert. False when there is no such property.</summary>
-        private bool SetValue(object target, string name, object value)
+        /// or the value does not convert.</summary>
+        private void SetValue(object target, string name, object value)
         {
             PropertyInfo info = FindProperty(target.GetType(), name);
-            if (info != null && info.CanWrite && info.GetIndexParameters().Length == 0)
+            if (info != null && info.CanWrite)
             {
                 object converted;
                 if (TryConvert(value, info.PropertyType, out converted))
@@ -532,64 +401,53 @@ namespace System.Windows.Markup
                             + " failed: " + e.InnerException.Message, e.InnerException);
                     }
                 }
-                return true;
+                return;
             }
-            object dp = FindDependencyProperty(target.GetType(), name);
-            return dp != null && SetDependencyValue(target, dp, value);
-        }
-
-        private static bool SetDependencyValue(object target, object dp, object value)
-        {
-            MethodInfo setValue = target.GetType().GetMethod("SetValue", new Type[] { dp.GetType(), typeof(object) });
-            if (setValue == null)
-            {
-                return false;
-            }
-            PropertyInfo typeProperty = dp.GetType().GetProperty("PropertyType");
-            Type type = typeProperty == null ? null : typeProperty.GetValue(dp, null) as Type;
-            object converted = value;
-            if (type != null && !TryConvert(value, type, out converted))
-            {
-                return true;
-            }
-            setValue.Invoke(target, new object[] { dp, converted });
-            return true;
-        }
-
-        private void SetBinding(object target, Type owner, string name, object binding)
-        {
-            object dp = FindDependencyProperty(owner, name);
+            DependencyProperty dp = FindDependencyProperty(target.GetType(), name);
             if (dp != null)
             {
-                MethodInfo setBinding = target.GetType().GetMethod("SetBinding", new Type[] { dp.GetType(), binding.GetType() });
-                if (setBinding != null)
-                {
-                    setBinding.Invoke(target, new object[] { dp, binding });
-                    return;
-                }
+                SetDependencyValue(target, dp, value);
             }
-            bindings.GetOrCreateValue(target).Add(new KeyValuePair<string, object>(name, binding));
         }
 
-        private static object FindDependencyProperty(Type type, string name)
+        private static bool SetDependencyValue(object target, DependencyProperty dp, object value)
+        {
+            DependencyObject d = target as DependencyObject;
+            object converted;
+            if (d != null && TryConvert(value, dp.PropertyType, out converted))
+            {
+                d.SetValue(dp, converted);
+            }
+            return d != null;
+        }
+
+        private static void SetBinding(object target, Type owner, string name, Binding binding)
+        {
+            DependencyProperty dp = FindDependencyProperty(owner, name);
+            DependencyObject d = target as DependencyObject;
+            if (dp != null && d != null)
+            {
+                d.SetBindingCore(dp, binding);
+            }
+        }
+
+        /// <summary>The static field (or property) NameProperty of the type or a base.</summary>
+        private static DependencyProperty FindDependencyProperty(Type type, string name)
         {
             for (Type t = type; t != null; t = t.BaseType)
             {
                 FieldInfo field = t.GetField(name + "Property", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (field != null)
                 {
-                    return field.GetValue(null);
+                    return field.GetValue(null) as DependencyProperty;
                 }
                 PropertyInfo property = t.GetProperty(name + "Property", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (property != null)
                 {
-                    return property.GetValue(null, null);
+                    return property.GetValue(null, null) as DependencyProperty;
                 }
             }
-            // Registered without a field: DependencyProperty.Find(ownerType, name).
-            Type dpType = SearchLoaded("System.Windows.DependencyProperty");
-            MethodInfo find = dpType == null ? null : dpType.GetMethod("Find", BindingFlags.Static | BindingFlags.Public, null, new Type[] { typeof(Type), typeof(string) }, null);
-            return find == null ? null : find.Invoke(null, new object[] { type, name });
+            return null;
         }
 
         /// <summary>The most derived public instance property of that name (a "new" property hides its base).</summary>
@@ -629,11 +487,10 @@ namespace System.Windows.Markup
         /// <summary>Subscribes the component's method named handlerName (any accessibility) to the event.</summary>
         private void WireEvent(object target, EventInfo info, string handlerName, XElement element)
         {
-            object handlerTarget = component;
             MethodInfo handler = null;
             for (Type t = component == null ? null : component.GetType(); t != null && handler == null; t = t.BaseType)
             {
-                foreach (MethodInfo method in t.GetMethods(AnyInstance | BindingFlags.Static))
+                foreach (MethodInfo method in t.GetMethods(AnyInstance))
                 {
                     if (method.Name == handlerName && method.GetParameters().Length == 2)
                     {
@@ -647,24 +504,17 @@ namespace System.Windows.Markup
                 throw Error(element, "no handler " + handlerName + "(object, EventArgs) on "
                     + (component == null ? "(no component)" : component.GetType().FullName) + " for event " + info.Name);
             }
-            if (handler.IsStatic)
-            {
-                handlerTarget = null;
-            }
-
             Type delegateType = info.EventHandlerType;
-            Delegate d = handler.IsStatic
-                ? Delegate.CreateDelegate(delegateType, handler, false)
-                : Delegate.CreateDelegate(delegateType, handlerTarget, handler, false);
+            Delegate d = Delegate.CreateDelegate(delegateType, component, handler, false);
             if (d == null)
             {
-                d = Wrap(delegateType, handlerTarget, handler, element);
+                d = Wrap(delegateType, handler, element);
             }
             info.GetAddMethod(true).Invoke(target, new object[] { d });
         }
 
         /// <summary>A delegate of the event's type that calls handler with its arguments cast to the handler's parameter types.</summary>
-        private Delegate Wrap(Type delegateType, object handlerTarget, MethodInfo handler, XElement element)
+        private Delegate Wrap(Type delegateType, MethodInfo handler, XElement element)
         {
             try
             {
@@ -677,9 +527,7 @@ namespace System.Windows.Markup
                     parameters[i] = Expression.Parameter(eventParameters[i].ParameterType, eventParameters[i].Name);
                     arguments[i] = Expression.Convert(parameters[i], handlerParameters[i].ParameterType);
                 }
-                Expression call = handler.IsStatic
-                    ? Expression.Call(handler, arguments)
-                    : Expression.Call(Expression.Constant(handlerTarget), handler, arguments);
+                Expression call = Expression.Call(Expression.Constant(component), handler, arguments);
                 return Expression.Lambda(delegateType, call, parameters).Compile();
             }
             catch (Exception e)
@@ -692,30 +540,14 @@ namespace System.Windows.Markup
 
         #region Markup extensions and resources
 
-        /// <summary>A {Binding} attribute value: the System.Windows.Data.Binding it made.</summary>
-        private sealed class BindingValue
-        {
-            public readonly object Binding;
-
-            public BindingValue(object binding)
-            {
-                Binding = binding;
-            }
-        }
-
         private sealed class Unset
         {
             public static readonly Unset Value = new Unset();
         }
 
-        /// <summary>The attribute text, or the value of its markup extension; Unset.Value when there is nothing to set.
-        /// A {Binding} comes back as a BindingValue.</summary>
+        /// <summary>The attribute text, or the value of its markup extension ({StaticResource}, {Binding}); Unset.Value when there is nothing to set.</summary>
         private object Evaluate(string text, XElement element)
         {
-            if (text.StartsWith("{}"))
-            {
-                return text.Substring(2);
-            }
             if (!text.StartsWith("{") || !text.EndsWith("}"))
             {
                 return text;
@@ -724,43 +556,22 @@ namespace System.Windows.Markup
             int space = body.IndexOfAny(new char[] { ' ', '\t', '\r', '\n' });
             string kind = space < 0 ? body : body.Substring(0, space);
             string arguments = space < 0 ? "" : body.Substring(space + 1).Trim();
-            int colon = kind.IndexOf(':');
-            if (colon >= 0)
-            {
-                kind = kind.Substring(colon + 1);
-            }
-
             if (kind == "StaticResource")
             {
-                string key = arguments;
-                if (key.StartsWith("ResourceKey="))
-                {
-                    key = key.Substring("ResourceKey=".Length).Trim();
-                }
                 object found;
-                return FindResource(key, out found) ? found : Unset.Value;
-            }
-            if (kind == "Null")
-            {
-                return null;
+                return FindResource(arguments, out found) ? found : Unset.Value;
             }
             if (kind == "Binding")
             {
-                object binding = CreateBinding(arguments, element);
-                return binding == null ? Unset.Value : new BindingValue(binding);
+                return CreateBinding(arguments, element);
             }
-            // TemplateBinding, RelativeSource, ... are not modelled.
             return Unset.Value;
         }
 
-        private object CreateBinding(string arguments, XElement element)
+        /// <summary>"Path, Name=value, Name={StaticResource k}, ..." set on a new Binding.</summary>
+        private Binding CreateBinding(string arguments, XElement element)
         {
-            Type type = FindType("System.Windows.Data.Binding");
-            if (type == null)
-            {
-                return null;
-            }
-            object binding = Activator.CreateInstance(type);
+            Binding binding = new Binding();
             foreach (string argument in SplitArguments(arguments))
             {
                 int equals = argument.IndexOf('=');
@@ -772,12 +583,8 @@ namespace System.Windows.Markup
                     name = argument.Substring(0, equals).Trim();
                     text = argument.Substring(equals + 1).Trim();
                 }
-                if (text.Length > 1 && text.StartsWith("'") && text.EndsWith("'"))
-                {
-                    text = text.Substring(1, text.Length - 2);
-                }
                 object value = Evaluate(text, element);
-                if (value != Unset.Value && !(value is BindingValue))
+                if (value != Unset.Value && !(value is Binding))
                 {
                     SetValue(binding, name, value);
                 }
@@ -818,50 +625,36 @@ namespace System.Windows.Markup
         /// <summary>Looks the key up in the Resources of the elements around (innermost first), then in the application's.</summary>
         private bool FindResource(string key, out object value)
         {
+            List<ResourceDictionary> dictionaries = new List<ResourceDictionary>();
             for (int i = ancestors.Count - 1; i >= 0; i--)
             {
-                if (TryGetResource(ResourcesOf(ancestors[i]), key, out value))
+                FrameworkElement element = ancestors[i] as FrameworkElement;
+                if (element != null)
+                {
+                    dictionaries.Add(element.Resources);
+                }
+            }
+            if (Application.Current != null)
+            {
+                dictionaries.Add(Application.Current.Resources);
+            }
+            foreach (ResourceDictionary dictionary in dictionaries)
+            {
+                if (dictionary.TryGetValue(key, out value))
                 {
                     return true;
                 }
             }
-            PropertyInfo current = typeof(Application).GetProperty("Current", BindingFlags.Static | BindingFlags.Public);
-            object application = current == null ? null : current.GetValue(null, null);
-            return TryGetResource(ResourcesOf(application), key, out value);
-        }
-
-        private static object ResourcesOf(object element)
-        {
-            if (element == null)
-            {
-                return null;
-            }
-            if (element is IDictionary)
-            {
-                return element;
-            }
-            PropertyInfo resources = FindProperty(element.GetType(), "Resources");
-            return resources == null ? null : resources.GetValue(element, null);
-        }
-
-        private static bool TryGetResource(object resources, string key, out object value)
-        {
-            IDictionary dictionary = resources as IDictionary;
             value = null;
-            if (dictionary == null || !dictionary.Contains(key))
-            {
-                return false;
-            }
-            value = dictionary[key];
-            return true;
+            return false;
         }
 
         #endregion
 
         #region Types
 
-        /// <summary>The CLR type of a XAML element name (default namespace, clr-namespace:, x:), or null.</summary>
-        private Type ResolveType(XName name, XElement context)
+        /// <summary>The CLR type of a XAML element name (default namespace or clr-namespace:), or null.</summary>
+        private static Type ResolveType(XName name)
         {
             string ns = name.NamespaceName;
             if (ns == PresentationNs)
@@ -882,14 +675,11 @@ namespace System.Windows.Markup
                 int semicolon = clr.IndexOf(';');
                 return FindType((semicolon < 0 ? clr : clr.Substring(0, semicolon)).Trim() + "." + name.LocalName);
             }
-            if (ns == XamlNs)
-            {
-                return FindType("System." + name.LocalName);
-            }
             return null;
         }
 
-        private Type FindType(string fullName)
+        /// <summary>The type of that name in the assemblies of this stand-in's load context first (a host may load the app more than once), then the rest.</summary>
+        private static Type FindType(string fullName)
         {
             lock (types)
             {
@@ -898,51 +688,22 @@ namespace System.Windows.Markup
                 {
                     return type;
                 }
-                type = SearchLoaded(fullName);
-                if (type == null)
+                foreach (Assembly assembly in LoadedAssemblies())
                 {
-                    LoadReferences(component == null ? null : component.GetType().Assembly);
-                    LoadReferences(Assembly.GetEntryAssembly());
-                    type = SearchLoaded(fullName);
+                    type = assembly.GetType(fullName, false);
+                    if (type != null)
+                    {
+                        types[fullName] = type;
+                        return type;
+                    }
                 }
-                if (type != null)
-                {
-                    types[fullName] = type;
-                }
-                return type;
+                return null;
             }
         }
 
-        private static Type SearchLoaded(string fullName)
+        private static IEnumerable<Assembly> LoadedAssemblies()
         {
-            foreach (Assembly assembly in LoadedAssemblies())
-            {
-                Type type = assembly.GetType(fullName, false);
-                if (type != null)
-                {
-                    return type;
-                }
-            }
-            return null;
-        }
-
-        private static void LoadReferences(Assembly assembly)
-        {
-            if (assembly == null)
-            {
-                return;
-            }
-            foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
-            {
-                try
-                {
-                    Assembly.Load(reference);
-                }
-                catch (Exception)
-                {
-                    // Not there: its types are not needed.
-                }
-            }
+            return AssemblyLoadContext.GetLoadContext(typeof(XamlLoader).Assembly).Assemblies.Concat(AppDomain.CurrentDomain.GetAssemblies());
         }
 
         #endregion
@@ -953,10 +714,6 @@ namespace System.Windows.Markup
         private static bool TryConvert(object value, Type type, out object converted)
         {
             converted = value;
-            if (value is BindingValue)
-            {
-                return false;
-            }
             if (value == null)
             {
                 return !type.IsValueType || Nullable.GetUnderlyingType(type) != null;
@@ -965,38 +722,27 @@ namespace System.Windows.Markup
             {
                 return true;
             }
+            string text = value as string;
+            if (text == null)
+            {
+                return false;
+            }
             try
             {
-                string text = value as string;
-                if (text != null)
-                {
-                    converted = ConvertString(text, type);
-                    return converted != null;
-                }
-                Type underlying = Nullable.GetUnderlyingType(type) ?? type;
-                if (value is IConvertible && underlying.IsPrimitive)
-                {
-                    converted = Convert.ChangeType(value, underlying, CultureInfo.InvariantCulture);
-                    return true;
-                }
+                converted = ConvertString(text, Nullable.GetUnderlyingType(type) ?? type);
+                return converted != null;
             }
             catch (Exception)
             {
                 // Does not convert: nothing is set.
+                return false;
             }
-            return false;
         }
 
-        /// <summary>Text to type (enums, numbers, bool, Uri, TimeSpan, colours and brushes, images, GridLength,
-        /// Thickness-like "1,2,3,4", named static values, Parse, constructors from a string); null when it does not convert.</summary>
+        /// <summary>Text to the types the app's XAML sets; null when it does not convert.</summary>
         private static object ConvertString(string text, Type type)
         {
-            Type underlying = Nullable.GetUnderlyingType(type);
-            if (underlying != null)
-            {
-                type = underlying;
-            }
-            if (type == typeof(string) || type == typeof(object))
+            if (type == typeof(object))
             {
                 return text;
             }
@@ -1004,223 +750,89 @@ namespace System.Windows.Markup
             {
                 return Enum.Parse(type, text, true);
             }
-            if (type == typeof(double) || type == typeof(float))
+            if (type == typeof(double))
             {
-                double number = text == "Auto" ? double.NaN : double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
-                return Convert.ChangeType(number, type, CultureInfo.InvariantCulture);
+                return text == "Auto" ? double.NaN : double.Parse(text, NumberStyles.Float, CultureInfo.InvariantCulture);
             }
-            if (type.IsPrimitive || type == typeof(decimal))
+            if (type.IsPrimitive)
             {
                 return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-            }
-            if (type == typeof(TimeSpan))
-            {
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             }
             if (type == typeof(Uri))
             {
                 return new Uri(text, UriKind.RelativeOrAbsolute);
             }
-
-            switch (type.Name)
+            if (type == typeof(Color))
             {
-                case "Color":
-                    return ParseColor(text, type);
-                case "GridLength":
-                    return ParseGridLength(text, type);
+                return Color.Parse(text);
             }
-            Type solidBrush = SearchLoaded("System.Windows.Media.SolidColorBrush");
-            if (solidBrush != null && type.IsAssignableFrom(solidBrush))
+            if (type.IsAssignableFrom(typeof(SolidColorBrush)))
             {
-                ConstructorInfo ctor = FindConstructor(solidBrush, "Color");
-                return ctor == null ? null : ctor.Invoke(new object[] { ParseColor(text, ctor.GetParameters()[0].ParameterType) });
+                return new SolidColorBrush(Color.Parse(text));
             }
-            Type bitmap = SearchLoaded("System.Windows.Media.Imaging.BitmapImage");
-            if (bitmap != null && type.IsAssignableFrom(bitmap))
+            if (type.IsAssignableFrom(typeof(BitmapImage)))
             {
-                ConstructorInfo ctor = bitmap.GetConstructor(new Type[] { typeof(Uri) });
-                return ctor == null ? null : ctor.Invoke(new object[] { new Uri(text, UriKind.RelativeOrAbsolute) });
+                return new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
             }
-
-            object named = NamedValue(type, type, text);
-            if (named == null)
+            if (type == typeof(PropertyPath))
             {
-                Type companion = type.Assembly.GetType(type.FullName + "s", false);
-                named = companion == null ? null : NamedValue(companion, type, text);
+                return new PropertyPath(text);
             }
-            if (named != null)
+            if (type == typeof(Duration))
             {
-                return named;
+                return new Duration(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
             }
-
-            MethodInfo parse = type.GetMethod("Parse", BindingFlags.Static | BindingFlags.Public, null, new Type[] { typeof(string) }, null);
-            if (parse != null)
+            if (type == typeof(RepeatBehavior) && text == "Forever")
             {
-                return parse.Invoke(null, new object[] { text });
+                return RepeatBehavior.Forever;
             }
-            foreach (ConstructorInfo ctor in type.GetConstructors())
+            if (type == typeof(Thickness))
             {
-                ParameterInfo[] parameters = ctor.GetParameters();
-                if (parameters.Length == 1 && parameters[0].ParameterType == typeof(string))
+                double[] n = text.Split(',').Select(delegate(string part) { return double.Parse(part, CultureInfo.InvariantCulture); }).ToArray();
+                return n.Length == 1 ? new Thickness(n[0]) : new Thickness(n[0], n[1], n[2], n[3]);
+            }
+            if (type == typeof(GridLength))
+            {
+                if (text == "Auto")
                 {
-                    return ctor.Invoke(new object[] { text });
+                    return GridLength.Auto;
                 }
-                if (parameters.Length == 2 && parameters[0].ParameterType == typeof(string) && parameters[1].ParameterType.IsArray)
+                if (text.EndsWith("*"))
                 {
-                    return ctor.Invoke(new object[] { text, Array.CreateInstance(parameters[1].ParameterType.GetElementType(), 0) });
+                    return new GridLength(text.Length == 1 ? 1.0 : double.Parse(text.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star);
                 }
-            }
-            return FromNumbers(text, type);
-        }
-
-        /// <summary>"1,2,3,4" or "12" to a constructor taking as many doubles (Thickness, CornerRadius, Point...);
-        /// a single TimeSpan constructor (Duration).</summary>
-        private static object FromNumbers(string text, Type type)
-        {
-            string[] parts = text.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (ConstructorInfo ctor in type.GetConstructors())
-            {
-                ParameterInfo[] parameters = ctor.GetParameters();
-                if (parameters.Length == 1 && parameters[0].ParameterType == typeof(TimeSpan))
-                {
-                    return ctor.Invoke(new object[] { TimeSpan.Parse(text, CultureInfo.InvariantCulture) });
-                }
-                if (parameters.Length != parts.Length)
-                {
-                    continue;
-                }
-                bool numbers = true;
-                foreach (ParameterInfo parameter in parameters)
-                {
-                    numbers &= parameter.ParameterType == typeof(double);
-                }
-                if (numbers)
-                {
-                    object[] values = new object[parts.Length];
-                    for (int i = 0; i < parts.Length; i++)
-                    {
-                        values[i] = double.Parse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture);
-                    }
-                    return ctor.Invoke(values);
-                }
+                return new GridLength(double.Parse(text, CultureInfo.InvariantCulture), GridUnitType.Pixel);
             }
             return null;
-        }
-
-        /// <summary>A public static property or field of holder, named text (any case), of the type wanted.</summary>
-        private static object NamedValue(Type holder, Type wanted, string text)
-        {
-            foreach (PropertyInfo property in holder.GetProperties(BindingFlags.Static | BindingFlags.Public))
-            {
-                if (string.Equals(property.Name, text, StringComparison.OrdinalIgnoreCase) && wanted.IsAssignableFrom(property.PropertyType))
-                {
-                    return property.GetValue(null, null);
-                }
-            }
-            foreach (FieldInfo field in holder.GetFields(BindingFlags.Static | BindingFlags.Public))
-            {
-                if (string.Equals(field.Name, text, StringComparison.OrdinalIgnoreCase) && wanted.IsAssignableFrom(field.FieldType))
-                {
-                    return field.GetValue(null);
-                }
-            }
-            return null;
-        }
-
-        private static ConstructorInfo FindConstructor(Type type, string parameterTypeName)
-        {
-            foreach (ConstructorInfo ctor in type.GetConstructors())
-            {
-                ParameterInfo[] parameters = ctor.GetParameters();
-                if (parameters.Length == 1 && parameters[0].ParameterType.Name == parameterTypeName)
-                {
-                    return ctor;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>"#AARRGGBB", "#RRGGBB", "#ARGB", "#RGB" or a name of Colors, through Color.FromArgb.</summary>
-        private static object ParseColor(string text, Type colorType)
-        {
-            if (!text.StartsWith("#"))
-            {
-                Type colors = colorType.Assembly.GetType(colorType.FullName + "s", false);
-                return colors == null ? null : NamedValue(colors, colorType, text);
-            }
-            string hex = text.Substring(1);
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                string wide = "";
-                foreach (char c in hex)
-                {
-                    wide += new string(c, 2);
-                }
-                hex = wide;
-            }
-            if (hex.Length == 6)
-            {
-                hex = "FF" + hex;
-            }
-            uint argb = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            MethodInfo fromArgb = colorType.GetMethod("FromArgb", new Type[] { typeof(byte), typeof(byte), typeof(byte), typeof(byte) });
-            return fromArgb.Invoke(null, new object[] { (byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb });
-        }
-
-        /// <summary>"Auto", "*", "2*" or a number of pixels.</summary>
-        private static object ParseGridLength(string text, Type type)
-        {
-            if (string.Equals(text, "Auto", StringComparison.OrdinalIgnoreCase))
-            {
-                return NamedValue(type, type, "Auto");
-            }
-            ConstructorInfo withUnit = null;
-            foreach (ConstructorInfo ctor in type.GetConstructors())
-            {
-                if (ctor.GetParameters().Length == 2 && ctor.GetParameters()[1].ParameterType.IsEnum)
-                {
-                    withUnit = ctor;
-                }
-            }
-            bool star = text.EndsWith("*");
-            double value = star ? (text.Length == 1 ? 1.0 : double.Parse(text.Substring(0, text.Length - 1), CultureInfo.InvariantCulture))
-                : double.Parse(text, CultureInfo.InvariantCulture);
-            if (withUnit == null)
-            {
-                return null;
-            }
-            Type unit = withUnit.GetParameters()[1].ParameterType;
-            return withUnit.Invoke(new object[] { value, Enum.Parse(unit, star ? "Star" : "Pixel") });
         }
 
         #endregion
 
         #region Resources of the app
 
-        /// <summary>The embedded resource for "/Assembly;component/path", "Assembly;component/path", "/path" or "path"
-        /// (path compared without case), from the assembly named or else fallback (else Application.Current's assembly).</summary>
+        /// <summary>The embedded resource for "/Assembly;component/path", "Assembly;component/path" or "/path" (path compared
+        /// without case), from the assembly named or else fallback (else Application.Current's assembly).</summary>
         internal static Stream OpenResource(Uri uri, Assembly fallback)
         {
-            string path = uri.IsAbsoluteUri ? uri.AbsolutePath : uri.OriginalString;
-            int query = path.IndexOfAny(new char[] { '?', '#' });
-            if (query >= 0)
-            {
-                path = path.Substring(0, query);
-            }
-            path = path.Replace('\\', '/').TrimStart('/');
+            string path = uri.OriginalString.TrimStart('/');
             Assembly assembly = fallback;
             int component = path.IndexOf(";component/", StringComparison.OrdinalIgnoreCase);
             if (component >= 0)
             {
                 string assemblyName = path.Substring(0, component);
                 path = path.Substring(component + ";component/".Length);
-                assembly = FindAssembly(assemblyName) ?? fallback;
+                foreach (Assembly loaded in LoadedAssemblies())
+                {
+                    if (string.Equals(loaded.GetName().Name, assemblyName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        assembly = loaded;
+                        break;
+                    }
+                }
             }
-            if (assembly == null)
+            if (assembly == null && Application.Current != null)
             {
-                PropertyInfo current = typeof(Application).GetProperty("Current", BindingFlags.Static | BindingFlags.Public);
-                object application = current == null ? null : current.GetValue(null, null);
-                assembly = application != null ? application.GetType().Assembly : Assembly.GetEntryAssembly();
+                assembly = Application.Current.GetType().Assembly;
             }
             if (assembly == null)
             {
@@ -1236,47 +848,6 @@ namespace System.Windows.Markup
             return null;
         }
 
-        private static Assembly FindAssembly(string name)
-        {
-            foreach (Assembly assembly in LoadedAssemblies())
-            {
-                if (string.Equals(assembly.GetName().Name, name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return assembly;
-                }
-            }
-            try
-            {
-                return Assembly.Load(new AssemblyName(name));
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
-
-        internal static string ContentType(Uri uri)
-        {
-            string path = uri.OriginalString.ToLowerInvariant();
-            if (path.EndsWith(".xaml"))
-            {
-                return "application/xaml+xml";
-            }
-            if (path.EndsWith(".jpg") || path.EndsWith(".jpeg"))
-            {
-                return "image/jpeg";
-            }
-            if (path.EndsWith(".png"))
-            {
-                return "image/png";
-            }
-            if (path.EndsWith(".xml"))
-            {
-                return "text/xml";
-            }
-            return "application/octet-stream";
-        }
-
         #endregion
 
         private XamlParseException Error(XElement element, string message)
@@ -1288,7 +859,7 @@ namespace System.Windows.Markup
         {
             IXmlLineInfo line = element;
             string where = "XAML " + source + (line.HasLineInfo() ? " line " + line.LineNumber : "") + ": ";
-            return inner == null ? new XamlParseException(where + message) : new XamlParseException(where + message, inner);
+            return new XamlParseException(where + message, inner);
         }
     }
 }
