@@ -22,7 +22,6 @@ namespace System.IO.IsolatedStorage
 
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
         private readonly string file;
-        private DateTime fileTime;
 
         private IsolatedStorageSettings(string file)
         {
@@ -30,17 +29,16 @@ namespace System.IO.IsolatedStorage
             Load();
         }
 
-        /// <summary>One per process; read again when PHONE_DIR names another folder or the file was changed by someone else.</summary>
+        /// <summary>One per run of the app, read from the phone folder on first use.</summary>
         public static IsolatedStorageSettings ApplicationSettings
         {
             get
             {
                 lock (instanceLock)
                 {
-                    string path = Path.Combine(PhoneFolder.IsolatedStore, FileName);
-                    if (applicationSettings == null || applicationSettings.file != path || applicationSettings.fileTime != FileTime(path))
+                    if (applicationSettings == null)
                     {
-                        applicationSettings = new IsolatedStorageSettings(path);
+                        applicationSettings = new IsolatedStorageSettings(Path.Combine(PhoneFolder.IsolatedStore, FileName));
                     }
                     return applicationSettings;
                 }
@@ -100,13 +98,11 @@ namespace System.IO.IsolatedStorage
                 string temp = file + ".tmp";
                 root.Save(temp);
                 File.Move(temp, file, true);
-                fileTime = FileTime(file);
             }
         }
 
         private void Load()
         {
-            fileTime = FileTime(file);
             if (!File.Exists(file))
             {
                 return;
@@ -146,11 +142,6 @@ namespace System.IO.IsolatedStorage
                 }
             }
             return Assembly.Load(name);
-        }
-
-        private static DateTime FileTime(string path)
-        {
-            return File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
         }
     }
 }
