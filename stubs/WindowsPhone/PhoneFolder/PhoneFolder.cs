@@ -155,7 +155,11 @@ namespace PhoneStandIn
             PhoneFolder phone;
             lock (typeof(PhoneFolder))
             {
-                phone = File.Exists(file) ? JsonSerializer.Deserialize<PhoneFolder>(File.ReadAllText(file)) : new PhoneFolder();
+                if (!File.Exists(file))
+                {
+                    throw new FileNotFoundException(Variable + " names " + dir + ", which holds no phone.json.", file);
+                }
+                phone = JsonSerializer.Deserialize<PhoneFolder>(File.ReadAllText(file));
             }
             phone.Directory = dir;
             phone.Number();
