@@ -42,6 +42,8 @@ namespace DlnaApplication.Tests
 
             Tap(main, "musicTextBlock");
             MusicPivotPage pivot = Shown<MusicPivotPage>(phone);
+            Assert.Equal("MUSIC", Ui(() => Named<Pivot>(pivot, "MusicPivot").Title));
+            Assert.Equal("songs", Ui(() => Named<PivotItem>(pivot, "songs").Header));
             LongListSelector albums = Named<LongListSelector>(pivot, "AlbumsListBox");
             uint one = PhoneFolder.SongBase, two = PhoneFolder.SongBase + 1, three = PhoneFolder.SongBase + 2;
             Until(() => Items(albums).Length == 1 && Items(albums)[0].MediaId != 0, "the album listed with its songs' IDs");

@@ -69,6 +69,7 @@ namespace DlnaApplication.Tests
             Phone phone = Phone.Launch(null);
             ComboBox networks = OpenServerPage(phone);
             Assert.Equal("TestNet", Ui(() => ((ServerItem)networks.Items[0]).Ssid));
+            Assert.Equal("TestNet", Ui(() => Toggle(networks).Header));
             Assert.False(Ui(() => Toggle(networks).IsChecked.Value));
             Assert.False(Renderers.LocalServerRunning);
 

@@ -85,7 +85,6 @@ namespace System.Windows.Controls
 
         protected Control()
         {
-            IsEnabled = true;
             FontSize = 20.0;
         }
 
@@ -99,7 +98,14 @@ namespace System.Windows.Controls
 
         public FontFamily FontFamily { get; set; }
 
-        public bool IsEnabled { get; set; }
+        public static readonly DependencyProperty IsEnabledProperty =
+            DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
+
+        public bool IsEnabled
+        {
+            get { return (bool)GetValue(IsEnabledProperty); }
+            set { SetValue(IsEnabledProperty, value); }
+        }
 
         public bool Focus()
         {
@@ -253,7 +259,14 @@ namespace System.Windows.Controls
             }
         }
 
-        public Brush Background { get; set; }
+        public static readonly DependencyProperty BackgroundProperty =
+            DependencyProperty.Register("Background", typeof(Brush), typeof(Border), null);
+
+        public Brush Background
+        {
+            get { return (Brush)GetValue(BackgroundProperty); }
+            set { SetValue(BackgroundProperty, value); }
+        }
 
         public Brush BorderBrush { get; set; }
 
@@ -290,7 +303,14 @@ namespace System.Windows.Controls
 
         public FontWeight FontWeight { get; set; }
 
-        public Brush Foreground { get; set; }
+        public static readonly DependencyProperty ForegroundProperty =
+            DependencyProperty.Register("Foreground", typeof(Brush), typeof(TextBlock), null);
+
+        public Brush Foreground
+        {
+            get { return (Brush)GetValue(ForegroundProperty); }
+            set { SetValue(ForegroundProperty, value); }
+        }
 
         public TextAlignment TextAlignment { get; set; }
 

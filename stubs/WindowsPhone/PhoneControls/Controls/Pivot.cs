@@ -2,6 +2,7 @@
 // As on the phone, the first item is selected once there are items; setting SelectedIndex/SelectedItem raises SelectionChanged.
 using System;
 using System.Collections.Specialized;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
@@ -11,7 +12,14 @@ namespace Microsoft.Phone.Controls
     [ContentProperty("Items")]
     public class Pivot : Selector
     {
-        public object Title { get; set; }
+        public static readonly DependencyProperty TitleProperty =
+            DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
+
+        public object Title
+        {
+            get { return GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
+        }
 
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -25,7 +33,14 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public object Header { get; set; }
+        public static readonly DependencyProperty HeaderProperty =
+            DependencyProperty.Register("Header", typeof(object), typeof(PivotItem), null);
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
     }
 
     /// <summary>Holds its items and selection as a Pivot does.</summary>

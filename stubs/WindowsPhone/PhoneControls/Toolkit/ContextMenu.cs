@@ -33,7 +33,14 @@ namespace Microsoft.Phone.Controls
 
     public class MenuItem : Control
     {
-        public object Header { get; set; }
+        public static readonly DependencyProperty HeaderProperty =
+            DependencyProperty.Register("Header", typeof(object), typeof(MenuItem), null);
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
 
         public event RoutedEventHandler Click;
 

@@ -17,7 +17,14 @@ namespace Microsoft.Phone.Controls
             set { SetValue(IsCheckedProperty, value); }
         }
 
-        public object Header { get; set; }
+        public static readonly DependencyProperty HeaderProperty =
+            DependencyProperty.Register("Header", typeof(object), typeof(ToggleSwitch), null);
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
 
         public event EventHandler<RoutedEventArgs> Click;
 
