@@ -173,7 +173,7 @@ namespace DlnaApplication
                 case SettingsViewModel.StateType.Connected:
                     int count = this.NavigationService.BackStack.Count<JournalEntry>();
 
-                    if (this.dmr.ConnectedDevice != null && count > 1 && eventConnecting == true)
+                    if (this.dmr.ConnectedDevice != null && (count > 1 || PageViewModel.sharingInitiatedWithNoConnection) && eventConnecting == true)
                     {
                         if (this.svm == null)
                         {

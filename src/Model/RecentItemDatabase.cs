@@ -145,6 +145,7 @@ namespace DlnaApplication.Model
             switch (mediaClass)
             {
                 case MediaItemBase.ClassType.Image:
+                case MediaItemBase.ClassType.ExternalImage:
                     item = new ImageItem(this.MediaId, albumArt, false, this.rotationAngle, this.aspectRatio, this.savedImage);
                     item.ShowPlayIcon = false;
                     break;

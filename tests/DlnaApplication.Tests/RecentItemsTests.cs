@@ -29,7 +29,7 @@ namespace DlnaApplication.Tests
         }
 
         [Fact]
-        public void PicturesHubTokenGoesToSettingsThenSharesThatPicture()
+        public void PicturesHubPictureGoesToTheRememberedRendererAndTheNextStartListsTheRecentItems()
         {
             string dir = PhoneMaker.Make((phone, folder) =>
             {
@@ -38,7 +38,9 @@ namespace DlnaApplication.Tests
                 phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "a.jpg", 8, 8, 200, new DateTime(2012, 1, 2)));
                 phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, "b.jpg", 24, 16, 30, new DateTime(2012, 1, 3)));
             });
+            Run(dir, typeof(RecentItemsTests), "ShareTwoPictures");
             Run(dir, typeof(RecentItemsTests), "StartFromPicturesHub");
+            Run(dir, typeof(RecentItemsTests), "StartAfterPicturesHub");
         }
 
         public static void ShareTwoPictures()
@@ -90,13 +92,20 @@ namespace DlnaApplication.Tests
         {
             PictureInfo picture = PhoneFolder.Load().PictureAlbums[0].Pictures[1];
             Phone phone = Phone.Launch("/MainPage.xaml?token=" + picture.Token);
-            Tap(Shown<Settings>(phone), "ShareContent");
-            ListBox devices = Named<ListBox>(Shown<Device_list>(phone), "DeviceListBox");
-            Until(() => devices.Items.Count == 1, "the renderer in the device list");
-            TapItem(devices, 0);
+            // Settings first (the engine is not up yet), then the remembered renderer connects by itself and the share goes on
             Shown<SharePicture>(phone);
             Until(() => Renderers.ItemType == MediaType.IntegratedPhoto && Renderers.State == (uint)RenderState.PLAYING, "the renderer to show the hub's picture");
             Assert.Equal(File.ReadAllBytes(Path.Combine(PhoneFolder.Path, picture.File)), Renderers.ExternalJpeg);
+            phone.Close();
+        }
+
+        public static void StartAfterPicturesHub()
+        {
+            Phone phone = Phone.Launch(null);
+            MainPage main = Shown<MainPage>(phone);
+            Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "the recent items on the main page");
+            Assert.Equal(PhoneFolder.PictureBase, RecentId(main, "Image0"));
+            Assert.Equal(PhoneFolder.PictureBase + 1, RecentId(main, "Image1"));
             phone.Close();
         }
 

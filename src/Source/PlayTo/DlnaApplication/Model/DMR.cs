@@ -528,11 +528,12 @@ namespace DlnaApplication.Model
                         this.dmrDeviceList.Clear();
                     });
                 }
+                // Only a list that DMRInitialize has made: Settings' worker may get here before the engine is up
+                this.DeviceList = this.dmrDeviceList;
             }
 
             this.CurrentSSID = SSID;
             this.CurrentBSSID = bssid;
-            this.DeviceList = this.dmrDeviceList;
         }
 
         private void autoStartRequest(object sender, DoWorkEventArgs e)
