@@ -61,10 +61,7 @@ namespace DlnaApplication.Tests
         public static void TapAndDoubleTapRecentItems()
         {
             Phone phone = Phone.Launch(null);
-            MainPage main = Shown<MainPage>(phone);
-            Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "two recent items on the main page");
-            Assert.Equal(PhoneFolder.PictureBase, RecentId(main, "Image0"));
-            Assert.Equal(PhoneFolder.PictureBase + 1, RecentId(main, "Image1"));
+            MainPage main = ListsBothPictures(phone);
             Until(() => DMR.Instance().ConnectionState == DMRConnection.StateType.connected, "the remembered renderer");
 
             // A tap opens the item: the picture sharing page, which shows it on the renderer
@@ -102,11 +99,18 @@ namespace DlnaApplication.Tests
         public static void StartAfterPicturesHub()
         {
             Phone phone = Phone.Launch(null);
+            ListsBothPictures(phone);
+            phone.Close();
+        }
+
+        /// <summary>The main page once its recent items list the two shared pictures, newest first.</summary>
+        private static MainPage ListsBothPictures(Phone phone)
+        {
             MainPage main = Shown<MainPage>(phone);
-            Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "the recent items on the main page");
+            Until(() => Named<FrameworkElement>(main, "Image1").DataContext is MediaItemBase, "two recent items on the main page");
             Assert.Equal(PhoneFolder.PictureBase, RecentId(main, "Image0"));
             Assert.Equal(PhoneFolder.PictureBase + 1, RecentId(main, "Image1"));
-            phone.Close();
+            return main;
         }
 
         /// <summary>Shares the picture at index of the Camera Roll: Pictures, the album, a tap on the picture.</summary>
