@@ -28,7 +28,7 @@ namespace PhoneHost
         /// <summary>Launches the app and opens the start page (or startUri).</summary>
         public static Phone Launch(string startUri)
         {
-            Environment.SetEnvironmentVariable("PHONE_DIR", PhoneStandIn.PhoneFolder.Load().Directory);
+            Environment.SetEnvironmentVariable(PhoneStandIn.PhoneFolder.Variable, PhoneStandIn.PhoneFolder.Load().Directory);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Phone phone = new Phone();
             Deployment.Current.Dispatcher.Invoke(delegate
