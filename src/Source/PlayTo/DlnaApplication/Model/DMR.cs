@@ -264,9 +264,9 @@ namespace DlnaApplication.Model
 
         public void DMRInitialize()
         {
+            dmrDeviceList = new DMRList();
             MediaComBridge.Initialize();
 
-            dmrDeviceList = new DMRList();
             dmrPlaylist = new DMRPlaylist(MediaComBridge.mediaShareInterface);
             dmrConnection = new DMRConnection(PropertyChangedEventHandler);
             dmrConnection.PropertyChanged += dmrConnection_PropertyChanged;
