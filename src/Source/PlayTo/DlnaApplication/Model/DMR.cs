@@ -528,7 +528,7 @@ namespace DlnaApplication.Model
                         this.dmrDeviceList.Clear();
                     });
                 }
-                // Only a list that DMRInitialize has made: Settings' worker may get here before the engine is up
+                // Only a list that DMRInitialize has made: Settings' worker may get here before it runs
                 this.DeviceList = this.dmrDeviceList;
             }
 
