@@ -69,11 +69,15 @@ namespace DlnaApplication {
           if( doubletap ) {
             doubletap = false;
             Dispatcher.BeginInvoke( delegate {
-              model.QuickShare( clicked );
+              if( null != model ) {
+                model.QuickShare( clicked );
+              }
             } );
           } else {
             Dispatcher.BeginInvoke( delegate {
-              model.SongSelected( clicked );
+              if( null != model ) {
+                model.SongSelected( clicked );
+              }
             } );
           }
         }

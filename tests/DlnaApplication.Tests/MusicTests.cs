@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -87,6 +89,26 @@ namespace DlnaApplication.Tests
             Assert.Equal(Visibility.Visible, Ui(() => Named<Grid>(page, "Lists").Visibility));
             ListBox songs = Named<ListBox>(page, "ListListBox");
             Assert.Equal(new[] { "One", "Three" }, Ui(() => songs.Items.Cast<XnaMusicItem>().Select(s => s.Title).ToArray()));
+
+            // On each music page a tap on a song, then back before a double tap could follow: the page left does nothing
+            List<Exception> crashes = new List<Exception>();
+            Ui(() => phone.App.UnhandledException += (s, e) => crashes.Add(e.ExceptionObject));
+            TapItem(songs, 0);
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            pivot = Shown<MusicPivotPage>(phone);
+            LongListSelector artists = Named<LongListSelector>(pivot, "ArtistsListBox");
+            Ui(() => ((Panel)Row(artists, Items(artists)[0])).Children[1].RaiseTap());
+            ListBox artistSongs = Named<ListBox>(Shown<MusicArtistsPage>(phone), "ArtistsSongsListBox");
+            Until(() => artistSongs.Items.Count == 3, "the artist's songs");
+            TapItem(artistSongs, 0);
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            pivot = Shown<MusicPivotPage>(phone);
+            LongListSelector all = Named<LongListSelector>(pivot, "SongsListBox");
+            Ui(() => ((Panel)((Panel)Row(all, Items(all)[0])).Children[1]).Children[0].RaiseTap());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Shown<MainPage>(phone);
+            Thread.Sleep(1000);
+            Assert.Equal("", Ui(() => string.Join(" | ", crashes)));
             phone.Close();
         }
 

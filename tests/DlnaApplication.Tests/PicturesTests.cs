@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -92,6 +94,16 @@ namespace DlnaApplication.Tests
             AlbumPictures album = OpenAlbum(phone, 0, "Camera Roll");
             ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
             Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].picture != null, "the album's pictures");
+
+            // A tap on a picture, then back before a double tap could follow: the album left does nothing
+            List<Exception> crashes = new List<Exception>();
+            Ui(() => phone.App.UnhandledException += (s, e) => crashes.Add(e.ExceptionObject));
+            Ui(() => RowElement<Image>(rows, 0, "0").RaiseTap());
+            Ui(() => phone.App.RootFrame.RaiseBackKeyPress());
+            Thread.Sleep(1000);
+            Assert.Equal("", Ui(() => string.Join(" | ", crashes)));
+            rows = Named<ListBox>(OpenAlbum(phone, 0, "Camera Roll"), "AlbumImageListBox");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].picture != null, "the album's pictures again");
             Ui(() => RowElement<Image>(rows, 0, "1").RaiseTap());
 
             PickRenderer(phone);

@@ -112,13 +112,19 @@ namespace DlnaApplication
                         doubletap = false;
                         Dispatcher.BeginInvoke(() =>
                         {
-                            model.QuickShare(clicked);
+                            if (model != null)
+                            {
+                                model.QuickShare(clicked);
+                            }
                         });
                     }
                     else 
                         Dispatcher.BeginInvoke(() =>
                         {
-                            model.SongSelected(clicked, MediaLibraryBase.LibType.Music);
+                            if (model != null)
+                            {
+                                model.SongSelected(clicked, MediaLibraryBase.LibType.Music);
+                            }
                         });
                 }
             }) { Name = "waiter" }.Start();

@@ -119,14 +119,20 @@ namespace DlnaApplication
                                 PivotItem item = (PivotItem)MusicPivot.SelectedItem;
                             }
                             catch (UnauthorizedAccessException) { } 
-                            model.QuickShare(clicked);
+                            if (model != null)
+                            {
+                                model.QuickShare(clicked);
+                            }
                         });
                     }
                     else
                     {
                         Dispatcher.BeginInvoke(() =>
                          {
-                             model.SongSelected(clicked);
+                             if (model != null)
+                             {
+                                 model.SongSelected(clicked);
+                             }
                          });
                     }
                 }
@@ -168,13 +174,13 @@ namespace DlnaApplication
         private void Playlist_Open_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             PlayLists clicked = (PlayLists)((StackPanel)sender).DataContext;
-            model.Playlist_open(clicked, this.PlaylistListBox.SelectedIndex);
+            model.Playlist_open(clicked, (this.PlaylistListBox2.Visibility == Visibility.Visible ? this.PlaylistListBox2 : this.PlaylistListBox).SelectedIndex);
         }
 
         private void Playlist_play_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
             PlayLists clicked = (PlayLists)((Image)sender).DataContext;
-            model.Playlist_play(clicked, this.PlaylistListBox.SelectedIndex);
+            model.Playlist_play(clicked, (this.PlaylistListBox2.Visibility == Visibility.Visible ? this.PlaylistListBox2 : this.PlaylistListBox).SelectedIndex);
         }
 
         private void Genre_open_Tap(object sender, System.Windows.Input.GestureEventArgs e)

@@ -108,7 +108,10 @@ namespace DlnaApplication
 
                                                 this.Dispatcher.BeginInvoke(() =>
                                                 {
-                                                    model.QuickShare(clicked);
+                                                    if (model != null)
+                                                    {
+                                                        model.QuickShare(clicked);
+                                                    }
                                                 });
                                             }
                                             else  // Doubletap didn't occour, navigate to the image
@@ -116,7 +119,10 @@ namespace DlnaApplication
                                                 // Opening the Picture screen
                                                 this.Dispatcher.BeginInvoke(() =>
                                                 {
-                                                    model.ImageSelected(clicked);
+                                                    if (model != null)
+                                                    {
+                                                        model.ImageSelected(clicked);
+                                                    }
                                                 });
                                             }
                                         }
@@ -235,6 +241,7 @@ namespace DlnaApplication
             subAlbumScrollViewerGroup = PicturesListsViewModel.GetVisualStateGroup(AlbumImageListBox, "ScrollStates");
             if (subAlbumScrollViewerGroup != null)
             {
+                subAlbumScrollViewerGroup.CurrentStateChanged -= new EventHandler<System.Windows.VisualStateChangedEventArgs>(subAlbumScrollViewerGroup_CurrentStateChanged);
                 subAlbumScrollViewerGroup.CurrentStateChanged += new EventHandler<System.Windows.VisualStateChangedEventArgs>(subAlbumScrollViewerGroup_CurrentStateChanged);
             }
         }
