@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using DlnaApplication.Model;
+using DlnaApplication.Utils;
 using DlnaApplication.ViewModel;
 using MediaSharing;
 using Microsoft.Phone.Controls;
@@ -110,6 +111,14 @@ namespace DlnaApplication.Tests
             Thread.Sleep(1000);
             Assert.Equal("", Ui(() => string.Join(" | ", crashes)));
             phone.Close();
+        }
+
+        [Fact]
+        public void ArtStreamFromTheEngineReadsFromItsStart()
+        {
+            // The engine hands art over as a string, two bytes a character
+            string art = "\uD8FF\uE0FF\u1000";
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x10 }, MediaComConverters.MSToByteArray(MediaComConverters.StringToMS(art)));
         }
 
         /// <summary>The items of a long list's groups, in order.</summary>

@@ -116,6 +116,7 @@ namespace DlnaApplication.Utils
             MemoryStream memoryStream = new MemoryStream(byteArray, 0, byteArray.Length);
             BitmapImage image = new BitmapImage();
             memoryStream.Write(byteArray, 0, byteArray.Length);
+            memoryStream.Position = 0;
             image.SetSource(memoryStream);
             memoryStream.Close();
 
@@ -127,6 +128,7 @@ namespace DlnaApplication.Utils
             byte[] byteArray = StringToArrayByte(bitmapString);
             MemoryStream memoryStream = new MemoryStream(byteArray, 0, byteArray.Length);
             memoryStream.Write(byteArray, 0, byteArray.Length);
+            memoryStream.Position = 0;
             return memoryStream;
         }
 
