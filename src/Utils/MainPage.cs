@@ -458,6 +458,7 @@ namespace DlnaApplication
                             (string.Compare(this.NavigationService.CurrentSource.ToString(), "/MusicSharingScreen.xaml") == 0))
                         {
                             this.NavigationService.GoBack();
+                            return;
                         }
                     }
                 }
