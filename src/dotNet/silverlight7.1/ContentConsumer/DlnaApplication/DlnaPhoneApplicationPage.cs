@@ -204,6 +204,10 @@ namespace DlnaApplication
                                 {
                                     enableSysTray();
                                     setDeviceText(dmrConnection.State, dmrConnection.Error);
+                                    if (dmrDeviceSearchTimer != null)
+                                    {
+                                        dmrDeviceSearchTimer.Dispose();
+                                    }
                                     dmrDeviceSearchTimer = new System.Threading.Timer(new TimerCallback(DMRDeviceSearchTimerCallback), this, 3000, 3000);
                                 }
                             }
@@ -247,6 +251,10 @@ namespace DlnaApplication
                                     enableSysTray();
                                     setDeviceText(dmrConnection.State, dmrConnection.Error);
                                     progressBar.IsIndeterminate = true;
+                                    if (dmrDeviceSearchTimer != null)
+                                    {
+                                        dmrDeviceSearchTimer.Dispose();
+                                    }
                                     dmrDeviceSearchTimer = new System.Threading.Timer(new TimerCallback(DMRDeviceSearchTimerCallback), this, 3000, 3000);
                                 }
                             }
@@ -292,12 +300,12 @@ namespace DlnaApplication
                             knownDevice = getDeviceText(knownDevice);
                             progressBar.Text = AppResources.NwwpDLNAReconnectingStatusBarText + " " + knownDevice;
                         }
-                        else if (String.Compare(devName, knownDevice) == 0)
+                        else if (devName != null && String.Compare(devName, knownDevice) == 0)
                         {
                             devName = getDeviceText(devName);
                             progressBar.Text = AppResources.NwwpDLNAReconnectingStatusBarText + " " + devName;
                         }
-                        else
+                        else if (devName != null)
                         {
                             devName = Device_list.getDevName();
                             devName = getDeviceText(devName);
