@@ -98,6 +98,7 @@ namespace DlnaApplication {
         listenerArgs.Total = e.TotalManipulation;
         if (ImageDragEnd != null)
           ImageDragEnd(this, listenerArgs);
+        media = null;
       }
     }
 

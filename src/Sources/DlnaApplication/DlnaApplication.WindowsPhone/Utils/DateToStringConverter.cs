@@ -9,7 +9,7 @@ namespace DlnaApplication.Utils
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            string dateString = (string)value;
+            string dateString = (string)value ?? String.Empty;
             string result = AppResources.NwwpDLNAMediaInformationUnknownText;
             try
             {
