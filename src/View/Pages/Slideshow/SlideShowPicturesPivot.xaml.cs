@@ -62,6 +62,7 @@ namespace DlnaApplication.View.Pages.SlideShow
             if (!NavigationContext.QueryString.TryGetValue("slideshowid", out slideshowid))
             {
                 NavigationService.GoBack();
+                return;
             }
 
             model.SetSlideShowId(slideshowid);
@@ -217,6 +218,7 @@ namespace DlnaApplication.View.Pages.SlideShow
 
             if (albumScrollViewerGroup != null)
             {
+                albumScrollViewerGroup.CurrentStateChanged -= albumScrollViewerGroup_CurrentStateChanged;
                 albumScrollViewerGroup.CurrentStateChanged += albumScrollViewerGroup_CurrentStateChanged;
             }
         }

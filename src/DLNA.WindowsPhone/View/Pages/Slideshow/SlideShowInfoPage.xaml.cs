@@ -99,7 +99,7 @@ namespace DlnaApplication.View.Pages.Slideshow
 
         void timer_Tick(object sender, EventArgs e)
         {
-            timer.Stop();
+            ((DispatcherTimer)sender).Stop();
             this.progressBar.IsVisible = false;
 
             disableProgressNote();

@@ -99,7 +99,7 @@ namespace DlnaApplication.View.Pages.Server
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            timer.Stop();
+            ((DispatcherTimer)sender).Stop();
             disableProgressNote();
         }
 

@@ -74,6 +74,7 @@ namespace DlnaApplication.View.Pages.Slideshow
             if (!NavigationContext.QueryString.TryGetValue("slideshowid", out slideshowid))
             {
                 NavigationService.GoBack();
+                return;
             }
 
             model.SetSlideShowId(slideshowid);
@@ -240,6 +241,7 @@ namespace DlnaApplication.View.Pages.Slideshow
             subAlbumScrollViewerGroup = PicturesListsViewModel.GetVisualStateGroup(this.AlbumImageListBox, "ScrollStates");
             if (subAlbumScrollViewerGroup != null)
             {
+                subAlbumScrollViewerGroup.CurrentStateChanged -= subAlbumScrollViewerGroup_CurrentStateChanged;
                 subAlbumScrollViewerGroup.CurrentStateChanged += subAlbumScrollViewerGroup_CurrentStateChanged;
             }
         }
