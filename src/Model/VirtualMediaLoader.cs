@@ -15,7 +15,7 @@ namespace DlnaApplication.Model
     {
         protected static int totalTicks = 0;
         private object synchronizationObject = new object(); // for thread mutual exculsion smarts
-        private object monitor = new object(); // for waiting for the loading thread to finish
+        private object monitor = new object(); // pulsed by the loading thread when it sees the stop flag
         private Thread asynchronousImageLoaderThread = null; // The thread created to do the image loading and library update
         private bool stopMediaLoading = false; // flag to stop loading
         private bool metaDataLoaded = false; // indicates the metadata has been loaded
@@ -112,8 +112,11 @@ namespace DlnaApplication.Model
                     MediaShareMediaItem thisItem = (MediaShareMediaItem)uiListBox.Items[index];
                     thisItem.UnloadThumbnail();
                     ListBoxItem listBoxItem = (ListBoxItem)uiListBox.ItemContainerGenerator.ContainerFromItem(thisItem);
-                    listBoxItem.Content = null;
-                    listBoxItem.DataContext = null;
+                    if (listBoxItem != null)
+                    {
+                        listBoxItem.Content = null;
+                        listBoxItem.DataContext = null;
+                    }
                 }
             }
         }
@@ -131,9 +134,8 @@ namespace DlnaApplication.Model
                     previousStartFailed = true;
                     return;
                 }
-
-                previousStartFailed = false;
             }
+            previousStartFailed = false;
 
             lock (SynchronizationObject)
             {                
@@ -160,11 +162,7 @@ namespace DlnaApplication.Model
                 // wait until the loading thread has stopped
                 // if this it doesn't stop we might have to wait a long time for the thread to hit a natural break
                 ResetTicks();
-                if (Monitor.TryEnter(monitor))
-                {
-                    isStopped = Monitor.Wait(monitor, (int)schema.timeToWaitForStop);
-                    Monitor.Exit(monitor);
-                }                
+                isStopped = asynchronousImageLoaderThread.Join((int)schema.timeToWaitForStop);
                 ReportTicks("Media loader stopped in");
             }
             return isStopped;
@@ -205,6 +203,13 @@ namespace DlnaApplication.Model
         /// <param name="state"></param>
         public void CheckForLoadUpdate(object state)
         {
+            // the list is read on the UI thread, one tick after the other
+            if (!Deployment.Current.Dispatcher.CheckAccess())
+            {
+                Deployment.Current.Dispatcher.BeginInvoke(new TimerCallback(CheckForLoadUpdate), state);
+                return;
+            }
+
             // we havn't loaded the list box yet so don't bother
             if (uiScrollViewer == null)
             {
@@ -313,6 +318,10 @@ namespace DlnaApplication.Model
                         // we will load the items on the UI thread
                         if (schema.metaDataLoading == MetaDataLoading.asMediaLoads)
                         {
+                            if (stopMediaLoading)
+                            {
+                                break;
+                            }
                             Deployment.Current.Dispatcher.BeginInvoke(new MediaShareMediaLibrary.AddItemFromMediaIdCallback(library.AddItemWithThumbnailFromMediaId), i, true);
                         }
                         // we will load the items here
