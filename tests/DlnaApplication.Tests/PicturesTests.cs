@@ -100,6 +100,37 @@ namespace DlnaApplication.Tests
             phone.Close();
         }
 
+        [Fact]
+        public void FavoritesRefreshAskedWhileTheyLoadRunsAfterTheStoppedLoad()
+        {
+            string dir = PhoneMaker.Make((phone, folder) =>
+            {
+                phone.PictureAlbums.Add(new AlbumInfo { Name = "Camera Roll" });
+                for (int i = 0; i < 3; i++)
+                {
+                    phone.PictureAlbums[0].Pictures.Add(PhoneMaker.Picture(folder, i + ".jpg", 8, 8, 200, new DateTime(2012, 1, 2 + i)));
+                    phone.PictureAlbums[0].Pictures[i].Favorite = true;
+                }
+            });
+            Run(dir, typeof(PicturesTests), "RefreshFavoritesWhileLoading");
+        }
+
+        public static void RefreshFavoritesWhileLoading()
+        {
+            Phone phone = Phone.Launch(null);
+            Shown<MainPage>(phone);
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            // the favorites library as the Pictures page drives it: its load starts, then a refresh stops the running work and asks for its own
+            XnaFavorateLibrary favorites = new XnaFavorateLibrary();
+            Ui(() =>
+            {
+                favorites.InitializeLibraryCollection();
+                favorites.RefreshLibraryCollection();
+            });
+            Until(() => favorites.Count == 3, "the three favorites after the refresh");
+            phone.Close();
+        }
+
         /// <summary>On the Settings page: opens the device list and taps its only renderer.</summary>
         private static void PickRenderer(Phone phone)
         {

@@ -167,7 +167,7 @@ namespace DlnaApplication.Model
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Error == null)
             {
                 // Invoke when loaded state is reached
                 if (onLoadState != null)
@@ -187,15 +187,15 @@ namespace DlnaApplication.Model
 
                         break;
                 }
+            }
 
-                if (queue.Count > 0)
-                {
-                    RunWorkerFromQueue();
-                }
-                else
-                {
-                    backgroundworkerStarted = false;
-                }
+            if (queue.Count > 0)
+            {
+                RunWorkerFromQueue();
+            }
+            else
+            {
+                backgroundworkerStarted = false;
             }
         }
 
