@@ -69,6 +69,26 @@ namespace DlnaApplication.Tests
             phone.Close();
         }
 
+        [Fact]
+        public void VideosAddedCheckBeforeTheAllVideosListLoadsFindsNothingAdded()
+        {
+            Run(PhoneMaker.Make((phone, folder) =>
+            {
+                phone.Videos.Add(new VideoInfo { Name = "Holiday", Kind = "Personal", Seconds = 20, Date = new DateTime(2012, 3, 1) });
+            }), typeof(VideosTests), "CheckAddedBeforeAllVideos");
+        }
+
+        public static void CheckAddedBeforeAllVideos()
+        {
+            Phone phone = Phone.Launch(null);
+            Shown<MainPage>(phone);
+            Until(() => DMR.Instance().CurrentSSID == "TestNet", "the engine to read the Wi-Fi network");
+            // the Videos page's loader reads the personal videos; the all-videos list comes on a later timer tick
+            VideoLibraryFast.GetInstance(VideoType.Personal).LoadMediaIds(false);
+            Assert.False(VideoLibraryFast.CheckMediaAdded());
+            phone.Close();
+        }
+
         private static bool Press(FrameworkElement controls, string name)
         {
             ((Button)controls.FindName(name)).RaiseClick();

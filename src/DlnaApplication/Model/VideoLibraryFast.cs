@@ -155,7 +155,7 @@ namespace DlnaApplication.Model
             bool updated = false;
             string mediaIdString = "";
 
-            if (personalVideos == null || personalVideos.mediaIds == null)
+            if (personalVideos == null || personalVideos.mediaIds == null || allVideos == null || allVideos.mediaIds == null)
             {
                 return updated;
             }
