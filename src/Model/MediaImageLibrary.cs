@@ -264,6 +264,10 @@ namespace DlnaApplication.Model
 
         public bool ContainsAllInOrder(MediaShareMediaLibrary containsLibrary)
         {
+            if (containsLibrary.Count > this.Count)
+            {
+                return false;
+            }
             for (int i = 0; i < this.Count; i++)
             {
                 if (i >= containsLibrary.Count || containsLibrary[i].MediaId != this[i].MediaId)

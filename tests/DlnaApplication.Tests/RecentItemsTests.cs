@@ -43,6 +43,23 @@ namespace DlnaApplication.Tests
             Run(dir, typeof(RecentItemsTests), "StartAfterPicturesHub");
         }
 
+        [Fact]
+        public void ShownRecentListIsChangedWhenTheStoredOneHasMoreItems()
+        {
+            Run(PhoneMaker.Make((phone, folder) => { }), typeof(RecentItemsTests), "CompareRecentLists");
+        }
+
+        public static void CompareRecentLists()
+        {
+            MixedMediaLibrary shown = new MixedMediaLibrary();
+            MixedMediaLibrary stored = new MixedMediaLibrary();
+            shown.Add(new VideoItem(PhoneFolder.VideoBase));
+            stored.Add(shown[0]);
+            Assert.True(shown.ContainsAllInOrder(stored));
+            stored.Add(new VideoItem(PhoneFolder.VideoBase + 1));
+            Assert.False(shown.ContainsAllInOrder(stored));
+        }
+
         public static void ShareTwoPictures()
         {
             Phone phone = Phone.Launch(null);
