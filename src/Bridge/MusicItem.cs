@@ -99,8 +99,12 @@ namespace DlnaApplication.Model
             this.publishdate = inVal.publishdate;
             this.rotationAngle = inVal.rotationAngle;
             this.title = inVal.title;
+            this.key = inVal.key;
+            this.playlist = inVal.playlist;
+            this.songcount = inVal.songcount;
+            this.thumbnail = inVal.thumbnail;
         }
-        public MusicItem(ImageItem thumbnail) : base(thumbnail.MediaId)
+        public MusicItem(ImageItem thumbnail) : base(thumbnail != null ? thumbnail.MediaId : 0)
         {
             if (thumbnail != null)
             {

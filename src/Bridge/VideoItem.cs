@@ -109,7 +109,7 @@ namespace DlnaApplication.Model
         
         public VideoItem(uint mediaId) : base(mediaId) { }
         public VideoItem() : base(0) { }
-        public VideoItem(ImageItem thumbnail) : base(thumbnail.MediaId)
+        public VideoItem(ImageItem thumbnail) : base(thumbnail != null ? thumbnail.MediaId : 0)
         {
             if (thumbnail != null)
             {

@@ -130,6 +130,7 @@ namespace DlnaApplication.Model
             rotationAngle = inRotationAngle;
             isAsynchronousLoading = setAsynchronousLoading;
             this.artSize = artSize;
+            this.imageStream = imageStream;
             System.Threading.ManualResetEvent waitforme = new System.Threading.ManualResetEvent(false);
             if (imageStream == null)
             {
@@ -346,6 +347,11 @@ namespace DlnaApplication.Model
             }
             catch (ArgumentException)
             {
+                Deployment.Current.Dispatcher.BeginInvoke(delegate
+                {
+                    bitmapImage.UriSource = new Uri("/Icons/album_156x156.png", UriKind.Relative);
+                    isLoaded = true;
+                });
             }
             catch (System.Runtime.InteropServices.COMException ex)
             {
