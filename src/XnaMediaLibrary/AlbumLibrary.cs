@@ -194,7 +194,9 @@ namespace DlnaApplication.Model
 
                 if (currentAlbum.picture != null)
                 {
-                    ExifReader exifRead = new ExifReader(currentAlbum.picture.GetImage());
+                    System.IO.Stream albumImage = currentAlbum.picture.GetImage();
+                    ExifReader exifRead = new ExifReader(albumImage);
+                    albumImage.Dispose();
 
                     switch (exifRead.info.Orientation)
                     {
@@ -222,7 +224,10 @@ namespace DlnaApplication.Model
         {
             try 
             {
-                album.data = PictureDecoder.DecodeJpeg(album.picture.GetImage(), 200, 200);
+                using (System.IO.Stream albumImage = album.picture.GetImage())
+                {
+                    album.data = PictureDecoder.DecodeJpeg(albumImage, 200, 200);
+                }
 
                 // If we have a rotation angle we need to notify so it happens instantly
                 if (album.RotationAngle != 0)

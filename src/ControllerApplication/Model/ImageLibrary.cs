@@ -147,7 +147,7 @@ namespace DlnaApplication.Model
             publishDates = Utils.MediaComConverters.StringToArrayLong(dateString);
 
             GenerateMediaItems();
-            CurrentMedia = MediaIds[0];
+            CurrentMedia = (MediaIds.Length > 0) ? MediaIds[0] : InvalidIndex;
 
             SlideShow = true;
         }

@@ -97,7 +97,8 @@ namespace DlnaApplication.Model
                     Thread.Sleep((int)Schema.metaDataItemLoadLatency);
                     cntr++;
                 } else {
-                    Add(new AlbumImageItem(mid, albumNames[cntr++], false));
+                    Add(new AlbumImageItem(mid, (albumNames != null && cntr < albumNames.Length) ? albumNames[cntr] : null, false));
+                    cntr++;
                 }
             }
         }

@@ -60,6 +60,10 @@ namespace DlnaApplication.Model
         {
             ExternalId = item.MediaId.ToString();
             CreateBitmap(item.ImageStream);
+            if (Bitmap != null)
+            {
+                CreateImageItem();
+            }
         }
 
         /// <summary>
@@ -94,15 +98,17 @@ namespace DlnaApplication.Model
                 Picture photo = lib.GetPictureFromToken(xnaToken);
 
                 // Get image stream from the Picture class and store the image as bytes
-                Stream image = photo.GetImage();
-                bytes = new byte[image.Length];
-                if (image.Read(bytes, 0, (int)image.Length) == (int)image.Length)
+                using (Stream image = photo.GetImage())
                 {
-                    image.Seek(0, SeekOrigin.Begin);
+                    bytes = new byte[image.Length];
+                    if (image.Read(bytes, 0, (int)image.Length) == (int)image.Length)
+                    {
+                        image.Seek(0, SeekOrigin.Begin);
 
-                    // Set bitmap source to the image stream.
-                    bitmap = new BitmapImage();
-                    bitmap.SetSource(image);
+                        // Set bitmap source to the image stream.
+                        bitmap = new BitmapImage();
+                        bitmap.SetSource(image);
+                    }
                 }
             }
             catch (System.ArgumentException)
@@ -121,7 +127,7 @@ namespace DlnaApplication.Model
         }
 
         /// <summary>
-        /// Stores the bytes of the image stream
+        /// Stores the bytes of the image stream and creates the bitmap for the UI from it
         /// </summary>
         /// <param name="pictureStream"></param>
         /// <returns></returns>
@@ -133,6 +139,9 @@ namespace DlnaApplication.Model
                 BinaryReader br = new BinaryReader(pictureStream);
                 pictureStream.Position = 0;
                 bytes = br.ReadBytes((int)pictureStream.Length);
+                pictureStream.Position = 0;
+                bitmap = new BitmapImage();
+                bitmap.SetSource(pictureStream);
             }
             catch (System.ArgumentException)
             {
