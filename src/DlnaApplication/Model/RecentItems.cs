@@ -152,57 +152,63 @@ namespace DlnaApplication.Model
             uint mediaItemLimit = kNumberOfRecentItems;
             Monitor.Enter(recentItemsDatabase);
 
-            /* Search for existing (previous) item of same id that should now be removed */
-            var existingMediaItemQuery = from DatabaseMediaItem mediaItem in recentItemsDatabase.recentItemsList
-                                         where (mediaItem.MediaId.Equals(mediaId))
-                                         orderby mediaItem.OrdinalId descending
-                                         select mediaItem;
-            if (existingMediaItemQuery.Count() > 0)
+            try
             {
-                foreach (DatabaseMediaItem foundExistingMediaItem in existingMediaItemQuery)
+                /* Search for existing (previous) item of same id that should now be removed */
+                var existingMediaItemQuery = from DatabaseMediaItem mediaItem in recentItemsDatabase.recentItemsList
+                                             where (mediaItem.MediaId.Equals(mediaId))
+                                             orderby mediaItem.OrdinalId descending
+                                             select mediaItem;
+                if (existingMediaItemQuery.Count() > 0)
                 {
-                    recentItemsDatabase.recentItemsList.DeleteOnSubmit(foundExistingMediaItem);
-                }
-                recentItemsDatabase.SubmitChanges();
-            }
-
-            /* Create a new item for the list and add it to the database */
-            DatabaseMediaItem newMediaItem = new DatabaseMediaItem(classType, mediaId);
-
-            /* Include the length, angle and ratio */
-            newMediaItem.MediaLength = length;
-            newMediaItem.RotationAngle = angle;
-            newMediaItem.AspectRatio = ratio;
-            if (data != null)
-            {
-                data.Position = 0;
-                newMediaItem.SavedImage = MediaComConverters.MSToByteArray(data);
-                data.Position = 0;
-            }
-            recentItemsDatabase.recentItemsList.InsertOnSubmit(newMediaItem);
-            recentItemsDatabase.SubmitChanges();
-
-            /* Clean up if necessary */
-            if (recentItemsDatabase.recentItemsList.Count() > mediaItemLimit)
-            {
-                var oldMediaItemQuery = from DatabaseMediaItem mediaItem in recentItemsDatabase.recentItemsList
-                                         orderby mediaItem.OrdinalId
-                                         select mediaItem;
-                long numberToDelete = oldMediaItemQuery.Count() - mediaItemLimit;
-                {
-                    foreach (DatabaseMediaItem foundOldestMediaItem in oldMediaItemQuery)
+                    foreach (DatabaseMediaItem foundExistingMediaItem in existingMediaItemQuery)
                     {
-                        recentItemsDatabase.recentItemsList.DeleteOnSubmit(foundOldestMediaItem);
-                        numberToDelete--;
-                        if (numberToDelete == 0)
-                        {
-                            break;
-                        }
+                        recentItemsDatabase.recentItemsList.DeleteOnSubmit(foundExistingMediaItem);
                     }
                     recentItemsDatabase.SubmitChanges();
                 }
+
+                /* Create a new item for the list and add it to the database */
+                DatabaseMediaItem newMediaItem = new DatabaseMediaItem(classType, mediaId);
+
+                /* Include the length, angle and ratio */
+                newMediaItem.MediaLength = length;
+                newMediaItem.RotationAngle = angle;
+                newMediaItem.AspectRatio = ratio;
+                if (data != null)
+                {
+                    data.Position = 0;
+                    newMediaItem.SavedImage = MediaComConverters.MSToByteArray(data);
+                    data.Position = 0;
+                }
+                recentItemsDatabase.recentItemsList.InsertOnSubmit(newMediaItem);
+                recentItemsDatabase.SubmitChanges();
+
+                /* Clean up if necessary */
+                if (recentItemsDatabase.recentItemsList.Count() > mediaItemLimit)
+                {
+                    var oldMediaItemQuery = from DatabaseMediaItem mediaItem in recentItemsDatabase.recentItemsList
+                                             orderby mediaItem.OrdinalId
+                                             select mediaItem;
+                    long numberToDelete = oldMediaItemQuery.Count() - mediaItemLimit;
+                    {
+                        foreach (DatabaseMediaItem foundOldestMediaItem in oldMediaItemQuery)
+                        {
+                            recentItemsDatabase.recentItemsList.DeleteOnSubmit(foundOldestMediaItem);
+                            numberToDelete--;
+                            if (numberToDelete == 0)
+                            {
+                                break;
+                            }
+                        }
+                        recentItemsDatabase.SubmitChanges();
+                    }
+                }
             }
-            Monitor.Exit(recentItemsDatabase);
+            finally
+            {
+                Monitor.Exit(recentItemsDatabase);
+            }
         }
 
         public bool GetRecentItems(out MediaShareMediaLibrary recentMedia)
