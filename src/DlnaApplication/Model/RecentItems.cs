@@ -55,6 +55,12 @@ namespace DlnaApplication.Model
         {
             try
             {
+                if (currentMediaLib == null)
+                {
+                    // Not read from the database yet: read it first, so the new item joins the stored ones
+                    MediaShareMediaLibrary storedMedia;
+                    GetRecentItems(out storedMedia);
+                }
                 /* Only one thread at a time thank you */
                 lastReturnedMediaLib = currentMediaLib;
                 dbLocked = true;
