@@ -245,6 +245,7 @@ namespace DlnaApplication.Model
                 if (databaseItemCount > 0 && MediaSharing.MediaComBridge.mediaShareInterface != null)
                 {
                     uint numberOfRecentsAdded = 0;
+                    bool mediaIdsRead = true;
                     /* Get list of all media items currently on the phone */
                     try
                     {
@@ -257,7 +258,8 @@ namespace DlnaApplication.Model
                     }
                     catch (COMException exc)
                     {
-
+                        // Which items are on the phone is not known: none is deleted from the database
+                        mediaIdsRead = false;
                     }
                     /* Cycle through MediaItem array, get the actual items and add them to the list */
                     foreach (DatabaseMediaItem databaseMediaItem in allRecentMediaItems)
@@ -314,7 +316,7 @@ namespace DlnaApplication.Model
                                 currentMediaLib.Add(zuneMediaItem);
                                 numberOfRecentsAdded++;
                             }
-                            else
+                            else if (mediaIdsRead)
                             {
                                 recentItemsDatabase.recentItemsList.DeleteOnSubmit(databaseMediaItem);
                                 recentItemsDatabase.SubmitChanges();
