@@ -625,8 +625,8 @@ namespace DlnaApplication.Model
                         lastNowPlayingLibrary = new VideoLibraryFast();
                             break;
                         case MediaType.Photo:
-                            //we dont need to save the photollibrary
-                            lastNowPlayingLibrary = null;
+                            //the photos are added below as thumbnails, as the setter does
+                            lastNowPlayingLibrary = new ImageLibrary();
                             break;
                         case MediaType.Music:
                             lastNowPlayingLibrary = new XnaMusicLibrary();
