@@ -108,7 +108,7 @@ namespace DlnaApplication.Model
 
             if(isInitializeLoaded && library is XnaImageLibrary)
             {
-                this.splitNum = splitNum;
+                this.splitNum = (splitNum > splitNumFixed) ? splitNumFixed : splitNum;
 
                 if (this.masterLibrary != null)
                 {
