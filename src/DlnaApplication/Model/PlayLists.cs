@@ -172,12 +172,14 @@ namespace DlnaApplication.Model
             Boolean replaced = false;
             foreach (XnaImageItem song in removeItems)
             {
-                rowIndex = index / splitNum;
-
-                if (rowIndex < Count)
+                // Append and defragment leave rows that do not follow the library's index: find the item's row
+                for (rowIndex = 0; rowIndex < Count; rowIndex++)
                 {
                     if (this[rowIndex].Replace(song, dummyImageItem))
+                    {
                         replaced = true;
+                        break;
+                    }
                 }
             }
             if (replaced)
