@@ -245,6 +245,11 @@ namespace DlnaApplication.Model
                         emptyHoleIndexes.RemoveAt(0);
                         emptyHoleIndexes.Add(new System.Windows.Point(i,j));
                         replaced = true;
+                        // The item left this row (unless it only moved within it): its slot is a hole now
+                        if (replaceColIndex != i)
+                        {
+                            removedCount++;
+                        }
                     }
                 }
             
