@@ -313,7 +313,9 @@ namespace DlnaApplication.Model
 
         public void AutoConnectToLastDMR()
         {
-            RefreshWiFiSSID(out currentSSID);
+            // A local, not the field: RefreshWiFiSSID compares what it reads with currentSSID
+            string wifiSSID = null;
+            RefreshWiFiSSID(out wifiSSID);
 
             // Check if connection is in progress, don't start a new one
             // On WP 7.5 their could be a new connection starting from MX
