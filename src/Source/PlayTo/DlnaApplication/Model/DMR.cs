@@ -1261,7 +1261,8 @@ namespace DlnaApplication.Model
 
                 if (this.dmrShareNokiaLogoTimer != null)
                 {
-                    // Was set to be disposable, however need to reuse this on the app activate event. Just set to null.
+                    // Was set to be disposable, however need to reuse this on the app activate event. Just stop it and set to null.
+                    this.dmrShareNokiaLogoTimer.Stop();
                     this.dmrShareNokiaLogoTimer = null;
                 }
             }
