@@ -130,6 +130,10 @@ namespace DlnaApplication.Model
                     catch (COMException e)
                     {
                         DebugUtils.printExceptionToTrace("Error disconnecting DMR", e);
+                        // Leave the disconnecting state, with the failure shown, so that a later Connect can run
+                        error = ErrorType.connection_fail;
+                        TransitionState(StateType.disconnected);
+                        DMRInfo = null;
                     }
                 });
 
