@@ -183,7 +183,7 @@ namespace DlnaApplication.Model
                 string connFriendlyName;
                 MediaSharing.MediaComBridge.mediaShareInterface.GetSelectedDMR(out connUDN, out connFriendlyName);
 
-                if (connUDN != null && connFriendlyName != null)
+                if (connUDN != null && connFriendlyName != null && connUDN.Length > 0 && connFriendlyName.Length > 0)
                 {
                     current = new DMRInformation(connFriendlyName, connUDN);
                     current.Connection = current.connectedString;
