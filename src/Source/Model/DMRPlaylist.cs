@@ -134,6 +134,8 @@ namespace DlnaApplication.Model
                             ((XnaImageItem)item).LoadEXIFInfo();
                         }
                     }
+                    // The single item replaces the list played before: its copy goes with it
+                    playlistMedia = null;
                     if (item.RotationAngle == 0)
                     {
                         recentItems.AddRecentItem(item);
