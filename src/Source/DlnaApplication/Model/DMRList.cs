@@ -30,8 +30,8 @@ namespace DlnaApplication.Model
                         return;
                     }
                 }
+                this.Add(info);
             }
-            this.Add(info);
         }
 
         /// <summary>
