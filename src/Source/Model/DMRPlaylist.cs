@@ -403,6 +403,7 @@ namespace DlnaApplication.Model
             }
             catch (COMException)
             {
+                DMR.instance.SharingStatus.State = DMRSharingStatus.ShareState.NotSharing;
             }
         }
     }
