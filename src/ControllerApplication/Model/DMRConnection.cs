@@ -130,6 +130,10 @@ namespace DlnaApplication.Model
                     catch (COMException e)
                     {
                         DebugUtils.printExceptionToTrace("Error disconnecting DMR", e);
+                        // Leave the disconnecting state, with the failure shown, so that a later Connect can run
+                        error = ErrorType.connection_fail;
+                        TransitionState(StateType.disconnected);
+                        DMRInfo = null;
                     }
                 });
 
@@ -179,7 +183,7 @@ namespace DlnaApplication.Model
                 string connFriendlyName;
                 MediaSharing.MediaComBridge.mediaShareInterface.GetSelectedDMR(out connUDN, out connFriendlyName);
 
-                if (connUDN != null && connFriendlyName != null)
+                if (connUDN != null && connFriendlyName != null && connUDN.Length > 0 && connFriendlyName.Length > 0)
                 {
                     current = new DMRInformation(connFriendlyName, connUDN);
                     current.Connection = current.connectedString;

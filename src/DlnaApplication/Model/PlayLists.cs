@@ -108,7 +108,7 @@ namespace DlnaApplication.Model
 
             if(isInitializeLoaded && library is XnaImageLibrary)
             {
-                this.splitNum = splitNum;
+                this.splitNum = (splitNum > splitNumFixed) ? splitNumFixed : splitNum;
 
                 if (this.masterLibrary != null)
                 {
@@ -172,12 +172,14 @@ namespace DlnaApplication.Model
             Boolean replaced = false;
             foreach (XnaImageItem song in removeItems)
             {
-                rowIndex = index / splitNum;
-
-                if (rowIndex < Count)
+                // Append and defragment leave rows that do not follow the library's index: find the item's row
+                for (rowIndex = 0; rowIndex < Count; rowIndex++)
                 {
                     if (this[rowIndex].Replace(song, dummyImageItem))
+                    {
                         replaced = true;
+                        break;
+                    }
                 }
             }
             if (replaced)
@@ -243,6 +245,11 @@ namespace DlnaApplication.Model
                         emptyHoleIndexes.RemoveAt(0);
                         emptyHoleIndexes.Add(new System.Windows.Point(i,j));
                         replaced = true;
+                        // The item left this row (unless it only moved within it): its slot is a hole now
+                        if (replaceColIndex != i)
+                        {
+                            removedCount++;
+                        }
                     }
                 }
             

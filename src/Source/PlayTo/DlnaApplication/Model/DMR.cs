@@ -313,7 +313,9 @@ namespace DlnaApplication.Model
 
         public void AutoConnectToLastDMR()
         {
-            RefreshWiFiSSID(out currentSSID);
+            // A local, not the field: RefreshWiFiSSID compares what it reads with currentSSID
+            string wifiSSID = null;
+            RefreshWiFiSSID(out wifiSSID);
 
             // Check if connection is in progress, don't start a new one
             // On WP 7.5 their could be a new connection starting from MX
@@ -1259,7 +1261,8 @@ namespace DlnaApplication.Model
 
                 if (this.dmrShareNokiaLogoTimer != null)
                 {
-                    // Was set to be disposable, however need to reuse this on the app activate event. Just set to null.
+                    // Was set to be disposable, however need to reuse this on the app activate event. Just stop it and set to null.
+                    this.dmrShareNokiaLogoTimer.Stop();
                     this.dmrShareNokiaLogoTimer = null;
                 }
             }
