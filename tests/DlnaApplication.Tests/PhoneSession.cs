@@ -62,6 +62,14 @@ namespace DlnaApplication.Tests
             Deployment.Current.Dispatcher.Invoke(a);
         }
 
+        /// <summary>Runs a on the UI thread in one go, as taps quicker than the renderer's answer; fails when the UI thread stays blocked.</summary>
+        public static void OneTurn(Action a, string what)
+        {
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            Deployment.Current.Dispatcher.BeginInvoke(() => { a(); done.Set(); });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(5)), "the UI thread blocked by " + what);
+        }
+
         /// <summary>The element named in the page's XAML.</summary>
         public static T Named<T>(FrameworkElement page, string name) where T : class
         {

@@ -66,6 +66,10 @@ namespace DlnaApplication.Tests
             Until(() => Renderers.State == (uint)RenderState.PLAYING || Press(controls, "btnPlay"), "the renderer playing again");
             Until(() => Source(playPause).EndsWith("pause_48x48.png"), "the pause image");
             Assert.True(Renderers.PositionMs >= 12000);
+
+            // Sharing switched off right after a press, while the app still talks to the renderer: the renderer stops
+            OneTurn(() => { Press(controls, "btnPlay"); vm.AllowSharing = false; }, "sharing off during a renderer command");
+            Until(() => Renderers.State == (uint)RenderState.STOPPED, "the renderer stopped");
             phone.Close();
         }
 

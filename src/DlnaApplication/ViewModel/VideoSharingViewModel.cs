@@ -32,6 +32,7 @@ namespace DlnaApplication.ViewModel
         private int timeElapsed;
         private BackgroundWorker dmrWorker;
         private bool openNowPlaying;
+        private bool allowSharingPending;
         #region operation_stuff
         private enum DMROperations
         {
@@ -180,10 +181,8 @@ namespace DlnaApplication.ViewModel
 
                     AppUtils.SetAllowSharing(this.allowSharing);
 
-                    while (this.dmrWorker.IsBusy == true)
-                    {
-                        System.Threading.Thread.Sleep(1000); // wait
-                    }
+                    // The worker is done only once its completion has run on this thread, so this thread cannot wait for it: DMRComplete switches then
+                    this.allowSharingPending = this.dmrWorker.IsBusy;
 
                     if (!this.dmrWorker.IsBusy)
                     {
@@ -336,7 +335,7 @@ namespace DlnaApplication.ViewModel
                 {
                     if (this.openNowPlaying)
                     {
-                        if ((mydmr.SharingStatus.LastSuccessfullyShared.MediaType == MediaItemBase.MediaExtendedType.Video) && (mydmr.SharingStatus.LastSuccessfullyShared != null))
+                        if ((mydmr.SharingStatus.LastSuccessfullyShared != null) && (mydmr.SharingStatus.LastSuccessfullyShared.MediaType == MediaItemBase.MediaExtendedType.Video))
                         {
                             this.VideoLength = (int)((VideoItem)mydmr.SharingStatus.LastSuccessfullyShared).Length;
                         }
@@ -866,6 +865,12 @@ namespace DlnaApplication.ViewModel
 
                 default:
                 break;
+            }
+
+            if (this.allowSharingPending)
+            {
+                this.allowSharingPending = false;
+                this.AllowSharing = this.allowSharing;
             }
         }
 
