@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DlnaApplication.Model;
+using DlnaApplication.ViewModel.Classes;
 using MediaSharing;
 using PhoneHost;
 using PhoneStandIn;
@@ -67,6 +68,13 @@ namespace DlnaApplication.Tests
 
             Swipe(share, 1);
             Until(() => Renderers.ItemId == first + 1 && Renderers.ItemType == MediaType.Photo, "the renderer to show the previous picture");
+
+            // The sharing switch flicked quicker than the renderer answers: the last position counts
+            NewImageSharingViewModel vm = Ui(() => (NewImageSharingViewModel)share.DataContext);
+            OneTurn(() => { vm.AllowSharing = false; vm.AllowSharing = true; vm.AllowSharing = false; }, "sharing off, on and off");
+            Until(() => Renderers.State == (uint)RenderState.STOPPED, "the renderer stopped");
+            OneTurn(() => { vm.AllowSharing = true; vm.AllowSharing = false; vm.AllowSharing = true; }, "sharing on, off and on");
+            Until(() => Renderers.State == Playing && Renderers.ItemId == first + 1, "the renderer to show the picture again");
             phone.Close();
         }
 

@@ -51,6 +51,7 @@ namespace DlnaApplication.ViewModel.Classes
         private BackgroundWorker dmrWorker;
         private BackgroundWorker waiter;
         private DMROperations operation;
+        private bool allowSharingPending;
         #endregion Private fields
 
         #region Public fields
@@ -270,7 +271,7 @@ namespace DlnaApplication.ViewModel.Classes
             }
             else if((int) mydmr.SharingStatus.State == (int) DMRSharingStatus.ShareState.NotSharing 
                     && (mydmr.ConnectionState == DMRConnection.StateType.connected)
-                    && allowSharing)
+                    && allowSharing && !dmrWorker.IsBusy)
                 {
                 operation = DMROperations.Play;
                 dmrWorker.RunWorkerAsync();
@@ -288,10 +289,8 @@ namespace DlnaApplication.ViewModel.Classes
                 }
                 else if (!value)
                 {
-                    while (dmrWorker.IsBusy)
-                    {
-                        Thread.Sleep(200);
-                    }
+                    // The worker is done only once its completion has run on this thread, so this thread cannot wait for it: DMRComplete switches then
+                    allowSharingPending = dmrWorker.IsBusy;
                     if (dmrWorker.IsBusy == false)
                     {
                         operation = DMROperations.Stop;
@@ -383,6 +382,12 @@ namespace DlnaApplication.ViewModel.Classes
                     }
                     break;
             }
+
+            if (allowSharingPending)
+            {
+                allowSharingPending = false;
+                AllowSharing = allowSharing;
+            }
         }
 
         private void WaiterStart(object sender, DoWorkEventArgs e)
@@ -444,10 +449,7 @@ namespace DlnaApplication.ViewModel.Classes
 
         internal void Resume()
         {
-            while (dmrWorker.IsBusy)
-            {
-                Thread.Sleep(200);
-            }
+            allowSharingPending = dmrWorker.IsBusy; // DMRComplete switches then, as for AllowSharing
             if (dmrWorker.IsBusy == false)
             {
                 operation = DMROperations.Play;
