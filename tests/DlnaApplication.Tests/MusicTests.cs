@@ -67,6 +67,13 @@ namespace DlnaApplication.Tests
             Click(screen, vm, "btnPlay");
             Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing again");
 
+            // Sharing switched off right after a press, while the app still talks to the renderer: the renderer stops; on again, it plays
+            OneTurn(() => { ((Button)screen.FindName("btnPlay")).RaiseClick(); vm.AllowSharing = false; }, "sharing off during a renderer command");
+            Until(() => Renderers.State == (uint)RenderState.STOPPED, "the renderer stopped");
+            Until(() => !Worker(vm).IsBusy, "the stop done");
+            Ui(() => vm.AllowSharing = true);
+            Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == one, "the first song playing after sharing is on again");
+
             Click(screen, vm, "btnFForward");
             Until(() => Renderers.State == (uint)RenderState.PLAYING && Renderers.ItemId == two, "the second song playing");
             Until(() => Text(screen, "SongTitle") == "Two", "the second song's title");
@@ -107,7 +114,7 @@ namespace DlnaApplication.Tests
         /// <summary>Clicks the screen's button once the renderer command of the last click is done, as a user taps after seeing it.</summary>
         private static void Click(MusicSharingScreen screen, MusicSharingViewModel vm, string name)
         {
-            BackgroundWorker worker = (BackgroundWorker)typeof(MusicSharingViewModel).GetField("dmrWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+            BackgroundWorker worker = Worker(vm);
             Until(() =>
             {
                 if (worker.IsBusy)
@@ -117,6 +124,11 @@ namespace DlnaApplication.Tests
                 Named<Button>(screen, name).RaiseClick();
                 return true;
             }, "the last renderer command done, to click " + name);
+        }
+
+        private static BackgroundWorker Worker(MusicSharingViewModel vm)
+        {
+            return (BackgroundWorker)typeof(MusicSharingViewModel).GetField("dmrWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
         }
 
         private static string Text(FrameworkElement page, string name)

@@ -60,6 +60,7 @@ namespace DlnaApplication.ViewModel
                 else
                 {
                     WaitForDMRWorker();
+                    allowSharingPending = dmrWorker.IsBusy; // DMRComplete switches then
                     if (!dmrWorker.IsBusy)
                     {
                         operation = DMROperations.Stop;
@@ -194,6 +195,7 @@ namespace DlnaApplication.ViewModel
         private int length = 999999999;
         private bool allowSharing = AppUtils.GetAllowSharing();
         private bool sharingenabled = true;
+        private bool allowSharingPending;
         private BackgroundWorker dmrWorker;
         private bool openNowPlaying;
 		private DispatcherTimer seekSyncTimer;
@@ -1190,6 +1192,10 @@ namespace DlnaApplication.ViewModel
 
 		private void DMRComplete(object sender, RunWorkerCompletedEventArgs e)
 		{
+			if (e.Error != null)
+			{
+				SharingEnabled = true; // DMRStartRequest ended on the exception before enabling the controls again
+			}
 			switch (operation)
 			{
 				case DMROperations.Play:
@@ -1216,6 +1222,12 @@ namespace DlnaApplication.ViewModel
 						seekPoller.Start();
 					}
 					break;
+			}
+
+			if (allowSharingPending)
+			{
+				allowSharingPending = false;
+				AllowSharing = allowSharing;
 			}
 		}
 		private void SendSharingUpdate()
@@ -1266,7 +1278,8 @@ namespace DlnaApplication.ViewModel
         private void WaitForDMRWorker()
         {
             int waitCount = 0;
-            while (dmrWorker.IsBusy && waitCount < 60)
+            // The worker is done only once its completion has run on the UI thread, so that thread cannot wait for it
+            while (dmrWorker.IsBusy && waitCount < 60 && !IsDispatcherThread())
             {
                 Thread.Sleep(200);
                 waitCount++;
