@@ -618,7 +618,7 @@ namespace DlnaApplication.ViewModel.Classes
         {
             try
             {
-                mydmr.Playlist.Reset(((MediaItemBase)recentMedias[0]).MediaType);
+                mydmr.Playlist.Reset(nowPlaying.MediaType);
                 mydmr.Playlist.ToggleAutoAdvance(false);
                 if (nowPlaying != null && nowPlayingLib != null)
                 {
@@ -651,7 +651,7 @@ namespace DlnaApplication.ViewModel.Classes
             if (HasPropertyChanged() && recentMedias != null)
             {
                 mainPage.imgVideo.Visibility =
-                    (Sharing == false && (RecentMedias[0].ShowPlayIcon == true))
+                    (Sharing == false && recentMedias.Count > 0 && (RecentMedias[0].ShowPlayIcon == true))
                         ? Visibility.Visible : Visibility.Collapsed;
 
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
