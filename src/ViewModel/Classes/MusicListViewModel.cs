@@ -18,7 +18,7 @@ namespace DlnaApplication.ViewModel.Classes
             switch (key)
             {
                 case MediaLibraryBase.LibType.ArtistMusic:
-                    if (count == 0)
+                    if (count == 0 || song.music.Album.Artist == null)
                     {
                         alreadyExists = song.music.Album.Artist != null && song.music.Album.Artist.Name.Length > 0;
                     }
@@ -26,7 +26,8 @@ namespace DlnaApplication.ViewModel.Classes
                     // Artist list should not have duplicates
                     while (count > 0 && alreadyExists)
                     {
-                        alreadyExists = song.music.Album.Artist.Name != ((XnaMusicItem)songs[--count]).music.Album.Artist.Name;
+                        var earlierArtist = ((XnaMusicItem)songs[--count]).music.Album.Artist;
+                        alreadyExists = earlierArtist == null || song.music.Album.Artist.Name != earlierArtist.Name;
                     }
                     break;
                 case MediaLibraryBase.LibType.AlbumMusic:
@@ -98,7 +99,7 @@ namespace DlnaApplication.ViewModel.Classes
                         {
                             var song = songs[j];
                             songs.RemoveAt(j);
-                            songs.Insert(i, song);
+                            songs.Insert(Math.Min(i, songs.Count), song); // the list may hold only some of the album's songs
                         }
                         catch (ArgumentOutOfRangeException ex)
                         {
