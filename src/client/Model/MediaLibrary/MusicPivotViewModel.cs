@@ -306,12 +306,9 @@ namespace DlnaApplication.ViewModel.Classes
                 }
             });
 
-            PlaylistCollection playlists;
-            using (MediaLibrary library = new MediaLibrary())
-            playlists = library.Playlists;
-
             List<PlayLists> pList = new List<PlayLists>();
-            foreach (Playlist p in playlists)
+            using (MediaLibrary library = new MediaLibrary())
+            foreach (Playlist p in library.Playlists)
             {
                 pList.Add(new PlayLists { Name = p.Name, Count = p.Songs.Count });
 
@@ -553,7 +550,7 @@ namespace DlnaApplication.ViewModel.Classes
                     randomlib.Clear();
                     foreach (MediaItemBase music in xnamusicall)
                     {
-                        randomlib.Insert(RdmGen.Next(0, randomlib.Count), music);
+                        randomlib.Insert(RdmGen.Next(0, randomlib.Count + 1), music);
                     }
 
                     randomlib.CurrentMedia = randomlib[0].MediaId;
