@@ -142,6 +142,7 @@ namespace DlnaApplication.ViewModel.Classes
         public override void ViewOnNavigatedTo(IDictionary<string, string> args, NavigationEventArgs e)
         {
             base.ViewOnNavigatedTo(args, e);
+            naviArgs = e;
             if (e.NavigationMode == NavigationMode.New)
             {
                 Waiting = true;
@@ -151,7 +152,6 @@ namespace DlnaApplication.ViewModel.Classes
                 Waiting = true;
                 videoLoader.RunWorkerAsync();
             }
-            naviArgs = e;
         }
 
         public override void ViewOnNavigatedFrom(NavigationEventArgs e)
@@ -245,7 +245,10 @@ namespace DlnaApplication.ViewModel.Classes
         private void VideoLoaderStartRequest(object sender, DoWorkEventArgs ie)
         {
 
-            Thread.CurrentThread.Name = "Load Videos";
+            if (Thread.CurrentThread.Name == null) // a pool thread keeps the name of an earlier run, and a name is set once
+            {
+                Thread.CurrentThread.Name = "Load Videos";
+            }
 
             if (!loaded)
             {
