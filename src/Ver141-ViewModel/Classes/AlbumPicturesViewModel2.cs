@@ -250,8 +250,8 @@ namespace DlnaApplication.ViewModel.Classes{
 		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing) {
-				subAlbumLibrary.Dispose();
-                albumImageLibrary.Dispose();
+				if (subAlbumLibrary != null) subAlbumLibrary.Dispose();
+                if (albumImageLibrary != null) albumImageLibrary.Dispose();
 			}
 		}
 

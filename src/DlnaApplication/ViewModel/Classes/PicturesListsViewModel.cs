@@ -107,7 +107,8 @@ namespace DlnaApplication.ViewModel.Classes
 
             if (scroll != null)
             {
-                double result = listbox.Items.Count * scroll.VerticalOffset / scroll.ScrollableHeight;
+                // When all items fit in view there is nothing to scroll: the first one is at the top
+                double result = scroll.ScrollableHeight > 0 ? listbox.Items.Count * scroll.VerticalOffset / scroll.ScrollableHeight : 0;
 
                 // For some reason rounding causes some problems so just use a simple hack to get the index
                 // that is already in view (even if the very top element is cut off from view)

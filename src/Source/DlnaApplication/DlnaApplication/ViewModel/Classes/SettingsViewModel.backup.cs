@@ -618,7 +618,7 @@ namespace DlnaApplication.ViewModel.Classes
 
                             }
                         }
-                        else // when more than 1 elements in the back stack
+                        else if (sizeOfBack > 1) // when more than 1 elements in the back stack
                         {
                             previousPageSource = ParentPage.NavigationService.BackStack.ElementAt(1).Source.ToString();
                             if (Application.Current.Resources.Contains(AppUtils.SharingTargetProperty))
