@@ -155,6 +155,10 @@ namespace DlnaApplication.ViewModel.Classes
         {
             if (disposing)
             {
+                if (_timer != null)
+                {
+                    _timer.Stop();
+                }
                 if (_model != null)
                 {
                     _model.Dispose();

@@ -189,11 +189,11 @@ namespace DlnaApplication.ViewModel.Classes.Server
 
         public void deleteFromList(ServerItem item)
         {
-            currentSelected = item;
             mydmr.SetServerList(collection);
             servers = (ObservableCollection<ServerItem>)mydmr.GetServerList();
             if(!stoppingWorker.IsBusy && !startingWorker.IsBusy)
             {
+                currentSelected = item;
                 Waiting = true;
                 stoppingWorker.RunWorkerAsync();
             }
@@ -209,9 +209,9 @@ namespace DlnaApplication.ViewModel.Classes.Server
             {
 
             }
-            currentSelected = item;
             if (!startingWorker.IsBusy && !stoppingWorker.IsBusy)
             {
+                currentSelected = item;
                 Waiting = true;
                 startingWorker.RunWorkerAsync();
             }

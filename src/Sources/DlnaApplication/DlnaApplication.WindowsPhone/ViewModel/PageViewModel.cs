@@ -350,13 +350,13 @@ namespace DlnaApplication.ViewModel.Classes
                     }
                     currentPlaylist.CurrentMedia = newPlaylist.CurrentMedia;
                 }
-
-                // If we do not have a zune connection, do not show sharing
-                if (!DMR.Instance().CheckConnectionState()) { return false; }
-
-
-                parentPage.NavigationService.Navigate(uri);
             }
+
+            // If we do not have a zune connection, do not show sharing
+            if (!DMR.Instance().CheckConnectionState()) { return false; }
+
+
+            parentPage.NavigationService.Navigate(uri);
 
             return true;
         }
