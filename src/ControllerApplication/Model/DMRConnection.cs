@@ -27,6 +27,7 @@ namespace DlnaApplication.Model
 
         StateType state;
         public ErrorType error;
+        object stateLock = new object(); // the connect thread's check and transition against Disconnect
 
         public StateType State { get { return state; } }
         public DMRInformation DMRInfo 
@@ -73,14 +74,17 @@ namespace DlnaApplication.Model
                 try
                 {
                     SetSelectedDMR(dmrInfo.DeviceUDN);
-                    if (state == StateType.disconnected)
+                    lock (stateLock)
                     {
-                        SetSelectedDMR(null);
-                        DMRInfo = null;
-                    }
-                    else
-                    {
-                        TransitionState(StateType.connected);
+                        if (state == StateType.disconnected)
+                        {
+                            SetSelectedDMR(null);
+                            DMRInfo = null;
+                        }
+                        else
+                        {
+                            TransitionState(StateType.connected);
+                        }
                     }
                 }
                 catch (COMException e)
@@ -105,12 +109,15 @@ namespace DlnaApplication.Model
         {
             error = disconnectError;
 
-            if (state == StateType.connecting || state == StateType.disconnecting)
+            lock (stateLock)
             {
-                TransitionState(StateType.disconnected);
-                return;
+                if (state == StateType.connecting || state == StateType.disconnecting)
+                {
+                    TransitionState(StateType.disconnected);
+                    return;
+                }
             }
-            else if (disconnectDMR)
+            if (disconnectDMR)
             {
                 if (state != StateType.connected)
                 {

@@ -276,6 +276,8 @@ namespace DlnaApplication.Model
             bool found = false;
             List<uint> tempList = new List<uint>();
 
+            GetInstance(VideoType.Personal).LoadMediaIds(false); // the personal ids to trim, if not loaded yet
+
             if ((personalVideos == null) || (personalVideos.mediaIds == null))
                 return;
 

@@ -253,6 +253,12 @@ namespace DlnaApplication.Model
             {
                 if (value != null)
                 {
+                    var xnalibrary = lastNowPlayingLibrary as XnaImageLibrary; // the copy held so far
+                    if (xnalibrary != null)
+                    {
+                        xnalibrary.Dispose();
+                    }
+
                     if (value is XnaImageLibrary || value is XnaFavorateLibrary)
                     {
                         MediaLibraryBase value1 = value;

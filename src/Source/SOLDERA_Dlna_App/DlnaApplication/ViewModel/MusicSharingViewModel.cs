@@ -1170,11 +1170,11 @@ namespace DlnaApplication.ViewModel
 					break;
 
 				case DMROperations.Next:
-					vmNextContent();
+					Deployment.Current.Dispatcher.BeginInvoke(() => vmNextContent()); // the index is changed on the UI thread only, as swipes and seeks do
 					break;
 
 				case DMROperations.Prev:
-					vmPreviousContent();
+					Deployment.Current.Dispatcher.BeginInvoke(() => vmPreviousContent());
 					break;
 
 				case DMROperations.Seek:
