@@ -365,7 +365,7 @@ namespace DlnaApplication
         private void LongListSelector_GroupViewOpened(object sender, GroupViewOpenedEventArgs e)
         {
             currentSelector = sender as LongListSelector;
-            var ease = new QuadraticEase() { EasingMode = EasingMode.EaseOut } as IEasingFunction;
+            var ease = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
             var storyboard = new Storyboard();
             ItemsControl items = e.ItemsControl;
 
@@ -403,7 +403,7 @@ namespace DlnaApplication
 
             Dispatcher.BeginInvoke(() =>
             {
-                var ease = new QuadraticEase() { EasingMode = EasingMode.EaseOut } as IEasingFunction;
+                var ease = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
                 var storyboard = new Storyboard();
                 ItemsControl items = e.ItemsControl;
 
