@@ -11,9 +11,9 @@ namespace DlnaApplication.Utils
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            bool recognizeXbox = (bool)value;
+            bool allowed = (bool)value;
 
-            if (recognizeXbox)
+            if (allowed)
             {
                 return allowedstr;
             }
@@ -25,9 +25,9 @@ namespace DlnaApplication.Utils
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            bool recognizeXbox = (bool)value;
+            bool allowed = (bool)value;
 
-            if (recognizeXbox)
+            if (allowed)
             {
                 return allowedstr;
             }
