@@ -13,12 +13,12 @@ namespace DlnaApplication.Utils
             try
             {
                 int id = System.Convert.ToInt32(parameter);
-                ObservableCollection<XnaImageItem> test = value as ObservableCollection<XnaImageItem>;
+                ObservableCollection<XnaImageItem> rowItems = value as ObservableCollection<XnaImageItem>;
 
-                if (test != null && id < test.Count)
+                if (rowItems != null && id < rowItems.Count)
                 {
-                    MediaItemBase.MediaExtendedType type = test[id].MediaType;
-                    MediaItemBase mediaItem = test[id];
+                    MediaItemBase.MediaExtendedType type = rowItems[id].MediaType;
+                    MediaItemBase mediaItem = rowItems[id];
                     if (type == MediaItemBase.MediaExtendedType.Album)
                     {
                         XnaAlbumItem item = mediaItem as XnaAlbumItem;

@@ -17,9 +17,9 @@ namespace DlnaApplication.Utils
             {
 
                 int id = System.Convert.ToInt32(parameter);
-                ObservableCollection<XnaImageItem> test = value as ObservableCollection<XnaImageItem>;
-                if (test != null && id < test.Count)
-                    return (test[id].IsBorderVisible) ? Visibility.Visible : Visibility.Collapsed;
+                ObservableCollection<XnaImageItem> rowItems = value as ObservableCollection<XnaImageItem>;
+                if (rowItems != null && id < rowItems.Count)
+                    return (rowItems[id].IsBorderVisible) ? Visibility.Visible : Visibility.Collapsed;
 
 
             }
