@@ -135,14 +135,12 @@ namespace DlnaApplication.Utils
         public static byte[] MSToByteArray(Stream stream)
         {
             BinaryReader reader = new BinaryReader(stream);
-            byte[] byteArray = reader.ReadBytes((int)stream.Length);                        
-            return byteArray;
+            return reader.ReadBytes((int)stream.Length);
         }
 
         public static MemoryStream ByteArraytoMS(byte[] bytes)
         {
-            MemoryStream inStream = new MemoryStream(bytes);            
-            return inStream;
+            return new MemoryStream(bytes);
         }
 
         public static string[] CleanNames(string album, bool returnRaw = false)
@@ -153,15 +151,15 @@ namespace DlnaApplication.Utils
             {
                 if (!returnRaw)
                 {
-                    if (albumArray[i].Trim().Equals("{9ae241c6-e6cc-4080-a2ba-245e0f7c47c5}"))
+                    if (albumArray[i].Trim().Equals(Constants.CameraRollGuid))
                     {
                         albumArray[i] = AppResources.NwwpDLNAPicturesAlbumNameTextBlockText;
                     }
-                    else if (albumArray[i].Trim().Equals("{1e544589-04c4-492f-87ca-294a52149279}"))
+                    else if (albumArray[i].Trim().Equals(Constants.SavedPicturesGuid))
                     {
                         albumArray[i] = AppResources.NwwpDLNAPicturesSavedPicturesAlbumNameTextBlockText;
                     }
-                    else if (albumArray[i].Trim().Equals("{4915925E-FB2A-11DE-AE1C-DD6355D89593}"))
+                    else if (albumArray[i].Trim().Equals(Constants.SamplePicturesGuid))
                     {
                         albumArray[i] = AppResources.NwwpDLNAPictures7AlbumNameTextBlockText;
                     }
