@@ -305,7 +305,7 @@ namespace DlnaApplication.View.Pages.Slideshow
                 if (ListOfPhotos != null && i < ListOfPhotos.Count)
                 {
                     MediaItemBase.MediaExtendedType type = ListOfPhotos[i].MediaType;
-                    MediaItemBase item = (MediaItemBase)ListOfPhotos[i];
+                    MediaItemBase item = ListOfPhotos[i];
                     if (type == MediaItemBase.MediaExtendedType.Album)
                     {
                         XnaAlbumItem album = item as XnaAlbumItem;
