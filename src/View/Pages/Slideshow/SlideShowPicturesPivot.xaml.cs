@@ -131,8 +131,8 @@ namespace DlnaApplication.View.Pages.SlideShow
             Image image = sender as Image;
             try
             {
-                int activeRow = Convert.ToInt32(image.Name.Split('.')[0]);
-                model.OpenAlbum((image.DataContext as XnaSplittedItem).RowItems[activeRow]);
+                int rowItemIndex = Convert.ToInt32(image.Name.Split('.')[0]);
+                model.OpenAlbum((image.DataContext as XnaSplittedItem).RowItems[rowItemIndex]);
             }
             catch (System.FormatException ex)
             {
@@ -158,8 +158,8 @@ namespace DlnaApplication.View.Pages.SlideShow
             try
             {
                 Image src = sender as Image;
-                int activeRow = Convert.ToInt32(src.Name);
-                imageTransfer.DataContext = (src.DataContext as XnaSplittedItem).RowItems[activeRow];
+                int rowItemIndex = Convert.ToInt32(src.Name);
+                imageTransfer.DataContext = (src.DataContext as XnaSplittedItem).RowItems[rowItemIndex];
 
                 Image_Tap2(imageTransfer, e);
             }
@@ -187,8 +187,8 @@ namespace DlnaApplication.View.Pages.SlideShow
             Image src = sender as Image;
             try
             {
-                int activeRow = Convert.ToInt32(src.Name);
-                imageTransfer.DataContext = (src.DataContext as LongListSelector.SplittedItem).RowItems[activeRow].Item;
+                int rowItemIndex = Convert.ToInt32(src.Name);
+                imageTransfer.DataContext = (src.DataContext as LongListSelector.SplittedItem).RowItems[rowItemIndex].Item;
 
                 Image_Tap2(imageTransfer, e);
             }
