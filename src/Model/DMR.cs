@@ -628,7 +628,7 @@ namespace DlnaApplication.Model
             DebugUtils.printConsole("AutoStart: Complete");
         }
 
-        public void Connect(DMRInformation udn)
+        public void Connect(DMRInformation dmrInfo)
         {
             // If connecting or disconnecting, ignore connect request.
             if (this.dmrConnection.State != DMRConnection.StateType.connecting)
@@ -638,7 +638,7 @@ namespace DlnaApplication.Model
                     return;
                 }
 
-                this.dmrConnection.Connect(udn);
+                this.dmrConnection.Connect(dmrInfo);
             }
         }
 
@@ -1134,10 +1134,10 @@ namespace DlnaApplication.Model
 
         private void CheckForAutoconnectOnAddedDevice(DMRInformation added)
         {
-            string lastDeviceNameConnected = this.GetDMRForSSID(this.currentSSID);
-            if (lastDeviceNameConnected != null)
+            string lastDeviceUDNConnected = this.GetDMRForSSID(this.currentSSID);
+            if (lastDeviceUDNConnected != null)
             {
-                if (added != null && lastDeviceNameConnected.Equals(added.DeviceUDN) && this.ConnectionState == DMRConnection.StateType.disconnected)
+                if (added != null && lastDeviceUDNConnected.Equals(added.DeviceUDN) && this.ConnectionState == DMRConnection.StateType.disconnected)
                 {
                     this.Connect(added);
                 }
