@@ -355,9 +355,7 @@ namespace DlnaApplication.Model
         public bool CheckConnectionState()
         {
             // Not connected while the engine is not up yet (a start from the Pictures hub asks before it is)
-            bool result = dmrConnection != null && dmrConnection.CheckConnectionState();
-
-            return result;
+            return dmrConnection != null && dmrConnection.CheckConnectionState();
         }
 
         public void RegisterForDeviceUpdateCallback(bool forceRegister = false)
