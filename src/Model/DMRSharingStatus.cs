@@ -261,9 +261,8 @@ namespace DlnaApplication.Model
 
                     if (value is XnaImageLibrary || value is XnaFavorateLibrary)
                     {
-                        MediaLibraryBase value1 = value;
                         lastNowPlayingLibrary = null;
-                        lastNowPlayingLibrary = new XnaImageLibrary(value1.LibraryType);
+                        lastNowPlayingLibrary = new XnaImageLibrary(value.LibraryType);
 
                         foreach (XnaImageItem item in value)
                         {
