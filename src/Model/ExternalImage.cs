@@ -208,7 +208,7 @@ namespace DlnaApplication.Model
             System.Text.StringBuilder rawData = new System.Text.StringBuilder();
             if (photo != null)
             {
-                for (int i = 0, il = (Int32)photo.Length / 2; i < il; i++)
+                for (int i = 0, il = photo.Length / 2; i < il; i++)
                 {
                     rawData.Append((char)((photo[2 * i + 1] << 8) + photo[2 * i]));
                 }
