@@ -36,8 +36,8 @@ namespace DlnaApplication.Model
         {
             asynchronousLoading = true;
             this.metaDataLoading = metaDataLoading;
-            metaDataItemLoadLatency = (uint)20;
-            thumbnailLoadLatency = (uint)20;
+            metaDataItemLoadLatency = 20;
+            thumbnailLoadLatency = 20;
             maxItemsToLoad = 1000; // Max number of items to load at one time will be 1000
         }
     }
@@ -49,9 +49,9 @@ namespace DlnaApplication.Model
             asynchronousLoading = true;
             createThumbnailsInSeparateThread = true;
             metaDataLoading = MetaDataLoading.inBackground;
-            metaDataItemLoadLatency = (uint)20;
-            thumbnailLoadLatency = (uint)30;
-            thumbnailScrollingLoadLatency = (uint)10;
+            metaDataItemLoadLatency = 20;
+            thumbnailLoadLatency = 30;
+            thumbnailScrollingLoadLatency = 10;
             maxItemsToLoad = 100;  // Max number of items to load at one time will be 100
             unloadQueueSize = 200; // if you are loading 100 at a time you will need to 
             // double this number as it will take 100/X iterations for the load of new items 
