@@ -140,8 +140,7 @@ namespace DlnaApplication.Model
                 if (imageStream != null)
                 {//Actual logic to use the image if we have have the file
                     imageStream.Position = 0;
-                    ImageItem tempResult = new ImageItem(this.mediaId, ArtSize.Normal, false, this.rotationAngle, this.aspectRatio, MediaComConverters.MSToByteArray(imageStream));
-                    return tempResult;
+                    return new ImageItem(this.mediaId, ArtSize.Normal, false, this.rotationAngle, this.aspectRatio, MediaComConverters.MSToByteArray(imageStream));
                 }
                 return base.LargeImage; 
             }
