@@ -171,11 +171,7 @@ namespace DlnaApplication.Model
 
         public static MediaShareMediaLibrary FactoryCreateMixedMediaLibrary()
         {
-            MediaShareMediaLibrary library = null;
-
-            library = new MixedMediaLibrary();
-
-            return library;
+            return new MixedMediaLibrary();
         }
 
         public override void LoadThumbnail()
