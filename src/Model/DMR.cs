@@ -167,9 +167,9 @@ namespace DlnaApplication.Model
 
         // Renderer states as the playback callback reports them (the values of MediaSharing.RenderState)
         public const uint STATE_IDLE = 1;
-        public const uint STATE_PLAYING = 2;
+        public const uint STATE_PLAYING = (uint)RenderState.PLAYING;
         public const uint STATE_STOPPED = 3;
-        public const uint STATE_PAUSED = 4;
+        public const uint STATE_PAUSED = (uint)RenderState.PAUSED;
         public const uint STATE_TRACK_END = (uint)RenderState.NEXT_TRACK;
 
         public static uint State
@@ -355,9 +355,7 @@ namespace DlnaApplication.Model
         public bool CheckConnectionState()
         {
             // Not connected while the engine is not up yet (a start from the Pictures hub asks before it is)
-            bool result = dmrConnection != null && dmrConnection.CheckConnectionState();
-
-            return result;
+            return dmrConnection != null && dmrConnection.CheckConnectionState();
         }
 
         public void RegisterForDeviceUpdateCallback(bool forceRegister = false)
@@ -628,7 +626,7 @@ namespace DlnaApplication.Model
             DebugUtils.printConsole("AutoStart: Complete");
         }
 
-        public void Connect(DMRInformation udn)
+        public void Connect(DMRInformation dmrInfo)
         {
             // If connecting or disconnecting, ignore connect request.
             if (this.dmrConnection.State != DMRConnection.StateType.connecting)
@@ -638,7 +636,7 @@ namespace DlnaApplication.Model
                     return;
                 }
 
-                this.dmrConnection.Connect(udn);
+                this.dmrConnection.Connect(dmrInfo);
             }
         }
 
@@ -1134,10 +1132,10 @@ namespace DlnaApplication.Model
 
         private void CheckForAutoconnectOnAddedDevice(DMRInformation added)
         {
-            string lastDeviceNameConnected = this.GetDMRForSSID(this.currentSSID);
-            if (lastDeviceNameConnected != null)
+            string lastDeviceUDNConnected = this.GetDMRForSSID(this.currentSSID);
+            if (lastDeviceUDNConnected != null)
             {
-                if (added != null && lastDeviceNameConnected.Equals(added.DeviceUDN) && this.ConnectionState == DMRConnection.StateType.disconnected)
+                if (added != null && lastDeviceUDNConnected.Equals(added.DeviceUDN) && this.ConnectionState == DMRConnection.StateType.disconnected)
                 {
                     this.Connect(added);
                 }
