@@ -203,7 +203,7 @@ namespace DlnaApplication.Model
 
             rs_resize = new MemoryStream();
             inStream.Position = 0;
-            wb_resize = PictureDecoder.DecodeJpeg(inStream, imagesize, (int)(imagesize / (double)aspectRatio));
+            wb_resize = PictureDecoder.DecodeJpeg(inStream, imagesize, (int)(imagesize / aspectRatio));
             wb_resize.SaveJpeg(rs_resize, wb_resize.PixelWidth, wb_resize.PixelHeight, 0,90);
             rs_resize.Position = 0;
             inStream.Dispose();
@@ -252,7 +252,7 @@ namespace DlnaApplication.Model
                         if (rotationAngle != 0)
                         {
                             ms.Position = 0;
-                            wb = new WriteableBitmap(800, (int)(800 / (double)aspectRatio));
+                            wb = new WriteableBitmap(800, (int)(800 / aspectRatio));
                             //PictureDecoder.DecodeJpeg(ms); is not happy with odd image sizes like (6107 X 3589)
                             wb.LoadJpeg(ms);
                             using (MemoryStream temp = new MemoryStream())
@@ -265,7 +265,7 @@ namespace DlnaApplication.Model
                         else
                         {
                             ms.Position = 0;
-                            wb = new WriteableBitmap(480, (int)(480 / (double)aspectRatio));
+                            wb = new WriteableBitmap(480, (int)(480 / aspectRatio));
                             wb.LoadJpeg(ms);
                             if (imageStream != null)
                             {
