@@ -155,13 +155,13 @@ namespace DlnaApplication.Model
                 this.Add(splittedItem);
             }
 
-            foreach (XnaImageItem song in newItems)
+            foreach (XnaImageItem imageItem in newItems)
             {
-                if (!splittedItem.Add(song))
+                if (!splittedItem.Add(imageItem))
                 {
                     splittedItem = new XnaSplittedItem(splitNum, splitNumFixed, dummyImageItem);
                     this.Add(splittedItem);
-                    splittedItem.Add(song);
+                    splittedItem.Add(imageItem);
                 }
             }
         }
@@ -170,12 +170,12 @@ namespace DlnaApplication.Model
         {
             int rowIndex = 0;
             Boolean replaced = false;
-            foreach (XnaImageItem song in removeItems)
+            foreach (XnaImageItem imageItem in removeItems)
             {
                 // Append and defragment leave rows that do not follow the library's index: find the item's row
                 for (rowIndex = 0; rowIndex < Count; rowIndex++)
                 {
-                    if (this[rowIndex].Replace(song, dummyImageItem))
+                    if (this[rowIndex].Replace(imageItem, dummyImageItem))
                     {
                         replaced = true;
                         break;
@@ -294,8 +294,8 @@ namespace DlnaApplication.Model
             Boolean result = false;
             if (item != null && currFilledIndex < visibleCount)
             {
-                this.rowItems.Insert((int) currFilledIndex, item);
-                this.rowItems.RemoveAt((int)(++currFilledIndex));
+                this.rowItems.Insert(currFilledIndex, item);
+                this.rowItems.RemoveAt(++currFilledIndex);
                 result = true;
             }
 
