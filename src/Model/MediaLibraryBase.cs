@@ -170,11 +170,11 @@ namespace DlnaApplication.Model
                 {
                     if (schema.createThumbnailsInSeparateThread == true)
                     {
-                        var img1 = new System.Threading.Thread(new System.Threading.ThreadStart(GenerateMediaItems))
+                        var thumbnailThread = new System.Threading.Thread(new System.Threading.ThreadStart(GenerateMediaItems))
                         {
                             Name = "CreateThumnnailTHread"
                         };
-                        img1.Start();
+                        thumbnailThread.Start();
                     }
                     else
                     {
@@ -288,16 +288,14 @@ namespace DlnaApplication.Model
 
         protected static void ReportTicks(string info)
         {
-            int current = Environment.TickCount;
-            totalTicks = current;
+            totalTicks = Environment.TickCount;
         }
         #endregion
 
         #region Find methods
         public uint FindIndex(MediaShareMediaItem item)
         {
-            int counter = IndexOf(item);
-            return (uint)counter;            
+            return (uint)IndexOf(item);            
         }
         public uint FindIndex(uint mediaId)
         {
