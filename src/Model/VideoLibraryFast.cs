@@ -314,7 +314,7 @@ namespace DlnaApplication.Model
         {
             string attributes = "";
             string names = "";
-            string sizes = "";
+            string dates = "";
             string lengths = "";
             string artists = "";
             string series = "";
@@ -324,7 +324,7 @@ namespace DlnaApplication.Model
             {
                 try
                 {
-                    MediaComBridge.mediaShareInterface.GetZVideos(MediaComConverters.UInt32ArrayToString(new UInt32[] { video.MediaId }), 1, out attributes, out names, out sizes, out lengths, out artists, out series);
+                    MediaComBridge.mediaShareInterface.GetZVideos(MediaComConverters.UInt32ArrayToString(new UInt32[] { video.MediaId }), 1, out attributes, out names, out dates, out lengths, out artists, out series);
                 }
                 catch (COMException)
                 {
@@ -334,7 +334,7 @@ namespace DlnaApplication.Model
                 video.VideoType = (MediaSharing.VideoType)MediaComConverters.StringToArrayShort(attributes)[0];
 
                 video.Title = this.names[index] = MediaComConverters.CleanNames(names)[0];
-                video.PublishDate = publishDates[index] = MediaComConverters.StringToArrayLong(sizes)[0];
+                video.PublishDate = publishDates[index] = MediaComConverters.StringToArrayLong(dates)[0];
                 video.Length = this.lengths[index] = MediaComConverters.StringToArrayUInt32(lengths)[0];
                 video.Artist = this.artists[index] = MediaComConverters.CleanNames(artists)[0];
                 video.Series = this.series[index] = MediaComConverters.CleanNames(series)[0];
