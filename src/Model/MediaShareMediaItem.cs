@@ -305,19 +305,19 @@ namespace DlnaApplication.Model
 
                 if (imageData.Length > 0)
                 {
-                    System.IO.Stream ms1 = Utils.MediaComConverters.StringToMS(imageData);
+                    System.IO.Stream imageDataStream = Utils.MediaComConverters.StringToMS(imageData);
 
                     Deployment.Current.Dispatcher.BeginInvoke(delegate
                     {
                         System.IO.Stream rotatedStream;
                         if (rotationAngle == 0)
                         {
-                            rotatedStream = ms1;
+                            rotatedStream = imageDataStream;
                         }
                         else
                         {
-                            ms1.Position = 0;
-                            rotatedStream = Utils.MediaComImage.RotateStream(ms1, rotationAngle,aspectRatio);
+                            imageDataStream.Position = 0;
+                            rotatedStream = Utils.MediaComImage.RotateStream(imageDataStream, rotationAngle,aspectRatio);
                         }
                         try
                         {
@@ -330,7 +330,7 @@ namespace DlnaApplication.Model
                         Image.Height = bitmapImage.PixelHeight;
                         Image.Width = bitmapImage.PixelWidth;
                         rotatedStream.Close();
-                        ms1.Close();
+                        imageDataStream.Close();
                         isLoaded = true;
                     });
                 }
