@@ -321,7 +321,7 @@ namespace DlnaApplication.Model
                 newMediaItem = null;
 
                 //Media id return limited to max 4 chars each time.
-                String thisMediaId = MediaComConverters.UInt32ArrayToString( new [] { (uint) item.MediaId });
+                String thisMediaId = MediaComConverters.UInt32ArrayToString( new [] { item.MediaId });
                
                 switch ((MediaClass) item.MediaType)
                 {
