@@ -483,8 +483,8 @@ namespace DlnaApplication.Model
                 ts = Environment.TickCount;
                 foreach (XnaImageItem item in this.library)
                 {
-                    int id = mediaIds.Count;
-                    for (int i = 0; i < id; i++)
+                    int mediaIdCount = mediaIds.Count;
+                    for (int i = 0; i < mediaIdCount; i++)
                     {
                         if (worker.CancellationPending)
                         {
