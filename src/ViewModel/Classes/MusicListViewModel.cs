@@ -13,64 +13,64 @@ namespace DlnaApplication.ViewModel.Classes
 
         protected static bool NotExistYet(MediaLibraryBase.LibType key, XnaMusicItem song, XnaMusicLibrary songs)
         {
-            var alreadyExists = true;
-            var count = songs.IndexOf(song);
+            var isNew = true;
+            var index = songs.IndexOf(song);
             switch (key)
             {
                 case MediaLibraryBase.LibType.ArtistMusic:
-                    if (count == 0 || song.music.Album.Artist == null)
+                    if (index == 0 || song.music.Album.Artist == null)
                     {
-                        alreadyExists = song.music.Album.Artist != null && song.music.Album.Artist.Name.Length > 0;
+                        isNew = song.music.Album.Artist != null && song.music.Album.Artist.Name.Length > 0;
                     }
 
                     // Artist list should not have duplicates
-                    while (count > 0 && alreadyExists)
+                    while (index > 0 && isNew)
                     {
-                        var earlierArtist = ((XnaMusicItem)songs[--count]).music.Album.Artist;
-                        alreadyExists = earlierArtist == null || song.music.Album.Artist.Name != earlierArtist.Name;
+                        var earlierArtist = ((XnaMusicItem)songs[--index]).music.Album.Artist;
+                        isNew = earlierArtist == null || song.music.Album.Artist.Name != earlierArtist.Name;
                     }
                     break;
                 case MediaLibraryBase.LibType.AlbumMusic:
-                    if (count == 0)
+                    if (index == 0)
                     {
-                        alreadyExists = song.Album != null && song.Album.Length > 0;
+                        isNew = song.Album != null && song.Album.Length > 0;
                     }
 
                     // AlbumMusic list should not have duplicates
-                    while (count > 0 && alreadyExists)
+                    while (index > 0 && isNew)
                     {
-                        alreadyExists = song.Album != ((XnaMusicItem)songs[--count]).Album;
+                        isNew = song.Album != ((XnaMusicItem)songs[--index]).Album;
                     }
                     break;
                 case MediaLibraryBase.LibType.GenreMusic:
-                    if (count == 0)
+                    if (index == 0)
                     {
-                        alreadyExists = song.Genre != null && song.Genre.Length > 0;
+                        isNew = song.Genre != null && song.Genre.Length > 0;
                     }
 
                     // Genre list should not have duplicates
-                    while (count > 0 && alreadyExists)
+                    while (index > 0 && isNew)
                     {
-                        alreadyExists = song.Genre != ((XnaMusicItem)songs[--count]).Genre;
+                        isNew = song.Genre != ((XnaMusicItem)songs[--index]).Genre;
                     }
                     break;
                 case MediaLibraryBase.LibType.MusicPlaylists:
-                    if (count == 0)
+                    if (index == 0)
                     {
-                        alreadyExists = song.Playlist != null && song.Playlist.Length > 0;
+                        isNew = song.Playlist != null && song.Playlist.Length > 0;
                     }
 
                     // Playlist list should not have duplicates
-                    while (count > 0 && alreadyExists)
+                    while (index > 0 && isNew)
                     {
-                        alreadyExists = song.Playlist != ((XnaMusicItem)songs[--count]).Playlist;
+                        isNew = song.Playlist != ((XnaMusicItem)songs[--index]).Playlist;
                     }
                     break;
                 case MediaLibraryBase.LibType.ArtistAlbumMusic:
                     break;
             }
 
-            return alreadyExists;
+            return isNew;
         }
 
         protected static void SortSongsAlbumly(XnaMusicLibrary songs)
