@@ -40,7 +40,7 @@ namespace DlnaApplication.ViewModel.Classes
 
                 if (this.HasPropertyChanged())
                 {
-                    ((DependencyObject)Deployment.Current).Dispatcher.BeginInvoke((Action)(() => this.SendPropertyChangedEvent("Waiting")));
+                    Deployment.Current.Dispatcher.BeginInvoke(() => this.SendPropertyChangedEvent("Waiting"));
                 }
             }
         }
@@ -110,10 +110,10 @@ namespace DlnaApplication.ViewModel.Classes
                     select song;
                  
 
-                ((DependencyObject)Deployment.Current).Dispatcher.BeginInvoke(new Action(
+                Deployment.Current.Dispatcher.BeginInvoke(new Action(
                     () => this.MusicPage.ArtistsAlbumsListBox.ItemsSource = uniqueArtistAlbums));
 
-                ((DependencyObject)Deployment.Current).Dispatcher.BeginInvoke(new Action(
+                Deployment.Current.Dispatcher.BeginInvoke(new Action(
                     () => this.MusicPage.ArtistsSongsListBox.ItemsSource = allSongs));
 
             }
