@@ -394,7 +394,7 @@ namespace DlnaApplication.ViewModel.Classes
             XnaMusicLibrary xnaMusicLib = (XnaMusicLibrary)AppUtils.GetAppMusic2Data();
             xnaMusicLib.SelectedItem = music;
             MediaLibrary(MediaLibraryBase.LibType.ArtistMusic);
-            ((Page)MusicPage).NavigationService.Navigate(new Uri("/MusicArtistsPage.xaml?type=Artist&Title=albums&mediaID=0", UriKind.Relative));
+            MusicPage.NavigationService.Navigate(new Uri("/MusicArtistsPage.xaml?type=Artist&Title=albums&mediaID=0", UriKind.Relative));
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace DlnaApplication.ViewModel.Classes
             DMR.Instance().SharingStatus.LastOpenedMediaFolder = new MediaFolder(music, MediaLibraryBase.LibType.AlbumMusic);
 
             MediaLibrary(MediaLibraryBase.LibType.AlbumMusic);
-            ((Page)MusicPage).NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Album&Title=album&mediaID=0", UriKind.Relative));
+            MusicPage.NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Album&Title=album&mediaID=0", UriKind.Relative));
         }
 
         public void Genre_open(XnaMusicItem music)
@@ -419,7 +419,7 @@ namespace DlnaApplication.ViewModel.Classes
             DMR.Instance().SharingStatus.LastOpenedMediaFolder = new MediaFolder(music, MediaLibraryBase.LibType.GenreMusic);
             MediaLibrary(MediaLibraryBase.LibType.GenreMusic);
             Uri uri = new Uri("/MusicAlbumPage.xaml?type=Genre&mediaID=0" + "&Title=" + Uri.EscapeDataString(music.Genre), UriKind.Relative);
-            ((Page)MusicPage).NavigationService.Navigate(uri);
+            MusicPage.NavigationService.Navigate(uri);
         }
 
         public void Playlist_open(XnaMusicItem music)
@@ -428,7 +428,7 @@ namespace DlnaApplication.ViewModel.Classes
             xnaMusicLib.SelectedItem = music;
             DMR.Instance().SharingStatus.LastOpenedMediaFolder = new MediaFolder(music, MediaLibraryBase.LibType.MusicPlaylists);
             MediaLibrary(MediaLibraryBase.LibType.MusicPlaylists);
-            ((Page)MusicPage).NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Playlist" + "&mediaID=0" + "&Title=" + music.Playlist + "&Index=" + music.PlaylistIndex, UriKind.Relative));
+            MusicPage.NavigationService.Navigate(new Uri("/MusicAlbumPage.xaml?type=Playlist" + "&mediaID=0" + "&Title=" + music.Playlist + "&Index=" + music.PlaylistIndex, UriKind.Relative));
         }
 
         #endregion
@@ -506,7 +506,7 @@ namespace DlnaApplication.ViewModel.Classes
             }
 
             Uri uri = new Uri("/MusicAlbumPage.xaml?type=Playlist" + "&mediaID=0" + "&Title=" + Uri.EscapeDataString(plist.Name) + "&Index=" + selectedIndex, UriKind.Relative);
-            ((Page)MusicPage).NavigationService.Navigate(uri);
+            MusicPage.NavigationService.Navigate(uri);
         }
         #endregion
 
