@@ -22,7 +22,7 @@ namespace DlnaApplication.ViewModel.Classes
         public void RefreshLibrary(uint id)
         {
             _library = _model.GetMixedMediaLibraryForSlideShow(id);
-            ParentControl.SlideShowThumbnailListBox.ItemsSource = (MediaShareMediaLibrary)_library; 
+            ParentControl.SlideShowThumbnailListBox.ItemsSource = _library; 
         }
 
         public void Reorder(uint currentItem, uint movetoItem)
