@@ -419,21 +419,21 @@ namespace DlnaApplication.ViewModel.Classes
             /*
              * Restore the sharing indicator
              */
-            MediaItemBase restoreSharingIndicatorForThisSongThatGoesToSharingStatusAsCurrentlyPlaying = GetLastSharedItem(mydmr.SharingStatus.LastSuccessfullyShared);
+            MediaItemBase lastSharedItem = GetLastSharedItem(mydmr.SharingStatus.LastSuccessfullyShared);
             if (mydmr.ConnectionState == DMRConnection.StateType.connected &&
                 mydmr.SharingStatus.Sharing &&
                 mydmr.SharingStatus.LastSuccessfullyShared != null)
             {
-                if (restoreSharingIndicatorForThisSongThatGoesToSharingStatusAsCurrentlyPlaying != null)
+                if (lastSharedItem != null)
                 {
-                    restoreSharingIndicatorForThisSongThatGoesToSharingStatusAsCurrentlyPlaying.IsBorderVisible = true;
+                    lastSharedItem.IsBorderVisible = true;
                 }
             }
             else
             {
-                if (restoreSharingIndicatorForThisSongThatGoesToSharingStatusAsCurrentlyPlaying != null)
+                if (lastSharedItem != null)
                 {
-                    restoreSharingIndicatorForThisSongThatGoesToSharingStatusAsCurrentlyPlaying.IsBorderVisible = false;
+                    lastSharedItem.IsBorderVisible = false;
                 }
             }
         }
