@@ -193,17 +193,17 @@ namespace DlnaApplication.ViewModel.Classes{
 				}
 				else
 				{
-					XnaImageLibrary tmpLib = (XnaImageLibrary)AppUtils.GetAppMedia2Data();
-					tmpLib.Clear();
-					tmpLib.LibraryType = MediaLibraryBase.LibType.AlbumPictures;
+					XnaImageLibrary playingLibrary = (XnaImageLibrary)AppUtils.GetAppMedia2Data();
+					playingLibrary.Clear();
+					playingLibrary.LibraryType = MediaLibraryBase.LibType.AlbumPictures;
 					foreach (XnaImageItem item in albumImageLibrary)
 					{
 						if (item.picture.Width != 0 && item.picture.Height != 0)
 						{
-							tmpLib.Add(item);
+							playingLibrary.Add(item);
 						}
 					}
-					tmpLib.CurrentMedia = image.MediaId;
+					playingLibrary.CurrentMedia = image.MediaId;
 				}
 				mydmr.SharingStatus.LastNowPlayingLibrary = albumImageLibrary;
 				TransitionToPlaylistOrShowNotConnected2(typeof(XnaImageLibrary), false);
