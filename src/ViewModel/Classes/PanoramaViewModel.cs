@@ -578,7 +578,7 @@ namespace DlnaApplication.ViewModel.Classes
 
                 case MediaItemBase.ClassType.Video:
                     nowPlaying = clicked;
-                    VideoItem quickShareVideo = (VideoItem)(clicked as VideoItem);
+                    VideoItem quickShareVideo = clicked as VideoItem;
                     if (dmrWorker.IsBusy == false)
                     {
                         if (wasSharing)
