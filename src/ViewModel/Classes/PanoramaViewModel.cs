@@ -672,11 +672,11 @@ namespace DlnaApplication.ViewModel.Classes
 
                     switch (eventType)
                     {
-                        case 1:
+                        case (uint)RenderState.STOPPED:
                             SendSharingUpdate();
                             break;
 
-                        case 2: // Share Complete
+                        case (uint)RenderState.PLAYING: // Share Complete
                             if (pageActive)
                             {
                                 LoadRecentSharedItems();
@@ -684,10 +684,10 @@ namespace DlnaApplication.ViewModel.Classes
                             SendSharingUpdate();
                             break;
 
-                        case 3:
+                        case (uint)RenderState.TRANSITIONING:
                             break;
 
-                        case 4:
+                        case (uint)RenderState.PAUSED:
                             break;
                     }
                 }
