@@ -271,8 +271,8 @@ namespace DlnaApplication.ViewModel.Classes
             {
                 if (string.Compare(library.Pictures[ii].Name, bgImageName) == 0)
                 {
-                    XnaImageItem ii1 = new XnaImageItem(library.Pictures[ii]);
-                    ibrush.ImageSource = ii1.OriginalSource(false);
+                    XnaImageItem bgImage = new XnaImageItem(library.Pictures[ii]);
+                    ibrush.ImageSource = bgImage.OriginalSource(false);
                     return;
                 }
             }
@@ -280,8 +280,8 @@ namespace DlnaApplication.ViewModel.Classes
             Random r = new Random();
             int index = r.Next(library.Pictures.Count);
 
-            XnaImageItem ii2 = new XnaImageItem(library.Pictures[index]);
-            ibrush.ImageSource = ii2.OriginalSource(false);
+            XnaImageItem randomImage = new XnaImageItem(library.Pictures[index]);
+            ibrush.ImageSource = randomImage.OriginalSource(false);
             bgImageName = library.Pictures[index].Name;
         }
 
@@ -481,8 +481,8 @@ namespace DlnaApplication.ViewModel.Classes
                     nowPlaying = tapped;    // initial value for nowPlaying
 
                     // In case the same music is selected again, the current track is updated through the global music library.
-                    XnaMusicLibrary temp1 = (XnaMusicLibrary)Application.Current.Resources["Music2Data"];
-                    temp1.SelectedItem = null;
+                    XnaMusicLibrary globalMusicLibrary = (XnaMusicLibrary)Application.Current.Resources["Music2Data"];
+                    globalMusicLibrary.SelectedItem = null;
                     mydmr.SharingStatus.LastNowPlayingLibrary = imlMediaLibrary;
                     TransitionToPlaylistOrShowNotConnected2(typeof(XnaMusicLibrary));
                     break;
