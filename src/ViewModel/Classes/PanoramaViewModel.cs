@@ -730,8 +730,8 @@ namespace DlnaApplication.ViewModel.Classes
 
         public void test_start()
         {
-            bool getRetBool = true;
-            int retCode = MediaComBridge.mediaShareInterface.LocalServerIsCurrentNetworkAllowed(out getRetBool);
+            bool networkAllowed = true;
+            int retCode = MediaComBridge.mediaShareInterface.LocalServerIsCurrentNetworkAllowed(out networkAllowed);
 
             string staWifiSsid;
             string staWifiMac;
@@ -811,13 +811,13 @@ namespace DlnaApplication.ViewModel.Classes
                     uint _starting_index = 0;
                     uint _requested_count = 0;
                     string _sort_criteria = "";
-                    string espon;
-                    uint return0;
-                    uint return1;
-                    uint return2;
+                    string result;
+                    uint numberReturned;
+                    uint totalMatches;
+                    uint updateId;
                     MediaComBridge.mediaShareInterface.RemoteDMSBrowse(_remote_object_id, _browse_flag, _filter,
                                                          _starting_index, _requested_count, _sort_criteria,
-                                                         out espon, out return0, out return1, out return2);
+                                                         out result, out numberReturned, out totalMatches, out updateId);
                 }
                 else
                 {
