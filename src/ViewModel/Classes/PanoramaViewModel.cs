@@ -271,8 +271,8 @@ namespace DlnaApplication.ViewModel.Classes
             {
                 if (string.Compare(library.Pictures[ii].Name, bgImageName) == 0)
                 {
-                    XnaImageItem ii1 = new XnaImageItem(library.Pictures[ii]);
-                    ibrush.ImageSource = ii1.OriginalSource(false);
+                    XnaImageItem bgImage = new XnaImageItem(library.Pictures[ii]);
+                    ibrush.ImageSource = bgImage.OriginalSource(false);
                     return;
                 }
             }
@@ -280,8 +280,8 @@ namespace DlnaApplication.ViewModel.Classes
             Random r = new Random();
             int index = r.Next(library.Pictures.Count);
 
-            XnaImageItem ii2 = new XnaImageItem(library.Pictures[index]);
-            ibrush.ImageSource = ii2.OriginalSource(false);
+            XnaImageItem randomImage = new XnaImageItem(library.Pictures[index]);
+            ibrush.ImageSource = randomImage.OriginalSource(false);
             bgImageName = library.Pictures[index].Name;
         }
 
@@ -481,8 +481,8 @@ namespace DlnaApplication.ViewModel.Classes
                     nowPlaying = tapped;    // initial value for nowPlaying
 
                     // In case the same music is selected again, the current track is updated through the global music library.
-                    XnaMusicLibrary temp1 = (XnaMusicLibrary)Application.Current.Resources["Music2Data"];
-                    temp1.SelectedItem = null;
+                    XnaMusicLibrary globalMusicLibrary = (XnaMusicLibrary)Application.Current.Resources["Music2Data"];
+                    globalMusicLibrary.SelectedItem = null;
                     mydmr.SharingStatus.LastNowPlayingLibrary = imlMediaLibrary;
                     TransitionToPlaylistOrShowNotConnected2(typeof(XnaMusicLibrary));
                     break;
@@ -578,7 +578,7 @@ namespace DlnaApplication.ViewModel.Classes
 
                 case MediaItemBase.ClassType.Video:
                     nowPlaying = clicked;
-                    VideoItem quickShareVideo = (VideoItem)(clicked as VideoItem);
+                    VideoItem quickShareVideo = clicked as VideoItem;
                     if (dmrWorker.IsBusy == false)
                     {
                         if (wasSharing)
@@ -672,11 +672,11 @@ namespace DlnaApplication.ViewModel.Classes
 
                     switch (eventType)
                     {
-                        case 1:
+                        case (uint)RenderState.STOPPED:
                             SendSharingUpdate();
                             break;
 
-                        case 2: // Share Complete
+                        case (uint)RenderState.PLAYING: // Share Complete
                             if (pageActive)
                             {
                                 LoadRecentSharedItems();
@@ -684,10 +684,10 @@ namespace DlnaApplication.ViewModel.Classes
                             SendSharingUpdate();
                             break;
 
-                        case 3:
+                        case (uint)RenderState.TRANSITIONING:
                             break;
 
-                        case 4:
+                        case (uint)RenderState.PAUSED:
                             break;
                     }
                 }
@@ -730,8 +730,8 @@ namespace DlnaApplication.ViewModel.Classes
 
         public void test_start()
         {
-            bool getRetBool = true;
-            int retCode = MediaComBridge.mediaShareInterface.LocalServerIsCurrentNetworkAllowed(out getRetBool);
+            bool networkAllowed = true;
+            int retCode = MediaComBridge.mediaShareInterface.LocalServerIsCurrentNetworkAllowed(out networkAllowed);
 
             string staWifiSsid;
             string staWifiMac;
@@ -811,13 +811,13 @@ namespace DlnaApplication.ViewModel.Classes
                     uint _starting_index = 0;
                     uint _requested_count = 0;
                     string _sort_criteria = "";
-                    string espon;
-                    uint return0;
-                    uint return1;
-                    uint return2;
+                    string result;
+                    uint numberReturned;
+                    uint totalMatches;
+                    uint updateId;
                     MediaComBridge.mediaShareInterface.RemoteDMSBrowse(_remote_object_id, _browse_flag, _filter,
                                                          _starting_index, _requested_count, _sort_criteria,
-                                                         out espon, out return0, out return1, out return2);
+                                                         out result, out numberReturned, out totalMatches, out updateId);
                 }
                 else
                 {
