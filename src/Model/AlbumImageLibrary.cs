@@ -40,7 +40,7 @@ namespace DlnaApplication.Model
                 try
                 {
                     MediaComBridge.mediaShareInterface.GetZPhotoAlbumIds(albumMediaId, out mediaIdString);
-                    bi = MediaComConverters.StringToArrayUInt32(mediaIdString);
+                    mediaIdArray = MediaComConverters.StringToArrayUInt32(mediaIdString);
                 }
                 catch (COMException comEx)
                 {
@@ -76,7 +76,7 @@ namespace DlnaApplication.Model
                 
             int cntr = 0;
 
-            foreach (uint mid in bi) {
+            foreach (uint mid in mediaIdArray) {
                 if (Schema.metaDataLoading == MetaDataLoading.inBackground)
                 {
                     // asynchronous meta data loading
@@ -118,7 +118,7 @@ namespace DlnaApplication.Model
                 if (albumNames != null && index < albumNames.Length) {
                     name = albumNames[index];
                 }
-                albumImageItem = new AlbumImageItem(bi[index], name, Schema.asynchronousLoading);
+                albumImageItem = new AlbumImageItem(mediaIdArray[index], name, Schema.asynchronousLoading);
                 albumImageItem.CreateEmptyImage();
                 Add(albumImageItem);
 

@@ -166,9 +166,9 @@ namespace DlnaApplication.Model
         }
 
         // Renderer states as the playback callback reports them (the values of MediaSharing.RenderState)
-        public const uint STATE_IDLE = 1;
+        public const uint STATE_IDLE = (uint)RenderState.STOPPED;
         public const uint STATE_PLAYING = (uint)RenderState.PLAYING;
-        public const uint STATE_STOPPED = 3;
+        public const uint STATE_STOPPED = (uint)RenderState.TRANSITIONING;
         public const uint STATE_PAUSED = (uint)RenderState.PAUSED;
         public const uint STATE_TRACK_END = (uint)RenderState.NEXT_TRACK;
 

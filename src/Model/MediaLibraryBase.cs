@@ -77,10 +77,10 @@ namespace DlnaApplication.Model
 
         public uint[] MediaIds
         {
-            get { return bi; }
-            set { bi = value; }
+            get { return mediaIdArray; }
+            set { mediaIdArray = value; }
         }
-        protected uint[] bi;
+        protected uint[] mediaIdArray;
 
         public uint CurrentAlbum
         {
@@ -163,7 +163,7 @@ namespace DlnaApplication.Model
             albumMediaId = albumId;
 
             LoadMediaIds();
-            if (bi != null)
+            if (mediaIdArray != null)
             {
                 GetAlbumMetaInformation();                
                 if (schema.metaDataLoading != MetaDataLoading.asMediaLoads)

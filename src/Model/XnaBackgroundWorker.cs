@@ -338,7 +338,7 @@ namespace DlnaApplication.Model
                                             if (mediaIds != null)
                                             {
                                                 idString = new string(mediaIds.ToCharArray());
-                                                if (idString.Contains("{4915925E-FB2A-11DE-AE1C-DD6355D89593}"))
+                                                if (idString.Contains(DlnaApplication.Utils.Constants.SamplePicturesGuid))
                                                 {
                                                     album.AlbumName = DlnaApplication.L10n.AppResources.NwwpDLNAPictures7AlbumNameTextBlockText;
                                                     isWP7_5 = true;
@@ -552,9 +552,9 @@ namespace DlnaApplication.Model
                             }
 
                             if (item.AlbumName.Equals(names[i])
-                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPicturesAlbumNameTextBlockText) && names[i].Equals("{9ae241c6-e6cc-4080-a2ba-245e0f7c47c5}"))
-                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPicturesSavedPicturesAlbumNameTextBlockText) && names[i].Equals("{1e544589-04c4-492f-87ca-294a52149279}"))
-                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPictures7AlbumNameTextBlockText) && names[i].Equals("{4915925E-FB2A-11DE-AE1C-DD6355D89593}")))
+                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPicturesAlbumNameTextBlockText) && names[i].Equals(DlnaApplication.Utils.Constants.CameraRollGuid))
+                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPicturesSavedPicturesAlbumNameTextBlockText) && names[i].Equals(DlnaApplication.Utils.Constants.SavedPicturesGuid))
+                                || (item.AlbumName.Equals(DlnaApplication.L10n.AppResources.NwwpDLNAPictures7AlbumNameTextBlockText) && names[i].Equals(DlnaApplication.Utils.Constants.SamplePicturesGuid)))
                             {
                                 item.MediaId = mediaIds[i];
                                 names.RemoveAt(i);
