@@ -1133,9 +1133,9 @@ namespace DlnaApplication.ViewModel
 						}
 					}
 
-					if ((int)type == (int)MediaSharing.MediaType.Music)
+					if (type == MediaSharing.MediaType.Music)
 					{
-						SetPlayState((RendererState)(int)state);
+						SetPlayState((RendererState)state);
 					}
 					else
 					{
