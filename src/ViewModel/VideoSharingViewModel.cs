@@ -549,7 +549,7 @@ namespace DlnaApplication.ViewModel
                 this.VideoLength = (int)this.NowPlaying.Length;
 
                 // Create a new MediaPlaylist object and play content.  Original playlist is destroyed
-                mydmr.Playlist.Play((MediaItemBase)media);                
+                mydmr.Playlist.Play(media);                
             }
             catch (COMException ex)
             {
@@ -586,13 +586,13 @@ namespace DlnaApplication.ViewModel
             {
                 state = (int)DMR.State;
 
-                if (state == 4) 
+                if (state == DMR.STATE_PAUSED) 
                 {
                     DMR.Play();
                     this.pollPosition = true;
                     this.VideoLength = (int)this.vidNowplaying.Length;
                 }
-                else if (state == 1)
+                else if (state == DMR.STATE_IDLE)
                 {
                     if (this.NowPlaying != null)
                     {
@@ -702,19 +702,19 @@ namespace DlnaApplication.ViewModel
 
                     switch (state)
                     {
-                        case 1:
+                        case DMR.STATE_IDLE:
                             this.SetPlayState(RendererState.Stopped);            
                             this.ElapsedTime = 0;
                             break;
-                        case 2:
+                        case DMR.STATE_PLAYING:
                             this.pollPosition = true;
                             this.SetPlayState(RendererState.Playing);
                             this.SendAllowSharingUpdate();
                             break;
-                        case 3:
+                        case DMR.STATE_STOPPED:
                             this.SetPlayState(RendererState.Paused);
                             break;
-                        case 4:
+                        case DMR.STATE_PAUSED:
                             this.SetPlayState(RendererState.Paused);
                             break;
                     }
@@ -757,7 +757,7 @@ namespace DlnaApplication.ViewModel
             {
                 state = DMR.State;
 
-                if (state == 2 || state == 4)
+                if (state == DMR.STATE_PLAYING || state == DMR.STATE_PAUSED)
                 {
                     this.pollPosition = true;
 
