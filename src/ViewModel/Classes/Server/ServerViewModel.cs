@@ -32,7 +32,7 @@ namespace DlnaApplication.ViewModel.Classes.Server
 
         #region Properties
 
-        private ServerPage mainPage
+        private ServerPage serverPage
         {
             get
             {
@@ -99,8 +99,8 @@ namespace DlnaApplication.ViewModel.Classes.Server
             waiting = true;
             mydmr = DMR.Instance();
             servers = (ObservableCollection<ServerItem>)mydmr.GetServerList();
-            ssid = (string)mydmr.CurrentSSID;
-            bssid = (string)mydmr.CurrentBSSID;
+            ssid = mydmr.CurrentSSID;
+            bssid = mydmr.CurrentBSSID;
             startingWorker = new BackgroundWorker();
             startingWorker.WorkerReportsProgress = false;
             startingWorker.WorkerSupportsCancellation = false;
@@ -143,7 +143,7 @@ namespace DlnaApplication.ViewModel.Classes.Server
             }
             reloadcollection();
             Waiting = false;
-            mainPage.NetworkListBox.ItemsSource = collection;
+            serverPage.NetworkListBox.ItemsSource = collection;
             WifiCount = 1;
         }
 
@@ -155,7 +155,7 @@ namespace DlnaApplication.ViewModel.Classes.Server
             {
                 for (int i = 0; i < servers.Count; i++)
                 {
-                    if (((ServerItem)servers[i]).Bssid == bssid)
+                    if (servers[i].Bssid == bssid)
                     {
                         exists = true;
                         ServerItem item = servers[i];
