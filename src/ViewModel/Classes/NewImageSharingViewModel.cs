@@ -269,7 +269,7 @@ namespace DlnaApplication.ViewModel.Classes
                 }
                 loaded = true;
             }
-            else if((int) mydmr.SharingStatus.State == (int) DMRSharingStatus.ShareState.NotSharing 
+            else if(mydmr.SharingStatus.State == DMRSharingStatus.ShareState.NotSharing 
                     && (mydmr.ConnectionState == DMRConnection.StateType.connected)
                     && allowSharing && !dmrWorker.IsBusy)
                 {
