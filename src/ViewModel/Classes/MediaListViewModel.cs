@@ -170,10 +170,10 @@ namespace DlnaApplication.ViewModel.Classes
                     else if (stateEnum == (uint)RenderState.NEXT_TRACK) // Auto advance
                     {
 
-                        MediaItemBase lastVideoPlayed = this.GetLastSharedItem(mydmr.SharingStatus.LastRequestedItem);
-                        if (lastVideoPlayed != null)
+                        MediaItemBase lastSharedItem = this.GetLastSharedItem(mydmr.SharingStatus.LastRequestedItem);
+                        if (lastSharedItem != null)
                         {
-                            lastVideoPlayed.IsBorderVisible = true;
+                            lastSharedItem.IsBorderVisible = true;
                         }
 
                         if (!AppUtils.GetAllowSharing())
