@@ -48,7 +48,8 @@ namespace DlnaApplication.Tests
             Tap(main, "PicturesTextBlock");
             AlbumPictures album = OpenAlbum(phone, 1, "Trip");
             ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
-            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[2].picture != null, "the album's three pictures in a row");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[2].picture != null
+                && ((XnaSplittedItem)rows.Items[0]).RowItems[2].MediaId == PhoneFolder.PictureBase + 4, "the album's three pictures in a row, with their media ids");
             Ui(() => RowElement<Image>(rows, 0, "0").RaiseTap());
 
             SharePicture share = Shown<SharePicture>(phone);
@@ -111,7 +112,7 @@ namespace DlnaApplication.Tests
             Thread.Sleep(1000);
             Assert.Equal("", Ui(() => string.Join(" | ", crashes)));
             rows = Named<ListBox>(OpenAlbum(phone, 0, "Camera Roll"), "AlbumImageListBox");
-            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].picture != null, "the album's pictures again");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's pictures again, with their media ids");
             Ui(() => RowElement<Image>(rows, 0, "1").RaiseTap());
 
             PickRenderer(phone);

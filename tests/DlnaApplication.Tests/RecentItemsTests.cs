@@ -140,7 +140,8 @@ namespace DlnaApplication.Tests
             Ui(() => RowElement<FrameworkElement>(albums, 0, "0.album").RaiseTap());
             AlbumPictures album = Shown<AlbumPictures>(phone);
             ListBox rows = Named<ListBox>(album, "AlbumImageListBox");
-            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems.Count >= 2, "the album's pictures");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems.Count >= 2
+                && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's pictures with their media ids");
             Ui(() => RowElement<FrameworkElement>(rows, 0, index.ToString()).RaiseTap());
             Shown<SharePicture>(phone);
             uint id = PhoneFolder.PictureBase + (uint)index;
