@@ -112,7 +112,8 @@ namespace DlnaApplication.Tests
             Thread.Sleep(1000);
             Assert.Equal("", Ui(() => string.Join(" | ", crashes)));
             rows = Named<ListBox>(OpenAlbum(phone, 0, "Camera Roll"), "AlbumImageListBox");
-            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's pictures again, with their media ids");
+            Until(() => rows.Items.Count == 1 && ((XnaSplittedItem)rows.Items[0]).RowItems[1].picture != null
+                && ((XnaSplittedItem)rows.Items[0]).RowItems[1].MediaId == PhoneFolder.PictureBase + 1, "the album's pictures again, with their media ids");
             Ui(() => RowElement<Image>(rows, 0, "1").RaiseTap());
 
             PickRenderer(phone);
